@@ -1,0 +1,13 @@
+namespace RenlaVik.Settings
+{
+    /// <summary>
+    /// Outcome of adding a pass to the wallet.
+    /// </summary>
+    public enum WalletStatus
+    {
+        added,
+        failed, 
+        replaced,
+        notSupported
+    }
+}

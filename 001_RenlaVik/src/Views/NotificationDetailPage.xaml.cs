@@ -1,0 +1,42 @@
+using System;
+using RenlaVik.Helpers;
+using RenlaVik.Models;
+using RenlaVik.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RenlaVik.Views
+{
+    [XamlFilePath("Views/WorkMatters/NotificationDetailPage.xaml")]
+    public partial class NotificationDetailPage : BaseContentPage
+    {
+        public NotificationDetailPage(NotificationModel_V2 notification)
+        {
+            InitializeComponent();
+
+            BindingContext = new NotificationDetailViewModel(notification);
+        }
+
+        private void WebOnNavigating(object sender, WebNavigatingEventArgs e)
+        {
+            string url = e.Url;
+
+            // Substring match: ".pdf" anywhere, even in a query, sends the link outside.
+            if (url != null && (url.Contains("tel:") || url.Contains("mailto:") || url.Contains(".pdf")))
+            {
+                ExternalLoadingHelper.LaunchAsync(url);
+                // Stops the web view loading the link itself.
+                e.Cancel = true;
+            }
+        }
+
+        void AlertOnMainThread(string title, string message)
+        {
+            // Queues onto the UI thread and returns at once; callers never wait for the alert.
+            Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                await Application.Current.MainPage.DisplayAlert(title, message, "OK");
+            });
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace RenlaVik.Views.Registration
+{
+    public partial class RegistrationValidationKeyPage : BaseContentPage
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using Android.Content;
+using Android.Media;
+using RenlaVik.Services;
+
+namespace RenlaVik.Droid.Services
+{
+    /// <summary>
+    /// Audio routing is not done on this platform; both methods do nothing.
+    /// </summary>
+    public class AudioService : IAudioService
+    {
+
+        public AudioService() { }
+
+        public void PlaySoundThroughSpeaker()
+        {
+
+           
+        }
+
+        public void PlaySoundThroughEarPiece()
+        {
+           
+        }
+    }
+}
