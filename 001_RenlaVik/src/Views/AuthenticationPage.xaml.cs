@@ -8,7 +8,6 @@ using RenlaVik.Helpers;
 using RenlaVik.Resx;
 using RenlaVik.Settings;
 using RenlaVik.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -6,7 +6,6 @@ using RenlaVik.ViewModels.MedicalHistory;
 using RenlaVik.Views.MedicalHistory;
 using RenlaVik.Views.Popup;
 using RenlaVik.Views.Loading;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 
 namespace RenlaVik.Views.MedicalHistory

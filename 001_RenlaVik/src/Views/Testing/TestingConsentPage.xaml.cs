@@ -1,7 +1,6 @@
 using RenlaVik.Helpers;
 using RenlaVik.Models.WorkMatters.Registration;
 using RenlaVik.ViewModels.Testing;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
