@@ -1,0 +1,73 @@
+// Stand-in for Google Play services (Xamarin.GooglePlayServices.Base) and Xamarin.Firebase.Messaging.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Runtime;
+
+namespace Android.Gms.Common
+{
+    public class ConnectionResult : Java.Lang.Object
+    {
+        public const int Success = 0;
+    }
+
+    /// <summary>
+    /// Play services are present on this device.
+    /// </summary>
+    public class GoogleApiAvailability : Java.Lang.Object
+    {
+        public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
+
+        public int IsGooglePlayServicesAvailable(Android.Content.Context context) => ConnectionResult.Success;
+
+        public bool IsUserResolvableError(int errorCode) => false;
+
+        public string GetErrorString(int errorCode) => errorCode == ConnectionResult.Success ? "SUCCESS" : "UNKNOWN_ERROR_CODE(" + errorCode + ")";
+    }
+}
+
+namespace Android.Gms.Common.Apis
+{
+    public class Api : Java.Lang.Object
+    {
+    }
+}
+
+namespace Firebase.Messaging
+{
+    /// <summary>
+    /// A data message as Firebase delivers it.
+    /// </summary>
+    public class RemoteMessage : Java.Lang.Object
+    {
+        public RemoteMessage(string from, IDictionary<string, string> data)
+        {
+            From = from;
+            Data = data;
+        }
+
+        public string From { get; }
+
+        public IDictionary<string, string> Data { get; }
+    }
+
+    public class FirebaseMessagingService : Service
+    {
+        public virtual void OnMessageReceived(RemoteMessage message) { }
+
+        public virtual void OnNewToken(string token) { }
+
+        /// <summary>
+        /// Delivers a message as Firebase does: to a new instance of the app's service whose
+        /// [IntentFilter] takes "com.google.firebase.MESSAGING_EVENT".
+        /// </summary>
+        public static void Deliver(RemoteMessage message)
+        {
+            var type = AppHost.Types(typeof(FirebaseMessagingService))
+                .First(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
+            ((FirebaseMessagingService)Activator.CreateInstance(type, true)).OnMessageReceived(message);
+        }
+    }
+}
