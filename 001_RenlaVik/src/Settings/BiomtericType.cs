@@ -7,6 +7,11 @@ namespace RenlaVik.Settings
     /// </summary>
     public enum BiomtericType
     {
+        /// <summary>
+        /// No biometric sensor identified (yet).
+        /// </summary>
+        [Description("None")]
+        none,
         [Description("Biometric")]
         biometric,
         [Description("Finger print")]

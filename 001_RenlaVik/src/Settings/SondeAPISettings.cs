@@ -26,7 +26,7 @@ namespace RenlaVik.Settings
         {
             get
             {
-                return "https://api.sondeservices.com";
+                return Environment.GetEnvironmentVariable("SONDE_API_BASE_URL") ?? "https://api.sondeservices.com";
             }
         }
 

@@ -8,6 +8,14 @@ namespace RenlaVik.Settings
         added,
         failed, 
         replaced,
-        notSupported
+        notSupported,
+        /// <summary>
+        /// The pass was handed to the wallet app (Android).
+        /// </summary>
+        YES,
+        /// <summary>
+        /// No wallet app took the pass (Android).
+        /// </summary>
+        ErrorPermissionDenied
     }
 }
