@@ -1,11 +1,10 @@
 using Microsoft.AppCenter.Crashes;
 using System;
 using System.Threading.Tasks;
-using RenlaVik.Database;
+using RenlaVik.DataBase;
 using RenlaVik.Models;
 using RenlaVik.Services;
 using RenlaVik.Settings;
-using RenlaVik.Views.UserAccount;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

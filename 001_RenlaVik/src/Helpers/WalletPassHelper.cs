@@ -173,7 +173,7 @@ namespace RenlaVik.Helpers
                         PassBookRequest passBookRequest = new PassBookRequest()
                         {
                             UserId = AdminSettings.User.UserId,
-                            SurveyType = surveyType.GetDescriptionFromEnumValue(),
+                            SurveyType = surveyType.GetDescription(),
                             SurveyDate = survey_date,
                             LangKey = AdminSettings.User.PreferedLanguage
                         };
@@ -249,7 +249,7 @@ namespace RenlaVik.Helpers
                         PassBookRequest passBookRequest = new PassBookRequest()
                         {
                             UserId = AdminSettings.User.UserId,
-                            SurveyType = surveyType.GetDescriptionFromEnumValue(),
+                            SurveyType = surveyType.GetDescription(),
                             SurveyDate = survey_date,
                             LangKey = AdminSettings.User.PreferedLanguage
                         };

@@ -3,7 +3,6 @@ namespace RenlaVik.Models
 	using System;
 	using RenlaVik.Helpers;
 	using RenlaVik.Resx;
-	using RenlaVik.ViewModels;
 	using Xamarin.Forms;
 	using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using System;
 using RenlaVik.Helpers;
 using RenlaVik.Resx;
-using RenlaVik.ViewModels;
 
 namespace RenlaVik.Models
 {

@@ -20,7 +20,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 using RenlaVik.Models.WorkMatters;
-using RenlaVik.Models.WorkMatters.MedicalHistory;
 
 namespace RenlaVik.Services
 {
@@ -2137,7 +2136,7 @@ namespace RenlaVik.Services
             return null;
         }
 
-        public async Task<List<LabListModel>> GetLabListAync()
+        public async Task<List<VendorModel>> GetLabListAync()
         {
             try
             {
@@ -2155,7 +2154,7 @@ namespace RenlaVik.Services
                 }
                 if (result.Successful)
                 {
-                    return JsonConvert.DeserializeObject<List<LabListModel>>(result.Response, _jsonSerializerSettings);
+                    return JsonConvert.DeserializeObject<List<VendorModel>>(result.Response, _jsonSerializerSettings);
                 }
             }
             catch (Exception ex)
@@ -2376,7 +2375,7 @@ namespace RenlaVik.Services
             return null;
         }
 
-        public async Task<List<LabTestResultModel>> GetLabTestingResultTypesAync()
+        public async Task<List<AntibodyTiterResultModel>> GetLabTestingResultTypesAync()
         {
             try
             {
@@ -2394,7 +2393,7 @@ namespace RenlaVik.Services
                 }
                 if (result.Successful)
                 {
-                    return JsonConvert.DeserializeObject<List<LabTestResultModel>>(result.Response, _jsonSerializerSettings);
+                    return JsonConvert.DeserializeObject<List<AntibodyTiterResultModel>>(result.Response, _jsonSerializerSettings);
                 }
             }
             catch (Exception ex)

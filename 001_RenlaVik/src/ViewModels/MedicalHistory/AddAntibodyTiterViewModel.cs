@@ -241,8 +241,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
             }
         }
 
-        private ObservableRangeCollection<LabListModel> _labItems;
-        public ObservableRangeCollection<LabListModel> LabItems
+        private ObservableRangeCollection<VendorModel> _labItems;
+        public ObservableRangeCollection<VendorModel> LabItems
         {
             get => _labItems;
             set
@@ -252,8 +252,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
             }
         }
 
-        private LabListModel _selectedLab;
-        public LabListModel SelectedLab
+        private VendorModel _selectedLab;
+        public VendorModel SelectedLab
         {
             get => _selectedLab;
             set
@@ -689,7 +689,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                             IsLabListsAvailable = true;
                             // Unlike the other lists, the labs get no Select placeholder, so a lab
                             // is always preselected whenever one matches.
-                            LabItems = new ObservableRangeCollection<LabListModel>(response);
+                            LabItems = new ObservableRangeCollection<VendorModel>(response);
                             if (IsAddEnabled)
                             {
                                 // New records default to the lab named "Self-Reported", matched
@@ -722,7 +722,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                             {
                                 if (_medicalHistoryDetail != null && _medicalHistoryDetail.LabId > 0)
                                 {
-                                    SelectedLab = new LabListModel
+                                    SelectedLab = new VendorModel
                                     {
                                         VendorID = _medicalHistoryDetail.LabId,
                                         VendorName = _medicalHistoryDetail.LabName,

@@ -43,10 +43,10 @@ namespace RenlaVik.ViewModels.MedicalHistory
         private DateTime _maxTestDate;
         private ObservableRangeCollection<TestTypeModel> _testTypeItems;
         private TestTypeModel _selectedTestType;
-        private ObservableRangeCollection<LabTestResultModel> _resultItems;
-        private ObservableRangeCollection<LabListModel> _labItems;
-        private LabListModel _selectedLab;
-        private LabTestResultModel _selectedResult;
+        private ObservableRangeCollection<AntibodyTiterResultModel> _resultItems;
+        private ObservableRangeCollection<VendorModel> _labItems;
+        private VendorModel _selectedLab;
+        private AntibodyTiterResultModel _selectedResult;
         private bool _isAddEnabled;
         private string _pageTitle;
         private bool _isUpdateEnable;
@@ -255,7 +255,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
             }
         }
 
-        public ObservableRangeCollection<LabTestResultModel> ResultItems
+        public ObservableRangeCollection<AntibodyTiterResultModel> ResultItems
         {
             get
             {
@@ -268,7 +268,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
             }
         }
 
-        public ObservableRangeCollection<LabListModel> LabItems
+        public ObservableRangeCollection<VendorModel> LabItems
         {
             get
             {
@@ -281,7 +281,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
             }
         }
 
-        public LabListModel SelectedLab
+        public VendorModel SelectedLab
         {
             get
             {
@@ -295,7 +295,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
             }
         }
 
-        public LabTestResultModel SelectedResult
+        public AntibodyTiterResultModel SelectedResult
         {
             get
             {
@@ -762,7 +762,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 {
                     if (ConnectivityCheck.DoIHaveInternet())
                     {
-                        List<LabTestResultModel> originalList = await new APIConnector().GetLabTestingResultTypesAync();
+                        List<AntibodyTiterResultModel> originalList = await new APIConnector().GetLabTestingResultTypesAync();
 
                         if (originalList != null)
                         {
@@ -774,15 +774,15 @@ namespace RenlaVik.ViewModels.MedicalHistory
                                 // mode is selected without a placeholder.
                                 if (originalList.Count == 1 && IsAddEnabled)
                                 {
-                                    ResultItems = new ObservableRangeCollection<LabTestResultModel>(originalList);
+                                    ResultItems = new ObservableRangeCollection<AntibodyTiterResultModel>(originalList);
                                     SelectedResult = ResultItems[0];
                                     return;
                                 }
 
-                                LabTestResultModel resultPickerDefaultValue = LabTestResultModel.DefaultValues();
+                                AntibodyTiterResultModel resultPickerDefaultValue = AntibodyTiterResultModel.DefaultValues();
                                 originalList.Insert(0, resultPickerDefaultValue);
 
-                                ResultItems = new ObservableRangeCollection<LabTestResultModel>(originalList);
+                                ResultItems = new ObservableRangeCollection<AntibodyTiterResultModel>(originalList);
                                 if (!IsAddEnabled && _medicalHistoryDetail != null && _medicalHistoryDetail.ResultId > 0)
                                 {
                                     SelectedResult = ResultItems.Where(x => x.ResultId == _medicalHistoryDetail.ResultId).FirstOrDefault();
@@ -805,7 +805,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                                 {
                                     if (_medicalHistoryDetail != null && _medicalHistoryDetail.ResultId > 0)
                                     {
-                                        SelectedResult = new LabTestResultModel
+                                        SelectedResult = new AntibodyTiterResultModel
                                         {
                                             ResultId = _medicalHistoryDetail.ResultId,
                                             ResultName = _medicalHistoryDetail.Result
@@ -860,14 +860,14 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 {
                     if (ConnectivityCheck.DoIHaveInternet())
                     {
-                        List<LabListModel> originalList = await new APIConnector().GetLabListAync();
+                        List<VendorModel> originalList = await new APIConnector().GetLabListAync();
 
                         if (originalList != null)
                         {
                             if (originalList.Count > 0)
                             {
                                 IsLabListsAvailable = true;
-                                LabItems = new ObservableRangeCollection<LabListModel>(originalList);
+                                LabItems = new ObservableRangeCollection<VendorModel>(originalList);
 
                                 // In add mode the lab defaults to the entry whose VendorName
                                 // matches "Self-Reported", ignoring case. If there is no such
@@ -903,7 +903,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                                 {
                                     if (_medicalHistoryDetail != null && _medicalHistoryDetail.LabId > 0)
                                     {
-                                        SelectedLab = new LabListModel
+                                        SelectedLab = new VendorModel
                                         {
                                             VendorID = _medicalHistoryDetail.LabId,
                                             VendorName = _medicalHistoryDetail.LabName
