@@ -1,0 +1,9 @@
+namespace RenlaVik.Converters
+{
+    /// <summary>
+    /// The opposite of the bound flag, both ways (as BooleanConverter).
+    /// </summary>
+    public class InverterConverter : BooleanConverter
+    {
+    }
+}
