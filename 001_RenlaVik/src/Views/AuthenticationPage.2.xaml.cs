@@ -1,20 +1,12 @@
 using Microsoft.Identity.Client;
-using RenlaVik.APIClasses;
-using RenlaVik.APIInterfaces;
-using RenlaVik.DataAccess;
-using RenlaVik.DbInterfaces;
-using RenlaVik.Dependencies;
 using RenlaVik.Helpers;
 using RenlaVik.Models;
-using RenlaVik.Properties;
-using RenlaVik.ViewClasses;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views
 {
-    [XamlFilePath("Views/WorkMatters/AuthenticationPage.xaml")]
     public partial class AuthenticationPage : BaseContentPage
     {
     }
