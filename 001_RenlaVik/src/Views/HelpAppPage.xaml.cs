@@ -1,5 +1,4 @@
 using RenlaVik.Helpers;
-using RenlaVik.Interface;
 using RenlaVik.Models;
 using RenlaVik.ViewModels;
 using Xamarin.Essentials;

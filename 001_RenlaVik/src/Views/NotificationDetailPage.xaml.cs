@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views
 {
-    [XamlFilePath("Views/WorkMatters/NotificationDetailPage.xaml")]
     public partial class NotificationDetailPage : BaseContentPage
     {
         public NotificationDetailPage(NotificationModel_V2 notification)

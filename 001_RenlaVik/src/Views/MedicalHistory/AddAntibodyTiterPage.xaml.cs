@@ -2,7 +2,6 @@ using System;
 using RenlaVik.Controls;
 using RenlaVik.Resx;
 using RenlaVik.ViewModels;
-using RenlaVik.Views.Main;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using RenlaVik.Models;
 using RenlaVik.Resx;
-using RenlaVik.Services.WorkMatters;
 using RenlaVik.ViewModels.WorkMatters;
 using Xamarin.Forms;
 
@@ -64,10 +63,7 @@ namespace RenlaVik.Views.MedicalHistory
             antibodyTiterList.SetBinding(IsVisibleProperty, "AntibodyTiterListVisible");
             antibodyTiterList.SetAppThemeColor(BackgroundColorProperty, ResourceColor("LightAppPageBGColor"), ResourceColor("DarkAppPageBGColor"));
 
-            var itemTemplateLoader = new AntibodyTiterItemTemplateLoader { root = this };
-            var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, antibodyTiterList, listGrid, listContainer, rootLayout, this };
-            antibodyTiterList.ItemTemplate = itemTemplate;
+            antibodyTiterList.ItemTemplate = CreateAntibodyTiterTemplate();
             listGrid.Children.Add(antibodyTiterList);
 
             listContainer.Content = listGrid;

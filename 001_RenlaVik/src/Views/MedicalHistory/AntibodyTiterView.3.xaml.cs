@@ -9,7 +9,6 @@ using global::Xamarin.Forms;
 using global::Xamarin.Forms.Xaml;
 using global::Xamarin.Forms.Internals;
 
-using global::RenlaVik.CustomControls;
 using global::RenlaVik.Models;
 namespace RenlaVik.Views.MedicalHistory
 {
@@ -28,11 +27,6 @@ namespace RenlaVik.Views.MedicalHistory
         [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private ActivityIndicator actIndicator;
 
-        public int ShouldReloadAntibodyTiterResults
-        {
-            get { return (int)GetValue(ShouldReloadAntibodyTiterResultsProperty); }
-            set { SetValue(ShouldReloadAntibodyTiterResultsProperty, value); }
-        }
         /// <summary>
         /// Changing the counter re-lays out the view. Xamarin.Forms skips the callback when the new
         /// value equals the old one, so callers must set a different number each time, e.g. 3 to 4.
@@ -40,18 +34,5 @@ namespace RenlaVik.Views.MedicalHistory
         /// </summary>
         public static readonly Xamarin.Forms.BindableProperty ShouldReloadAntibodyTiterResultsProperty =
         Xamarin.Forms.BindableProperty.Create("ShouldReloadAntibodyTiterResults", typeof(int), typeof(AntibodyTiterView), 0, Xamarin.Forms.BindingMode.OneWay, null, (bindable, oldvalue, newvalue) => ((AntibodyTiterView)bindable).InvalidateLayout());
-        [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void __InitComponentRuntime()
-        {
-            // Must run before the lookups below, because named elements exist in the name scope
-            // only after the XAML is loaded.
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::RenlaVik.Views.MedicalHistory.AntibodyTiterView));
-            // Each lookup yields null if the XAML has no element of that name, and the cast throws
-            // if the element has a different type.
-            antibodyTiterList = ((ListView)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "antibodyTiterList"));
-            activityContent = ((ContentView)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "activityContent"));
-            activityStack = ((StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "activityStack"));
-            actIndicator = ((ActivityIndicator)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "actIndicator"));
-        }
     }
 }

@@ -9,11 +9,6 @@ namespace RenlaVik.Views.MedicalHistory
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AntibodyTiterView : BaseContentView
     {
-        public AntibodyTiterView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Looks in this view's own resources first, then falls back to the application-wide
         /// dictionary. The fallback indexer throws KeyNotFoundException if the key is in neither,

@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views.MedicalHistory
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LabTestingView : BaseContentView
     {
-        public LabTestingView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Falls back to Color.Default when the key is absent from application resources, so a
         /// missing theme colour never throws.

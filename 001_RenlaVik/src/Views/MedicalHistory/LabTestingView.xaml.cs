@@ -1,5 +1,6 @@
 using RenlaVik.ViewModels.MedicalHistory;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views.MedicalHistory
@@ -8,6 +9,18 @@ namespace RenlaVik.Views.MedicalHistory
     public partial class LabTestingView : BaseContentView
     {
         LabTestingViewModel _labTestingViewModel;
+        ListView labTestList;
+        ContentView activityContent;
+        StackLayout activityStack;
+        ActivityIndicator actIndicator;
+
+        /// <summary>
+        /// A new value only invalidates the layout, which reloads the results (declared as in the
+        /// LabTestingView.3 copy, which is not built).
+        /// </summary>
+        public static readonly BindableProperty ShouldReloadLabTestResultsProperty =
+            BindableProperty.Create(nameof(ShouldReloadLabTestResults), typeof(int), typeof(LabTestingView), 0, BindingMode.TwoWay,
+                propertyChanged: (bindable, oldvalue, newvalue) => ((LabTestingView)bindable).InvalidateLayout());
 
         public int ShouldReloadLabTestResults
         {
@@ -18,6 +31,9 @@ namespace RenlaVik.Views.MedicalHistory
         public LabTestingView()
         {
             InitializeComponent();
+            // The row template (bt) finds the list by this name.
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("labTestList", labTestList);
             _labTestingViewModel = new LabTestingViewModel();
             // Only the inner content gets the lab view model; this view's own BindingContext stays
             // the inherited MedicalHistoryViewModel.
@@ -41,6 +57,12 @@ namespace RenlaVik.Views.MedicalHistory
                 _labTestingViewModel.ReloadLabResultData();
             }
                 
+        }
+
+        private sealed partial class bt
+        {
+            internal object[] parentValues;
+            internal object root;
         }
     }
 }

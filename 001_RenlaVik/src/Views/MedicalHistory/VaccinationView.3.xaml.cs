@@ -1,23 +1,14 @@
-using RenlaVik.Infrastructure;
 using RenlaVik.Models;
 using RenlaVik.Resx;
 using RenlaVik.ViewModels;
 using RenlaVik.ViewModels.MedicalHistory;
 using RenlaVik.Views.MedicalHistory;
-using RenlaVik.Views.Popup;
-using RenlaVik.Views.Loading;
 using Xamarin.Forms;
 
 namespace RenlaVik.Views.MedicalHistory
 {
     public partial class VaccinationView : BaseContentView
     {
-        public int ShouldReloadVaccinationResults
-        {
-            get { return (int)GetValue(ShouldReloadVaccinationResultsProperty); }
-            set { SetValue(ShouldReloadVaccinationResultsProperty, value); }
-        }
-
         /// <summary>
         /// Two-way binding lets a value set inside the view flow back to the bound source. Any
         /// change, whatever the number, triggers a re-layout; equal assignments raise no change, so

@@ -2,8 +2,8 @@ using System;
 using RenlaVik.Services;
 using RenlaVik.ViewModels;
 using RenlaVik.ViewModels.MedicalHistory;
-using RenlaVik.Views.Base;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views.MedicalHistory
@@ -11,6 +11,10 @@ namespace RenlaVik.Views.MedicalHistory
     public partial class VaccinationView : BaseContentView
     {
         VaccinationViewModel _vaccinationViewModel;
+        ListView vaccinationList;
+        ContentView activityContent;
+        StackLayout activityStack;
+        ActivityIndicator actIndicator;
 
         public int ShouldReloadVaccinationResults
         {
@@ -21,6 +25,9 @@ namespace RenlaVik.Views.MedicalHistory
         public VaccinationView()
         {
             InitializeComponent();
+            // The row template (bw) finds the list by this name.
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("vaccinationList", vaccinationList);
             _vaccinationViewModel = new VaccinationViewModel();
 
             // The inner content binds to its own view model, so the view's BindingContext stays
@@ -46,6 +53,19 @@ namespace RenlaVik.Views.MedicalHistory
                 _vaccinationViewModel.ReloadVaccinationData();
             }
 
+        }
+
+        /// <summary>
+        /// One row of vaccinationList, built by bw.
+        /// </summary>
+        object LoadVaccinationItemTemplate()
+        {
+            return new bw { parentValues = new object[] { vaccinationList, this } }.LoadDataTemplate();
+        }
+
+        private sealed partial class bw
+        {
+            internal object[] parentValues;
         }
     }
 }

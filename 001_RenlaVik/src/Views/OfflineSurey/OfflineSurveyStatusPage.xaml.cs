@@ -1,4 +1,3 @@
-using RenlaVik.Models.Enum;
 using RenlaVik.ViewModels.OfflineSurey;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -61,11 +61,8 @@ namespace RenlaVik.Views.Testing
             takeNewTestList.SetBinding(VisualElement.IsVisibleProperty, "TestingListVisible");
             SetThemeResource(takeNewTestList, VisualElement.BackgroundColorProperty, "LightAppPageBGColor", "DarkAppPageBGColor");
 
-            var itemTemplateLoader = new ItemTemplateLoader();
-            var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, takeNewTestList, listGrid, listContent, rootLayout, this };
-            itemTemplateLoader.root = this;
-            takeNewTestList.ItemTemplate = itemTemplate;
+            // Each cell is built in code by CreateTestItemCell, once per realized cell.
+            takeNewTestList.ItemTemplate = new DataTemplate(CreateTestItemCell);
             listGrid.Children.Add(takeNewTestList);
 
             listContent.Content = listGrid;

@@ -6,17 +6,8 @@ using RenlaVik.Resx;
 
 namespace RenlaVik.Views.Testing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TakeNewTestView : BaseContentView
 	{
-		public TakeNewTestView ()
-		{
-			InitializeComponent ();
-			// Each cell is built in code by the factory below; the template calls it once per
-			// realized cell, so nothing in the factory may be shared between cells.
-			takeNewTestList.ItemTemplate = new DataTemplate(CreateTestItemCell);
-		}
-
 		private ViewCell CreateTestItemCell()
 		{
 			var grid = new Grid

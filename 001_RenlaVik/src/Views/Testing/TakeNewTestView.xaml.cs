@@ -15,6 +15,10 @@ namespace RenlaVik.Views.Testing
             set => SetValue(ShouldReloadTakeNewTestProperty, value);
         }
         private TakeNewTestViewModel _takeNewTestViewModel;
+        private ListView takeNewTestList;
+        private ContentView activityContent;
+        private StackLayout activityStack;
+        private ActivityIndicator actIndicator;
         private int loadListBeforeCount = 5;
         public TakeNewTestView()
         {

@@ -1,18 +1,11 @@
 using RenlaVik.Services;
-using RenlaVik.Views.Partials;
 using RenlaVik.ViewModels.WorkMatters;
 using Xamarin.Forms;
-using RenlaVik.ViewModels.Partials;
 
 namespace RenlaVik.Views.Testing
 {
     public partial class TestResultsView : BaseContentView
     {
-        /// <summary>
-        /// Plain auto-property with its own storage, separate from the bindable property below.
-        /// </summary>
-        public bool ShouldReloadTestResults { get; set; }
-
         /// <summary>
         /// Any change to the bound value, in either direction of the two-way binding, only
         /// invalidates this view's layout so it is measured and arranged again; default is 0.

@@ -1,13 +1,8 @@
 using System;
-using RenlaVik.Views.Card;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RenlaVik.Views.Patient;
-using RenlaVik.ViewModels.Patient;
 using RenlaVik.Models;
-using RenlaVik.Models.Graphs;
 using RenlaVik.ViewModels.Testing;
-using RenlaVik.Interfaces;
 
 namespace RenlaVik.Views.Testing
 {
@@ -15,9 +10,9 @@ namespace RenlaVik.Views.Testing
     {
         private TestResultsViewModel _testResultsViewModel;
 
-        public bool ShouldReloadTestResults
+        public int ShouldReloadTestResults
         {
-            get { return (bool)GetValue(ShouldReloadTestResultsProperty); }
+            get { return (int)GetValue(ShouldReloadTestResultsProperty); }
             set { SetValue(ShouldReloadTestResultsProperty, value); }
         }
 

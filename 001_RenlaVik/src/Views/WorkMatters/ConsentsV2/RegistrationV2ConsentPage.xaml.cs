@@ -115,7 +115,7 @@ namespace RenlaVik.Views.WorkMatters.ConsentsV2
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(LoadConsentItemTemplate)
+                ItemTemplate = LoadDataTemplate()
             };
             consentListView.SetBinding(ListView.ItemsSourceProperty, "RegistrationConsentModelsList");
             grid.Children.Add(consentListView, 0, 3);
