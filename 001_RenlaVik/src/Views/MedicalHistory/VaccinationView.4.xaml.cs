@@ -252,9 +252,11 @@ namespace RenlaVik.Views.MedicalHistory
                     Light = FindResource(lightKey),
                     Dark = FindResource(darkKey)
                 };
-                // A null service provider is passed, so the extension may only need the Light and
-                // Dark values already set above.
-                return ((IMarkupExtension<BindingBase>)extension).ProvideValue(null);
+                // The extension needs a target property to type the values; every caller binds a
+                // Color property.
+                var serviceProvider = new Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
+                serviceProvider.Add(typeof(IProvideValueTarget), new Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[] { null }, VisualElement.BackgroundColorProperty, null));
+                return ((IMarkupExtension<BindingBase>)extension).ProvideValue(serviceProvider);
             }
 
             /// <summary>
