@@ -17,7 +17,6 @@ using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using System.Globalization;
 using Newtonsoft.Json;
-using RenlaVik.Droid.Helpers;
 using RenlaVik.Models.Generic;
 using RenlaVik.ViewModels;
 using RenlaVik.Views.WorkMatters.OfflineSurey;

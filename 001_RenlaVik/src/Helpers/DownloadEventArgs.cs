@@ -10,9 +10,9 @@ namespace RenlaVik.Helpers
         /// </summary>
         public bool FileSaved;
 
-        public DownloadEventArgs(bool fileSaved)
+        public DownloadEventArgs(bool isSuccessful)
         {
-            FileSaved = fileSaved;
+            FileSaved = isSuccessful;
         }
     }
 

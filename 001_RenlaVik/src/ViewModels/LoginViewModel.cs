@@ -3,7 +3,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using RenlaVik.API;
-using RenlaVik.Droid.Helpers;
 using RenlaVik.Helpers;
 using RenlaVik.Models;
 using RenlaVik.Models.Generic;

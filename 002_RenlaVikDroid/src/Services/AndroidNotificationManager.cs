@@ -16,6 +16,7 @@ using Microsoft.AppCenter.Crashes;
 using RenlaVik.Services;
 using RenlaVik.Settings;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.AndroidNotificationManager))]
 namespace RenlaVik.Droid.Services
 {
     public class AndroidNotificationManager : INotificationManager

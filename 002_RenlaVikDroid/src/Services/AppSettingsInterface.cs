@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using RenlaVik.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.AppSettingsInterface))]
 namespace RenlaVik.Droid.Services
 {
     public class AppSettingsInterface : IAppSettingsHelper

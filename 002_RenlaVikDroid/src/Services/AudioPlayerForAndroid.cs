@@ -5,6 +5,7 @@ using RenlaVik.Services;
 using System.IO;
 using Android.Media;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.AudioPlayerForAndroid))]
 namespace RenlaVik.Droid.Services
 {
     public class AudioPlayerForAndroid : IPlayService

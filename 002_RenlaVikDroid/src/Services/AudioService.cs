@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Media;
 using RenlaVik.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.AudioService))]
 namespace RenlaVik.Droid.Services
 {
     /// <summary>

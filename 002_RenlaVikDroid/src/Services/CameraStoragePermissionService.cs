@@ -5,6 +5,7 @@ using Microsoft.AppCenter.Crashes;
 using Plugin.CurrentActivity;
 using RenlaVik.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.CameraStoragePermissionService))]
 namespace RenlaVik.Droid.Services
 {
     public class CameraStoragePermissionService : ICameraStoragePermissionService

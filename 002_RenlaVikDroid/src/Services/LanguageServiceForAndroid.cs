@@ -4,6 +4,7 @@ using Java.Util;
 using Microsoft.AppCenter.Crashes;
 using RenlaVik.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.LanguageServiceForAndroid))]
 namespace RenlaVik.Droid.Services
 {
     public class LanguageServiceForAndroid : ILanguageService

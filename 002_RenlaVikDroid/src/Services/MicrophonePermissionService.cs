@@ -9,6 +9,7 @@ using Plugin.CurrentActivity;
 using AndroidX.Core.App;
 using Microsoft.AppCenter.Crashes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.MicrophonePermissionService))]
 namespace RenlaVik.Droid.Services
 {
 	/// <summary>

@@ -10,6 +10,7 @@ using System;
 using RenlaVik.Settings;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.NotificationStatusChecker))]
 namespace RenlaVik.Droid.Services
 {
     public class NotificationStatusChecker : INotificationStatusCheck

@@ -8,6 +8,7 @@ using RenlaVik.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.ScreenCaptureService))]
 namespace RenlaVik.Droid.Services
 {
     public class ScreenCaptureService : IScreenCapture

@@ -12,6 +12,7 @@ using RenlaVik.Settings;
 using Debug = System.Diagnostics.Debug;
 using Uri = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenlaVik.Droid.Services.WalletPassHandler))]
 namespace RenlaVik.Droid.Services
 {
     /// <summary>
