@@ -23,6 +23,36 @@ namespace Android.App
 
         protected virtual void OnNewIntent(Intent intent) { }
 
+        protected virtual void OnPause() { }
+
+        protected virtual void OnResume() { }
+
+        public bool IsPaused { get; private set; }
+
+        /// <summary>
+        /// The user leaves the app (the host's "sleep"); once only until it comes back.
+        /// </summary>
+        internal void Pause()
+        {
+            if (!IsPaused)
+            {
+                IsPaused = true;
+                OnPause();
+            }
+        }
+
+        /// <summary>
+        /// The user comes back to the app (the host's "resume") after leaving it.
+        /// </summary>
+        internal void Resume()
+        {
+            if (IsPaused)
+            {
+                IsPaused = false;
+                OnResume();
+            }
+        }
+
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
