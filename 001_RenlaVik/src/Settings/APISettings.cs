@@ -54,6 +54,13 @@ namespace RenlaVik.Settings
             }
         }
 
+        /// <summary>
+        /// The app's own API credentials ("user:secret"), which its server checks: sent as Basic
+        /// authorization on the calls made before sign-in (ObraVoBasic) and on the maintenance
+        /// call (MaintenanceBasic).
+        /// </summary>
+        public static string BASIC_AUTH_CREDENTIALS = "renlavik-mobile:vRA3n6RKFwoCZWaN5ZrZNKlT";
+
         #endregion
 
         #region Sign-in and account
