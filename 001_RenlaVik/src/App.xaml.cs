@@ -343,7 +343,7 @@ namespace RenlaVik
                     // data or the SSO flag. Otherwise nothing happens and the current page stays.
                     if (token != null && (auth != null || AdminSettings.User.SSOFlag))
                     {
-                        var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword();
+                        var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                         if (verifyPasswordResult.Completed)
                         {
                             ShowMenuPage();
@@ -627,7 +627,7 @@ namespace RenlaVik
                 //Invoke verify password if it is required
                 if (shouldCallVerifyPassword)
                 {
-                    var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword();
+                    var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                     if (verifyPasswordResult.Completed)
                     {
                         ShowMenuPage();

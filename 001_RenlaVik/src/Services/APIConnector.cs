@@ -2408,7 +2408,7 @@ namespace RenlaVik.Services
         /// Returns (true, message) only when the server reply starts with "Success". Any failure or
         /// exception returns (false, "").
         /// </summary>
-        public async Task<(bool, string)> AddMedicalHistoryDetailsAync(List<MHDocumentModel> documents, AddEditMedicalHistoryModel addEditMedicalHistoryModel)
+        public async Task<(bool baseModelStatus, string responseMsg)> AddMedicalHistoryDetailsAync(List<MHDocumentModel> documents, AddEditMedicalHistoryModel addEditMedicalHistoryModel)
         {
             try
             {
@@ -2462,7 +2462,7 @@ namespace RenlaVik.Services
         /// Identical to the add call, including the endpoint. The server tells add from edit by the
         /// fields in the model.
         /// </summary>
-        public async Task<(bool, string)> EditMedicalHistoryDetailsAync(List<MHDocumentModel> documents, AddEditMedicalHistoryModel addEditMedicalHistoryModel)
+        public async Task<(bool baseModelStatus, string responseMsg)> EditMedicalHistoryDetailsAync(List<MHDocumentModel> documents, AddEditMedicalHistoryModel addEditMedicalHistoryModel)
         {
             try
             {
