@@ -342,7 +342,7 @@ namespace RenlaVik
                     // data or the SSO flag. Otherwise nothing happens and the current page stays.
                     if (token != null && (auth != null || AdminSettings.User.SSOFlag))
                     {
-                        var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword();
+                        var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                         if (verifyPasswordResult.Completed)
                         {
                             ShowMenuPage();
@@ -626,7 +626,7 @@ namespace RenlaVik
                 //Invoke verify password if it is required
                 if (shouldCallVerifyPassword)
                 {
-                    var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword();
+                    var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                     if (verifyPasswordResult.Completed)
                     {
                         ShowMenuPage();
