@@ -27,6 +27,16 @@ namespace RenlaVik.Server
         }
 
         /// <summary>
+        /// A body that is a bare JSON string; null when empty.
+        /// </summary>
+        public static async Task<string> JsonString(HttpRequest request)
+        {
+            using var reader = new StreamReader(request.Body, Encoding.UTF8);
+            var text = await reader.ReadToEndAsync();
+            return string.IsNullOrWhiteSpace(text) ? null : JsonConvert.DeserializeObject<string>(text);
+        }
+
+        /// <summary>
         /// The value as JSON: an object, a list, a bare true/false, or a quoted string.
         /// </summary>
         public static IResult Json(object value, int statusCode = 200)
@@ -165,6 +175,19 @@ namespace RenlaVik.Server
                 }
                 context.HttpContext.Items["User"] = user;
                 return await next(context);
+            });
+        }
+
+        /// <summary>
+        /// A POST whose body is {UserId}, answered with what answer gives for that user (the
+        /// signed-in user when the body names none).
+        /// </summary>
+        public static void MapForUser(this RouteGroupBuilder group, ServerState state, string path, Func<UserRecord, object> answer)
+        {
+            group.MapPost(path, async (HttpContext context) =>
+            {
+                var body = await Body<RenlaVik.Models.UserIdOnlyParams>(context.Request);
+                return Json(answer(state.FindUserById(body.UserId) ?? CurrentUser(context)));
             });
         }
         #endregion

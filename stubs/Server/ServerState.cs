@@ -6,6 +6,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RenlaVik.Models;
 using RenlaVik.Models.Generic;
+using RenlaVik.Models.MedicalHistory;
+using RenlaVik.Models.Sonde;
+using RenlaVik.Models.WorkMatters;
 
 namespace RenlaVik.Server
 {
@@ -45,6 +48,16 @@ namespace RenlaVik.Server
         /// </summary>
         [JsonIgnore]
         public List<string> SentEmails { get; } = new List<string>();
+        /// <summary>
+        /// Recordings uploaded to the Sonde API's upload URLs, by their file path.
+        /// </summary>
+        [JsonIgnore]
+        public Dictionary<string, byte[]> SondeRecordings { get; } = new Dictionary<string, byte[]>();
+        /// <summary>
+        /// Users registered with the Sonde API, by their identifier.
+        /// </summary>
+        [JsonIgnore]
+        public Dictionary<string, SondeUserRegistrationParams> SondeUsers { get; } = new Dictionary<string, SondeUserRegistrationParams>();
         [JsonIgnore]
         public SemaphoreSlim Gate { get; } = new SemaphoreSlim(1, 1);
         private long _lastId = 1000;
@@ -118,6 +131,37 @@ namespace RenlaVik.Server
             Console.WriteLine("[stand-in server] e-mail sent\n" + mail + "\n");
         }
 
+        /// <summary>
+        /// Adds a notification to the user's list, as the server does when it tells the user of
+        /// something (a new test result, a placed order).
+        /// </summary>
+        public NotificationModel_V2 Notify(UserRecord user, string subject, string body)
+        {
+            var notification = new NotificationModel_V2
+            {
+                EmailLogId = (int)NextId(),
+                Subject = subject,
+                Body = body,
+                SendDateTime = DateTime.UtcNow,
+                UserId = int.Parse(user.UserId)
+            };
+            user.Notifications.Add(notification);
+            return notification;
+        }
+
+        /// <summary>
+        /// A result the lab sends in for the user: kept with the user's results, and the user is
+        /// notified.
+        /// </summary>
+        public void AddTestResult(UserRecord user, TestingResultModel result)
+        {
+            result.TestResultID = result.TestResultID ?? NextId().ToString();
+            result.UserID = long.Parse(user.UserId);
+            result.UserName = user.UserName;
+            user.TestResults.Add(result);
+            Notify(user, "New test result", $"<p>Your result of the test of {result.SpecimenCollectionTime:MM/dd/yyyy} is in: {result.TestResultCodeName ?? result.ResultStatus}.</p>");
+        }
+
         public static string HashAnswer(string answer)
         {
             return Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes((answer ?? "").Trim().ToLowerInvariant())));
@@ -156,6 +200,35 @@ namespace RenlaVik.Server
         public HelpConfigModel HelpConfig { get; set; }
         public List<TileItem> MenuItems { get; set; } = new List<TileItem>();
         public List<ConsentRecord> Consents { get; set; } = new List<ConsentRecord>();
+        /// <summary>
+        /// Whether the medical history tile is shown, and which of its tabs.
+        /// </summary>
+        public bool MedicalHistoryEnabled { get; set; }
+        public ViewStatusMedicalHistoryModel MedicalHistoryView { get; set; } = new ViewStatusMedicalHistoryModel();
+        public bool LabTestingUploadRequired { get; set; }
+        /// <summary>
+        /// Self ordering of test kits; null when the employer offers none.
+        /// </summary>
+        public OrderSettings SelfOrdering { get; set; }
+        /// <summary>
+        /// The attestation its employees give every AttestationPeriod days; null when none.
+        /// </summary>
+        public EmployeeAttestationModel Attestation { get; set; }
+    }
+
+    /// <summary>
+    /// What an employer lets its employees order, and how many test kits in how many days.
+    /// </summary>
+    public class OrderSettings
+    {
+        public List<long> VendorIds { get; set; } = new List<long>();
+        public List<string> TestKitTypeIds { get; set; } = new List<string>();
+        public string OrderType { get; set; }
+        public string ChargeBackCode { get; set; }
+        public string ChargeBackCodeLabel { get; set; }
+        public bool ChargeBackCodeRequired { get; set; }
+        public int TestKitQuantity { get; set; }
+        public int WindowTimeDays { get; set; }
     }
 
     /// <summary>
@@ -227,6 +300,24 @@ namespace RenlaVik.Server
         /// </summary>
         public Dictionary<long, string> ConsentStatuses { get; set; } = new Dictionary<long, string>();
         public List<AddDeviceParams> Devices { get; set; } = new List<AddDeviceParams>();
+        /// <summary>
+        /// The details a test kit is registered with; made from the user's own when none are kept.
+        /// </summary>
+        public UserTestingDemographicInfoModel Demographic { get; set; }
+        public List<TestingResultModel> TestResults { get; set; } = new List<TestingResultModel>();
+        /// <summary>
+        /// Test kits the user registered, newest first.
+        /// </summary>
+        public List<AddedTestModel> Tests { get; set; } = new List<AddedTestModel>();
+        public List<MedicalHistoryRecord> MedicalHistory { get; set; } = new List<MedicalHistoryRecord>();
+        public List<PlacedOrder> Orders { get; set; } = new List<PlacedOrder>();
+        /// <summary>
+        /// When the user submitted an attestation.
+        /// </summary>
+        public List<DateTime> Attestations { get; set; } = new List<DateTime>();
+        public List<NotificationModel_V2> Notifications { get; set; } = new List<NotificationModel_V2>();
+        public SondeUserDetailsModel SondeUser { get; set; }
+        public List<SaveSondeFileParams> SondeFiles { get; set; } = new List<SaveSondeFileParams>();
 
         public void SetPassword(string password)
         {
@@ -258,6 +349,41 @@ namespace RenlaVik.Server
     }
 
     /// <summary>
+    /// A vaccination, antibody titer or lab test record (Type as in MedicalHistoryType) and its
+    /// documents.
+    /// </summary>
+    public class MedicalHistoryRecord : MedicalHistoryDetailModel
+    {
+        public string Type { get; set; }
+        public List<StoredDocument> Documents { get; set; } = new List<StoredDocument>();
+
+        /// <summary>
+        /// The record's id: the one of its type.
+        /// </summary>
+        [JsonIgnore]
+        public long Id
+        {
+            get
+            {
+                return Type == "vaccination" ? EmployeeVaccinationId : Type == "antibodytitertest" ? AntiBodyTiterResultId : TestResultId;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A document of a medical history record: the app's MHDocumentModel and its bytes.
+    /// </summary>
+    public class StoredDocument : MHDocumentModel
+    {
+        public byte[] Content { get; set; }
+    }
+
+    public class PlacedOrder : EmployeeOrderModel
+    {
+        public DateTime PlacedOn { get; set; }
+    }
+
+    /// <summary>
     /// The look-up lists the pickers show.
     /// </summary>
     public class LookupLists
@@ -269,6 +395,37 @@ namespace RenlaVik.Server
         public List<CountryPhoneCodeModel> Countries { get; set; } = new List<CountryPhoneCodeModel>();
         public List<StateModel> States { get; set; } = new List<StateModel>();
         public List<TimeZoneModel> TimeZones { get; set; } = new List<TimeZoneModel>();
+        public List<CityModel> Cities { get; set; } = new List<CityModel>();
+        public List<CountyModel> Counties { get; set; } = new List<CountyModel>();
+        public List<GenderModel> Genders { get; set; } = new List<GenderModel>();
+        public List<RaceModel> Races { get; set; } = new List<RaceModel>();
+        public List<EthnicityModel> Ethnicities { get; set; } = new List<EthnicityModel>();
+        /// <summary>
+        /// Testing vendors (labs that sell or process test kits).
+        /// </summary>
+        public List<VendorModel> Vendors { get; set; } = new List<VendorModel>();
+        /// <summary>
+        /// Labs a medical history result can come from.
+        /// </summary>
+        public List<VendorModel> Labs { get; set; } = new List<VendorModel>();
+        public List<ManufacturerModel> Manufacturers { get; set; } = new List<ManufacturerModel>();
+        public List<VaccineModel> Vaccines { get; set; } = new List<VaccineModel>();
+        public List<VaccineProduct> VaccineProducts { get; set; } = new List<VaccineProduct>();
+        public List<TestTypeModel> TestTypes { get; set; } = new List<TestTypeModel>();
+        public List<AntiBodyTiterTestingPurposeModel> AntibodyTestingPurposes { get; set; } = new List<AntiBodyTiterTestingPurposeModel>();
+        public List<AntibodyTiterResultModel> AntibodyTiterResultTypes { get; set; } = new List<AntibodyTiterResultModel>();
+        public List<AntibodyTiterResultModel> LabResultTypes { get; set; } = new List<AntibodyTiterResultModel>();
+        public List<OrderTypeModel> OrderTypes { get; set; } = new List<OrderTypeModel>();
+        public List<TestKitTypeModel> TestKitTypes { get; set; } = new List<TestKitTypeModel>();
+    }
+
+    /// <summary>
+    /// A vaccine product: the app's VaccineProductModel, of one vaccine by one manufacturer.
+    /// </summary>
+    public class VaccineProduct : VaccineProductModel
+    {
+        public long VaccineId { get; set; }
+        public long ManufacturerId { get; set; }
     }
 
     /// <summary>

@@ -13,6 +13,12 @@ namespace RenlaVik.Server
     public sealed class StandInServer : IAsyncDisposable
     {
         #region Properties
+        /// <summary>
+        /// Where the Sonde API is served; SondeAPISettings.API_BASE_URL (the environment variable
+        /// SONDE_API_BASE_URL) points the app at it.
+        /// </summary>
+        public const string SondePath = "/sonde";
+
         private readonly WebApplication _app;
 
         public ServerState State { get; }
@@ -62,10 +68,16 @@ namespace RenlaVik.Server
             var basic = api.MapGroup("").RequireBasic();
             var bearer = api.MapGroup("").RequireBearer(state);
             var maintenance = app.MapGroup(PathOf(APISettings.MAINTENANCE_LAMBDA_BASE_URL)).RequireBasic();
+            var lambda = app.MapGroup(PathOf(APISettings.SONDE_LAMBDA_BASE_URL)).RequireBearer(state, 403);
 
             Accounts.Map(basic, bearer, state);
             Registration.Map(basic, bearer, state);
             Lookups.Map(basic, bearer, maintenance, api, state);
+            Testing.Map(basic, bearer, state);
+            MedicalHistory.Map(bearer, state);
+            Orders.Map(bearer, state);
+            Notifications.Map(bearer, state);
+            Sonde.Map(app.MapGroup(SondePath), lambda, bearer, state);
             SignIn.Map(app.MapGroup("/sso"), state);
 
             await app.StartAsync();

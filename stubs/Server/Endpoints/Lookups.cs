@@ -65,21 +65,11 @@ namespace RenlaVik.Server.Endpoints
             });
 
             // Whether the employer offers text messages, so the SMS option is shown.
-            bearer.MapPost(APISettings.GetErSms, async (HttpContext context) =>
-            {
-                var body = await Api.Body<ErSmsParams>(context.Request);
-                var user = state.FindUserById(body.UserId) ?? Api.CurrentUser(context);
-                return Api.Json(state.EmployerOf(user).SmsEnabled);
-            });
+            bearer.MapForUser(state, APISettings.GetErSms, user => state.EmployerOf(user).SmsEnabled);
             #endregion
 
             #region Employer, menu and help
-            bearer.MapPost(APISettings.GetMenuItems, async (HttpContext context) =>
-            {
-                var body = await Api.Body<GetMenuItemsParams>(context.Request);
-                var user = state.FindUserById(body.UserId) ?? Api.CurrentUser(context);
-                return Api.Json(state.EmployerOf(user).MenuItems);
-            });
+            bearer.MapForUser(state, APISettings.GetMenuItems, user => state.EmployerOf(user).MenuItems);
 
             // Sets which survey buttons the user has from the employer's screening tiles.
             bearer.MapPost(APISettings.UpdateSurveyButtons, async (HttpContext context) =>
