@@ -17,7 +17,6 @@ using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using System.Globalization;
 using Newtonsoft.Json;
-using RenlaVik.Droid.Helpers;
 using RenlaVik.Models.Generic;
 using RenlaVik.ViewModels;
 using RenlaVik.Views.WorkMatters.OfflineSurey;
@@ -343,7 +342,7 @@ namespace RenlaVik
                     // data or the SSO flag. Otherwise nothing happens and the current page stays.
                     if (token != null && (auth != null || AdminSettings.User.SSOFlag))
                     {
-                        var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword();
+                        var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                         if (verifyPasswordResult.Completed)
                         {
                             ShowMenuPage();
@@ -627,7 +626,7 @@ namespace RenlaVik
                 //Invoke verify password if it is required
                 if (shouldCallVerifyPassword)
                 {
-                    var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword();
+                    var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                     if (verifyPasswordResult.Completed)
                     {
                         ShowMenuPage();
