@@ -1,18 +1,15 @@
-using System;
-using System.ComponentModel;
 using System.Threading.Tasks;
+using RenlaVik.Helpers;
 using Xamarin.Forms;
 
 namespace RenlaVik.ViewModels
 {
     /// <summary>
-    /// Base of every view model: property change notification, navigation on the page shown now,
-    /// and the colours, fonts and image names the pages bind.
+    /// Base of every view model: property change notification (ObservableObject), navigation on
+    /// the page shown now, and the colours, fonts and image names the pages bind.
     /// </summary>
-    public class BaseViewModel : INotifyPropertyChanged
+    public class BaseViewModel : ObservableObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         /// <summary>
         /// Theme changes reach every view model through OSThemeDidChange.
         /// </summary>
@@ -22,11 +19,6 @@ namespace RenlaVik.ViewModels
             {
                 Application.Current.RequestedThemeChanged += OnRequestedThemeChanged;
             }
-        }
-
-        public void NotifyPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #region --Navigation--
