@@ -2651,5 +2651,68 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Zip_Code_Required", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Vendor.
+        /// </summary>
+        public static string Vendor {
+            get {
+                return ResourceManager.GetString("Vendor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Order type.
+        /// </summary>
+        public static string Order_Type {
+            get {
+                return ResourceManager.GetString("Order_Type", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Test kit quantity.
+        /// </summary>
+        public static string Test_Kit_Quantity {
+            get {
+                return ResourceManager.GetString("Test_Kit_Quantity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Test kits left to order:.
+        /// </summary>
+        public static string Test_kits_left_to_order {
+            get {
+                return ResourceManager.GetString("Test_kits_left_to_order", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to days.
+        /// </summary>
+        public static string days {
+            get {
+                return ResourceManager.GetString("days", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to City.
+        /// </summary>
+        public static string City {
+            get {
+                return ResourceManager.GetString("City", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to I attest to my health status for the last.
+        /// </summary>
+        public static string I_attest_for_the_last {
+            get {
+                return ResourceManager.GetString("I_attest_for_the_last", resourceCulture);
+            }
+        }
     }
 }

@@ -47,6 +47,17 @@ namespace RenlaVik.Views.Testing
             };
         }
 
+        /// <summary>
+        /// A tapped result opens its document.
+        /// </summary>
+        async void TestResultListViewCell_SelectTestResult(object sender, EventArgs e)
+        {
+            if (sender is TestResultListViewCell cell && cell.BindingContext is TestingResultModel testingResult)
+            {
+                await _testResultsViewModel.OpenTestResultDocumentAsync(testingResult);
+            }
+        }
+
         protected override void InvalidateLayout()
         {
             base.InvalidateLayout();
