@@ -29,7 +29,7 @@ namespace RenlaVik.Views
             };
             AddRow(grid, 0, AppResources.Test_Type, new Binding("TestKitTypeName", converter: hyphenConverter));
             AddRow(grid, 1, AppResources.Test_Date, new Binding("SpecimenCollectionTime", converter: new DateTimeToStringFormatConverter(), stringFormat: "{0:MM/dd/yyyy}"));
-            AddRow(grid, 2, AppResources.Result, new Binding("TestResult", converter: hyphenConverter));
+            AddRow(grid, 2, AppResources.Result, new Binding("TestResultCodeName", converter: hyphenConverter));
             AddRow(grid, 3, AppResources.Status, new Binding("ResultStatus", converter: hyphenConverter));
 
             var frame = new Frame
