@@ -1,10 +1,13 @@
 // Stand-in for AndroidX (Xamarin.AndroidX.Core, Xamarin.AndroidX.Browser).
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Runtime;
+using Xamarin.Forms.Platform.Android;
 
 namespace AndroidX.Core.App
 {
@@ -101,7 +104,10 @@ namespace AndroidX.Browser.CustomTabs
     }
 
     /// <summary>
-    /// A browser tab: launching it prints the address it opens.
+    /// A browser tab: it loads the address (a real GET) and follows the web's redirects as a
+    /// browser does; when the page sends the browser to an address of another scheme (a sign-in
+    /// sending the user back to the app), the activity whose [IntentFilter] takes that scheme
+    /// starts with it. A page that shows content instead is printed: nobody can use it here.
     /// </summary>
     public class CustomTabsIntent : Java.Lang.Object
     {
@@ -111,6 +117,37 @@ namespace AndroidX.Browser.CustomTabs
         {
             Intent.SetData(url);
             Console.WriteLine("CustomTabs: " + url);
+            var loop = MainLoop.Instance;
+            Task.Run(() => Load(url.ToString())).ContinueWith(load => loop.Post(_ =>
+            {
+                if (load.IsFaulted)
+                    Console.WriteLine("CustomTabs: " + load.Exception.GetBaseException().Message);
+                else if (load.Result != null)
+                    context.StartActivity(new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(load.Result)).AddCategory(Intent.CategoryBrowsable));
+            }, null));
+        }
+
+        /// <summary>
+        /// The address of another scheme the page redirects to; null when it shows content.
+        /// </summary>
+        static async Task<string> Load(string address)
+        {
+            using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                for (int redirects = 0; redirects < 10; redirects++)
+                {
+                    var response = await client.GetAsync(address);
+                    var location = response.Headers.Location;
+                    if ((int)response.StatusCode / 100 != 3 || location == null)
+                        break;
+                    var next = location.IsAbsoluteUri ? location : new System.Uri(new System.Uri(address), location);
+                    if (next.Scheme != System.Uri.UriSchemeHttp && next.Scheme != System.Uri.UriSchemeHttps)
+                        return next.OriginalString;
+                    address = next.AbsoluteUri;
+                }
+            }
+            Console.WriteLine("CustomTabs shows: " + address);
+            return null;
         }
 
         public class Builder : Java.Lang.Object

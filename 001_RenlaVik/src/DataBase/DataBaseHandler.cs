@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using RenlaVik.Models;
 using SQLite;
@@ -48,6 +49,22 @@ namespace RenlaVik.DataBase
             {
                 await _database.ExecuteAsync("UPDATE NotificationModel_V2 SET UserId = NULL WHERE UserId = ?", userId);
             }
+        }
+
+        /// <summary>
+        /// Keeps the notifications the server sent; one kept already (same EmailLogId) is replaced.
+        /// </summary>
+        public async Task SaveNotificationsAsync(List<NotificationModel_V2> notifications)
+        {
+            foreach (NotificationModel_V2 notification in notifications)
+            {
+                await _database.InsertOrReplaceAsync(notification);
+            }
+        }
+
+        public Task<int> GetUnreadNotificationCountAsync(int userId)
+        {
+            return _database.Table<NotificationModel_V2>().Where(notification => notification.UserId == userId && !notification.IsRead).CountAsync();
         }
 
         public Task<int> UpdateNotificationReadStatusForAllAsync()

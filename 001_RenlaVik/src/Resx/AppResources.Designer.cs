@@ -2651,5 +2651,167 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Zip_Code_Required", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save user name.
+        /// </summary>
+        public static string Save_username {
+            get {
+                return ResourceManager.GetString("Save_username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save password.
+        /// </summary>
+        public static string Save_password {
+            get {
+                return ResourceManager.GetString("Save_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log in.
+        /// </summary>
+        public static string Login {
+            get {
+                return ResourceManager.GetString("Login", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot user name?.
+        /// </summary>
+        public static string Forgot_username {
+            get {
+                return ResourceManager.GetString("Forgot_username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot password?.
+        /// </summary>
+        public static string Forgot_password {
+            get {
+                return ResourceManager.GetString("Forgot_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Back.
+        /// </summary>
+        public static string Back {
+            get {
+                return ResourceManager.GetString("Back", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your user name has been sent to your email..
+        /// </summary>
+        public static string Your_user_name_has_been_sent_to_your_email {
+            get {
+                return ResourceManager.GetString("Your_user_name_has_been_sent_to_your_email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset password.
+        /// </summary>
+        public static string Reset_password {
+            get {
+                return ResourceManager.GetString("Reset_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your answer.
+        /// </summary>
+        public static string Your_answer {
+            get {
+                return ResourceManager.GetString("Your_answer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New password.
+        /// </summary>
+        public static string New_password {
+            get {
+                return ResourceManager.GetString("New_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your password has been reset. Please log in with the new password..
+        /// </summary>
+        public static string Password_has_been_reset_successfully {
+            get {
+                return ResourceManager.GetString("Password_has_been_reset_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please provide the missing details.
+        /// </summary>
+        public static string Please_provide_the_missing_details {
+            get {
+                return ResourceManager.GetString("Please_provide_the_missing_details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate phone.
+        /// </summary>
+        public static string Alternate_phone {
+            get {
+                return ResourceManager.GetString("Alternate_phone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate email.
+        /// </summary>
+        public static string Alternate_email {
+            get {
+                return ResourceManager.GetString("Alternate_email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not ask again.
+        /// </summary>
+        public static string Do_not_ask_again {
+            get {
+                return ResourceManager.GetString("Do_not_ask_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time zone.
+        /// </summary>
+        public static string Time_zone {
+            get {
+                return ResourceManager.GetString("Time_zone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of birth.
+        /// </summary>
+        public static string Date_of_birth {
+            get {
+                return ResourceManager.GetString("Date_of_birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select a time zone..
+        /// </summary>
+        public static string Select_Time_Zone {
+            get {
+                return ResourceManager.GetString("Select_Time_Zone", resourceCulture);
+            }
+        }
     }
 }

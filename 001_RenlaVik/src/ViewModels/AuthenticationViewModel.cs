@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using RenlaVik.Models;
 using RenlaVik.Models.Generic;
 using RenlaVik.Helpers;
-using RenlaVik.Validations;
 using RenlaVik.Settings;
 using Microsoft.AppCenter.Crashes;
 using RenlaVik.Services;
@@ -349,7 +348,7 @@ namespace RenlaVik.ViewModels
         /// isAuth only adds the "Authenticating..." text; passing false clears it, so show without
         /// isAuth gives a bare indicator.
         /// </summary>
-        public void UpdateActivity(bool show, bool isAuth)
+        public void UpdateActivity(bool show, bool isAuth = false)
         {
             IsActivityVisible = show ;
             if (isAuth)

@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views
 {
-    [XamlFilePath("Views/WorkMatters/AuthenticationPage.xaml")]
     public partial class AuthenticationPage : BaseContentPage
     {
         bool _didShowBioMetric;

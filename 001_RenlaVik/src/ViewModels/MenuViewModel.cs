@@ -1,0 +1,400 @@
+using Microsoft.AppCenter.Crashes;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using RenlaVik.API;
+using RenlaVik.Helpers;
+using RenlaVik.Models;
+using RenlaVik.Models.Generic;
+using RenlaVik.Models.WorkMatters;
+using RenlaVik.Resx;
+using RenlaVik.Services;
+using RenlaVik.Settings;
+using RenlaVik.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace RenlaVik.ViewModels
+{
+    /// <summary>
+    /// The home menu: its tiles (the employer's screening tiles from the server, then the optional
+    /// ones the server allows, then Notification, Settings and About), the page each tile opens,
+    /// the notification badge and the maintenance banner.
+    /// </summary>
+    public class MenuViewModel : BaseViewModel
+    {
+        #region Members
+        private List<TileItem> _tileItems;
+        private int _selectedTileIndex = -1;
+        private bool _isViewAppeared;
+        private bool _isPageBusy;
+        private bool _addWalletIsVisible;
+        private bool _employeeAttestIsVisible;
+        private string _maintainanceWarningString;
+        private bool _isMaintainanceVisible;
+
+        public List<TileItem> TileItems
+        {
+            get { return _tileItems; }
+            set
+            {
+                _tileItems = value;
+                NotifyPropertyChanged("TileItems");
+            }
+        }
+
+        /// <summary>
+        /// The tapped tile (the wrap layout sets it); -1 when none. A tap opens the tile only while
+        /// the menu is shown, so a second tap before its page appears opens nothing.
+        /// </summary>
+        public int SelectedTileIndex
+        {
+            get { return _selectedTileIndex; }
+            set
+            {
+                _selectedTileIndex = value;
+                NotifyPropertyChanged("SelectedTileIndex");
+                if (value >= 0 && IsViewAppeared && TileItems != null && value < TileItems.Count)
+                {
+                    OpenTile(TileItems[value]);
+                }
+            }
+        }
+
+        public bool IsViewAppeared
+        {
+            get { return _isViewAppeared; }
+            set
+            {
+                _isViewAppeared = value;
+                NotifyPropertyChanged("IsViewAppeared");
+            }
+        }
+
+        public bool IsPageBusy
+        {
+            get { return _isPageBusy; }
+            set
+            {
+                _isPageBusy = value;
+                NotifyPropertyChanged("IsPageBusy");
+            }
+        }
+
+        public bool AddWalletIsVisible
+        {
+            get { return _addWalletIsVisible; }
+            set
+            {
+                _addWalletIsVisible = value;
+                NotifyPropertyChanged("AddWalletIsVisible");
+            }
+        }
+
+        public bool EmployeeAttestIsVisible
+        {
+            get { return _employeeAttestIsVisible; }
+            set
+            {
+                _employeeAttestIsVisible = value;
+                NotifyPropertyChanged("EmployeeAttestIsVisible");
+            }
+        }
+
+        public string MaintainanceWarningString
+        {
+            get { return _maintainanceWarningString; }
+            set
+            {
+                _maintainanceWarningString = value;
+                NotifyPropertyChanged("MaintainanceWarningString");
+            }
+        }
+
+        public bool IsMaintainanceVisible
+        {
+            get { return _isMaintainanceVisible; }
+            set
+            {
+                _isMaintainanceVisible = value;
+                NotifyPropertyChanged("IsMaintainanceVisible");
+            }
+        }
+        #endregion
+
+        #region Constructor
+        public MenuViewModel()
+        {
+            AddWalletIsVisible = false;
+            EmployeeAttestIsVisible = false;
+        }
+        #endregion
+
+        #region Menu Methods
+        /// <summary>
+        /// Builds the tiles: the employer's menu items and the flags of the optional tiles come
+        /// from the server. A start from a tapped notification then goes on to what it points to.
+        /// </summary>
+        public async void ExecuteSetMenuItems()
+        {
+            bool isValid = true;
+            try
+            {
+                IsPageBusy = true;
+                bool serverCheckPass = await new APIConnector().IsServerReachable();
+                if (isValid && serverCheckPass && ConnectivityCheck.DoIHaveInternet())
+                {
+                    APIConnector apiConnector = new APIConnector();
+                    List<TileItem> menuItems = await apiConnector.GetMenuItemsAsync();
+                    if (menuItems != null)
+                    {
+                        AdminSettings.MenuItems = menuItems;
+                    }
+                    TestingStatusModel testingStatus = await apiConnector.EmployeesTestingPackageBearerAuthAsync();
+                    bool showTesting = testingStatus != null && testingStatus.HasTestingPackage;
+                    bool showMedicalHistory = await apiConnector.CheckMedicalHistoryVisibilityAync();
+                    EmployeeAttestationModel attestation = await apiConnector.GetEmployeeAttestationAsync();
+                    bool showAttestation = attestation != null && attestation.EmployeeGroupId > 0;
+                    bool showOrder = await apiConnector.CheckSelfOrderingVisibilityAsync();
+                    TileItems = MenuTileHandler.TileItems(showTesting, showMedicalHistory, showAttestation, showOrder);
+                    IsPageBusy = false;
+
+                    await FetchNewNotificationsAsync();
+                    if (AdminSettings.IsNotification)
+                    {
+                        HandleCustomNotificationsIfAny();
+                    }
+                }
+                else
+                {
+                    ConnectivityCheck.DisplayNoConnectivityAlert(serverCheckPass);
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+            finally
+            {
+                IsPageBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// After the attestation overlay closes, the tiles are built again from the server.
+        /// </summary>
+        public void DisplayAttestationMenu()
+        {
+            ExecuteSetMenuItems();
+        }
+
+        /// <summary>
+        /// Reads the signed-in user again from the server (details changed elsewhere show on the
+        /// menu); the session's tokens are kept, as App.ShowMenuPage keeps them.
+        /// </summary>
+        public async void UpdateFetchUserData()
+        {
+            try
+            {
+                bool serverCheckPass = await new APIConnector().IsServerReachable();
+                if (serverCheckPass && ConnectivityCheck.DoIHaveInternet() && !string.IsNullOrEmpty(AdminSettings.UserName))
+                {
+                    UserModel userDetails = await new APIConnector().FetchUserInfoAsync(AdminSettings.UserName);
+                    if (userDetails != null && !string.IsNullOrEmpty(userDetails.UserId) && AdminSettings.User != null)
+                    {
+                        userDetails.Token = AdminSettings.User.Token;
+                        userDetails.RT = AdminSettings.User.RT;
+                        AdminSettings.User = userDetails;
+                        new PreferencesHelper().SetUserDetails(userDetails);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        /// <summary>
+        /// The maintenance banner; maintenance mode itself opens the maintenance screen.
+        /// </summary>
+        public async void FetchMaintenanceDetails()
+        {
+            MaintenanceDetailsModel maintenanceDetailsModel = await MaintenanceModeHelper.BannerDisplayDetails();
+            if (maintenanceDetailsModel != null)
+            {
+                if (maintenanceDetailsModel.MobAppMaintenanceModeOn)
+                {
+                    ((App)Application.Current).ServerErrorShowMaintenance(false, maintenanceDetailsModel);
+                }
+                MaintainanceWarningString = maintenanceDetailsModel.MaintainanceWarningString;
+                IsMaintainanceVisible = maintenanceDetailsModel.ShouldShowBanner;
+            }
+        }
+
+        /// <summary>
+        /// The alert that offers biometric unlock after a sign-in (J27) joins with issue 15.
+        /// </summary>
+        public void BiometricInfoAlert()
+        {
+        }
+
+        /// <summary>
+        /// The rate-the-app prompt (J33) joins with issue 16.
+        /// </summary>
+        public void ShowAlertForRateReview(bool isFromMenu)
+        {
+        }
+        #endregion
+
+        #region Notification Methods
+        /// <summary>
+        /// The app opened from a special alert push message shows its text; opened from any other
+        /// notification it goes to the notification list.
+        /// </summary>
+        public void HandleCustomNotificationsIfAny()
+        {
+            string specialAlert = AdminSettings.SpecialAlertNotification;
+            if (!string.IsNullOrEmpty(specialAlert))
+            {
+                AdminSettings.SpecialAlertNotification = null;
+                AdminSettings.IsNotification = false;
+                AlertOnMainThread(specialAlert);
+            }
+            else if (AdminSettings.IsNotification)
+            {
+                LoadNotificationPage();
+            }
+        }
+
+        /// <summary>
+        /// Opens the notification list over the menu.
+        /// </summary>
+        public void LoadNotificationPage()
+        {
+            AdminSettings.IsNotification = false;
+            // NotificationsPage (J24) joins with issue 15: it is pushed here.
+        }
+
+        /// <summary>
+        /// Keeps the notifications the server sent since the last fetch in the local database and
+        /// sets the badge from the user's unread ones there.
+        /// </summary>
+        public async Task FetchNewNotificationsAsync()
+        {
+            try
+            {
+                if (AdminSettings.User == null || !int.TryParse(AdminSettings.User.UserId, out int userId))
+                {
+                    return;
+                }
+                bool serverCheckPass = await new APIConnector().IsServerReachable();
+                if (serverCheckPass && ConnectivityCheck.DoIHaveInternet())
+                {
+                    GetNotificationsParams apiparams = new GetNotificationsParams()
+                    {
+                        UserId = AdminSettings.User.UserId,
+                        SendDateTime = PreferencesHelper.NotiFetchDateTime
+                    };
+                    List<NotificationModel_V2> notifications = await new APIConnector().GetNotificationsAsync(apiparams);
+                    if (notifications != null && notifications.Count > 0)
+                    {
+                        await App.Database.SaveNotificationsAsync(notifications);
+                        // The next fetch asks for what was sent after the newest one kept.
+                        PreferencesHelper.NotiFetchDateTime = notifications.Max(n => n.SendDateTime).ToString(AdminSettings.SendDateFormat);
+                    }
+                }
+                int unreadCount = await App.Database.GetUnreadNotificationCountAsync(userId);
+                PreferencesHelper.IsNotiBadgeVisible = unreadCount > 0;
+                DependencyService.Get<INotificationManager>()?.UpdateNotificationBadgeCount(unreadCount);
+                UpdateMenuNotificationIcon();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        /// <summary>
+        /// Shows the badge state on the notification tile of the menu.
+        /// </summary>
+        public void UpdateMenuNotificationIcon()
+        {
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                if (((App)Application.Current).AppNavPage?.RootPage is MenuPage menuPage)
+                {
+                    foreach (MenuTileView tileView in menuPage.DisplayedTileItesms())
+                    {
+                        if (tileView.BindingContext is MenuTileViewModel tileViewModel)
+                        {
+                            tileViewModel.NewVisible = PreferencesHelper.IsNotiBadgeVisible;
+                        }
+                    }
+                }
+            });
+        }
+        #endregion
+
+        #region Internal Methods
+        /// <summary>
+        /// Opens the page of a tile by its type. A tile that opens no page leaves the menu ready for
+        /// the next tap.
+        /// </summary>
+        private void OpenTile(TileItem tileItem)
+        {
+            try
+            {
+                IsViewAppeared = false;
+                switch (tileItem.Type)
+                {
+                    case TileType.DailyScreening:
+                    case TileType.Risk:
+                    case TileType.RTW:
+                    case TileType.DailySymptomsTracker:
+                        // SubMenuPage(tileItem) (J13) joins with issue 16, which writes its
+                        // Sonde.AudioRecorderView.
+                        break;
+                    case TileType.Testing:
+                        // TestingPage (J16, J17) joins with issue 13.
+                        break;
+                    case TileType.MedicalHistory:
+                        // MedicalHistoryPage (J18 to J21) joins with issue 14.
+                        break;
+                    case TileType.Attestation:
+                        // The attestation overlay's view (J22) joins with issue 17.
+                        EmployeeAttestIsVisible = true;
+                        break;
+                    case TileType.Order:
+                        // The order page (J23) joins with issue 17.
+                        break;
+                    case TileType.Notifications:
+                        LoadNotificationPage();
+                        break;
+                    case TileType.Settings:
+                        // SettingsPage (J25 to J28) joins with issue 15.
+                        break;
+                    case TileType.About:
+                        // AboutPage (J29) joins with issue 15, with its HelpAppPage.
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+            IsViewAppeared = true;
+            SelectedTileIndex = -1;
+        }
+
+        private void AlertOnMainThread(string message)
+        {
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                await Application.Current.MainPage.DisplayAlert(AppResources.Alert, message, "OK");
+            });
+        }
+        #endregion
+    }
+}
