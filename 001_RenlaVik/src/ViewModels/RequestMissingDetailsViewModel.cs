@@ -304,7 +304,7 @@ namespace RenlaVik.ViewModels
                 {
                     if (SelectedTimeZone == null || SelectedTimeZone.TimezoneId == null)
                     {
-                        AlertOnMainThread(AppResources.Select_Time_Zone);
+                        AlertOnMainThread(AppResources.Please_select_a_time_zone);
                         return;
                     }
                     timezoneId = SelectedTimeZone.TimezoneId.Value;
