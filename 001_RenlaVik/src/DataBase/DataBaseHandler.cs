@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using RenlaVik.Models;
 using SQLite;
@@ -65,6 +66,58 @@ namespace RenlaVik.DataBase
                 .Where(notification => notification.UserId == userId && notification.SurveyType != null && notification.SurveyType != "")
                 .OrderByDescending(notification => notification.SendDateTime)
                 .FirstOrDefaultAsync();
+        }
+
+        /// <summary>
+        /// Keeps the notifications the server sent: new rows are added, known ones (same
+        /// EmailLogId) replaced by the server's copy.
+        /// </summary>
+        public async Task SaveNotificationsAsync(List<NotificationModel_V2> notifications)
+        {
+            foreach (var notification in notifications)
+            {
+                await _database.InsertOrReplaceAsync(notification);
+            }
+        }
+
+        /// <summary>
+        /// One page of the user's notifications, newest first: limit rows after the first offset.
+        /// </summary>
+        public Task<List<NotificationModel_V2>> GetNotificationsAsync(int userId, int offset, int limit)
+        {
+            return _database.Table<NotificationModel_V2>()
+                .Where(notification => notification.UserId == userId)
+                .OrderByDescending(notification => notification.SendDateTime)
+                .Skip(offset)
+                .Take(limit)
+                .ToListAsync();
+        }
+
+        /// <summary>
+        /// The notification with this id; null when the device does not hold it.
+        /// </summary>
+        public Task<NotificationModel_V2> GetNotificationAsync(int emailLogId)
+        {
+            return _database.Table<NotificationModel_V2>()
+                .Where(notification => notification.EmailLogId == emailLogId)
+                .FirstOrDefaultAsync();
+        }
+
+        public Task<int> GetUnreadNotificationCountAsync(int userId)
+        {
+            return _database.Table<NotificationModel_V2>()
+                .Where(notification => notification.UserId == userId && !notification.IsRead)
+                .CountAsync();
+        }
+
+        public Task<int> UpdateNotificationReadStatusAsync(int emailLogId)
+        {
+            return _database.ExecuteAsync("UPDATE NotificationModel_V2 SET IsRead = ? WHERE EmailLogId = ?", true, emailLogId);
+        }
+
+        public Task<int> DeleteNotificationAsync(int emailLogId)
+        {
+            return _database.DeleteAsync<NotificationModel_V2>(emailLogId);
         }
         #endregion
     }

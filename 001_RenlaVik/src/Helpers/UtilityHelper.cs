@@ -138,15 +138,15 @@ namespace RenlaVik.Helpers
         }
 
         /// <summary>
-        /// Shows the app in the user's preferred language (the signed-in user's, else the one
-        /// stored last) and keeps it as the preferred app language. The culture is set only when it
-        /// differs, since setting it refreshes every text.
+        /// Shows the app in the user's preferred app language (the one kept in preferences, chosen
+        /// in the settings or the profile; before there is one, the signed-in user's) and keeps it.
+        /// The culture is set only when it differs, since setting it refreshes every text.
         /// </summary>
         public static void SetUserPrefferedAppLanguage()
         {
             try
             {
-                var language = AdminSettings.User?.PreferedLanguage;
+                var language = Preferences.ContainsKey(nameof(PreferencesHelper.PreferredAppLanguage)) ? null : AdminSettings.User?.PreferedLanguage;
                 if (string.IsNullOrEmpty(language))
                 {
                     language = PreferencesHelper.PreferredAppLanguage;

@@ -2651,5 +2651,59 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Zip_Code_Required", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unlock the app with biometrics instead of your password..
+        /// </summary>
+        public static string Unlock_the_app_with_biometrics_instead_of_your_password {
+            get {
+                return ResourceManager.GetString("Unlock_the_app_with_biometrics_instead_of_your_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You will need your user name and password to sign in again..
+        /// </summary>
+        public static string You_will_need_your_user_name_and_password_to_sign_in_again {
+            get {
+                return ResourceManager.GetString("You_will_need_your_user_name_and_password_to_sign_in_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Current password.
+        /// </summary>
+        public static string Current_password {
+            get {
+                return ResourceManager.GetString("Current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New password.
+        /// </summary>
+        public static string New_password {
+            get {
+                return ResourceManager.GetString("New_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password changed successfully..
+        /// </summary>
+        public static string Password_changed_successfully {
+            get {
+                return ResourceManager.GetString("Password_changed_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to change the password. Please check the current password..
+        /// </summary>
+        public static string Unable_to_change_the_password_Please_check_the_current_password {
+            get {
+                return ResourceManager.GetString("Unable_to_change_the_password_Please_check_the_current_password", resourceCulture);
+            }
+        }
     }
 }

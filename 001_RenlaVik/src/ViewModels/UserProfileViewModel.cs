@@ -1207,6 +1207,7 @@ namespace RenlaVik.ViewModels
                     {
                         LocalizationResourceManager.Current.CurrentCulture = CultureInfo.GetCultureInfo(languagecode);
                         AdminSettings.User.PreferedLanguage = languagecode;
+                        PreferencesHelper.PreferredAppLanguage = languagecode;
                         AlertOnMainThread(AppResources.Details_updated_successfully, false);
                     }
                     else

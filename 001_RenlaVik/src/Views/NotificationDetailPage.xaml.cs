@@ -16,9 +16,17 @@ namespace RenlaVik.Views
             BindingContext = new NotificationDetailViewModel(notification);
         }
 
-        private void WebOnNavigating(object sender, WebNavigatingEventArgs e)
+        private async void WebOnNavigating(object sender, WebNavigatingEventArgs e)
         {
             string url = e.Url;
+
+            // A link to another notification ("notificationDetail://<host>/?<id>") opens it here.
+            if (url != null && url.StartsWith("notificationDetail://", StringComparison.OrdinalIgnoreCase))
+            {
+                e.Cancel = true;
+                await ((NotificationDetailViewModel)BindingContext).OpenNotificationDetail(url.Substring(url.IndexOf('?') + 1));
+                return;
+            }
 
             // Substring match: ".pdf" anywhere, even in a query, sends the link outside.
             if (url != null && (url.Contains("tel:") || url.Contains("mailto:") || url.Contains(".pdf")))
