@@ -28,6 +28,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<object> Numbered = new List<object>();
         private static readonly List<Prompt> Prompts = new List<Prompt>();
         private static readonly HashSet<WebView> Loaded = new HashSet<WebView>();
+        private static readonly HashSet<Picker> Pickers = new HashSet<Picker>();
         private static List<Page> _shown = new List<Page>();
         private static Prompt _printedPrompt;
         private static string _lastText;
@@ -89,6 +90,7 @@ namespace Xamarin.Forms.Platform.Android
             Prompts.Clear();
             Numbered.Clear();
             Loaded.Clear();
+            Pickers.Clear();
             _shown = new List<Page>();
             if (_started)
                 return;
@@ -161,7 +163,10 @@ namespace Xamarin.Forms.Platform.Android
                     page.SendDisappearing();
                 _shown = chain;
                 foreach (var page in chain)
+                {
                     page.SendAppearing();
+                    HookPickers(page);
+                }
                 Show();
             }
             if (Prompts.Count > 0 && Prompts[0] != _printedPrompt)
@@ -176,6 +181,28 @@ namespace Xamarin.Forms.Platform.Android
             page.IsPlatformEnabled = true;
             foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
                 Enable(child);
+        }
+
+        /// <summary>
+        /// A picker the app focuses (even a hidden one) opens its list as a dialog, as Android's
+        /// renderer does: answering an item picks it.
+        /// </summary>
+        private static void HookPickers(Element element)
+        {
+            if (element is Picker picker && Pickers.Add(picker))
+            {
+                picker.FocusChangeRequested += (sender, e) =>
+                {
+                    if (!e.Focus)
+                        return;
+                    e.Result = true;
+                    var items = picker.Items.ToList();
+                    Ask("Picker " + Quote(picker.Title) + ":" + Buttons(items.Concat(new[] { "Cancel" }).ToArray()),
+                        answer => Is(answer, "Cancel") || items.Any(i => Is(answer, i)) && Done(() => picker.SelectedIndex = items.FindIndex(i => Is(answer, i))));
+                };
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                HookPickers(child);
         }
 
         private static void Show()
