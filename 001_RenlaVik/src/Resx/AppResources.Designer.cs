@@ -2842,9 +2842,6 @@ namespace RenlaVik.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to New password.
-        /// </summary>
-/// <summary>
         ///   Looks up a localized string similar to Password changed successfully..
         /// </summary>
         public static string Password_changed_successfully {
