@@ -2651,5 +2651,185 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Zip_Code_Required", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to We'll be back soon.
+        /// </summary>
+        public static string We_will_be_back_soon {
+            get {
+                return ResourceManager.GetString("We_will_be_back_soon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create your password.
+        /// </summary>
+        public static string Create_Password {
+            get {
+                return ResourceManager.GetString("Create_Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use 8 to 20 characters, with an upper case letter, a lower case letter, a number and a special character..
+        /// </summary>
+        public static string Password_Rules {
+            get {
+                return ResourceManager.GetString("Password_Rules", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Confirm password.
+        /// </summary>
+        public static string Confirm_Password {
+            get {
+                return ResourceManager.GetString("Confirm_Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at least 8 characters..
+        /// </summary>
+        public static string Password_Min_Length {
+            get {
+                return ResourceManager.GetString("Password_Min_Length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at most 20 characters..
+        /// </summary>
+        public static string Password_Max_Length {
+            get {
+                return ResourceManager.GetString("Password_Max_Length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password needs an upper case letter, a lower case letter, a number and a special character..
+        /// </summary>
+        public static string Password_Requirement {
+            get {
+                return ResourceManager.GetString("Password_Requirement", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The passwords do not match..
+        /// </summary>
+        public static string Passwords_do_not_match {
+            get {
+                return ResourceManager.GetString("Passwords_do_not_match", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose three security questions and answer them.
+        /// </summary>
+        public static string Security_Questions {
+            get {
+                return ResourceManager.GetString("Security_Questions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Answer.
+        /// </summary>
+        public static string Answer {
+            get {
+                return ResourceManager.GetString("Answer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your account is registered. Sign in with your user name and your new password..
+        /// </summary>
+        public static string Registration_Successful {
+            get {
+                return ResourceManager.GetString("Registration_Successful", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your details for testing.
+        /// </summary>
+        public static string Testing_Demographics {
+            get {
+                return ResourceManager.GetString("Testing_Demographics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to First name.
+        /// </summary>
+        public static string First_Name {
+            get {
+                return ResourceManager.GetString("First_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Middle name.
+        /// </summary>
+        public static string Middle_Name {
+            get {
+                return ResourceManager.GetString("Middle_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last name.
+        /// </summary>
+        public static string Last_Name {
+            get {
+                return ResourceManager.GetString("Last_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone.
+        /// </summary>
+        public static string Phone {
+            get {
+                return ResourceManager.GetString("Phone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of birth.
+        /// </summary>
+        public static string Date_of_Birth {
+            get {
+                return ResourceManager.GetString("Date_of_Birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Address.
+        /// </summary>
+        public static string Address {
+            get {
+                return ResourceManager.GetString("Address", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zip code.
+        /// </summary>
+        public static string Zip_Code {
+            get {
+                return ResourceManager.GetString("Zip_Code", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select time zone.
+        /// </summary>
+        public static string Select_Time_Zone {
+            get {
+                return ResourceManager.GetString("Select_Time_Zone", resourceCulture);
+            }
+        }
     }
 }

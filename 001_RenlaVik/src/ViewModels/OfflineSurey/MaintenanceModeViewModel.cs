@@ -10,7 +10,6 @@ using RenlaVik.Views.OfflineSurey;
 using Xamarin.Forms;
 using RenlaVik.Models.Generic;
 using Microsoft.AppCenter.Crashes;
-using SkiaSharp;
 using Xamarin.Essentials;
 
 namespace RenlaVik.ViewModels.OfflineSurey

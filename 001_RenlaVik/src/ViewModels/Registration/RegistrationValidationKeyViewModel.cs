@@ -5,7 +5,6 @@ using Microsoft.AppCenter.Crashes;
 using RenlaVik.Helpers;
 using RenlaVik.Models;
 using RenlaVik.Models.WorkMatters.Registration;
-using RenlaVik.Notifications.Stores;
 using RenlaVik.Resx;
 using RenlaVik.Services;
 using RenlaVik.Settings;

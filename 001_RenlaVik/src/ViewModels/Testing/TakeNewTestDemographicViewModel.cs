@@ -6,9 +6,11 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using RenlaVik.Helpers;
 using RenlaVik.Models;
+using RenlaVik.Models.WorkMatters.Registration;
 using RenlaVik.Resx;
 using RenlaVik.Services;
 using RenlaVik.Settings;
+using RenlaVik.Views.Registration;
 using RenlaVik.Views.Testing;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -87,6 +89,13 @@ namespace RenlaVik.ViewModels.Testing
         /// A list holds each id at most once.
         /// </summary>
         List<int> _failedFunctionsList;
+
+        /// <summary>
+        /// Set when the form holds the testing demographics asked after a testing consent is
+        /// accepted (TestingDemographicPage): the user may not be signed in yet, so the form is
+        /// read and saved by user name, and the consent flow goes on after the save.
+        /// </summary>
+        RegistrationDataModel _registrationDataModel;
 
         #endregion
 
@@ -366,8 +375,13 @@ namespace RenlaVik.ViewModels.Testing
         /// Commands, the failed-loader list and the default date are all set up before the
         /// background load starts, because the loaders and alerts use them.
         /// </summary>
-        public TakeNewTestDemographicViewModel()
+        public TakeNewTestDemographicViewModel() : this(null)
         {
+        }
+
+        public TakeNewTestDemographicViewModel(RegistrationDataModel registrationData)
+        {
+            _registrationDataModel = registrationData;
             MaxDOBDate = DateTime.Now;
             // Lower bound for the birth-date picker. The upper bound is today, taken once when the
             // page is created.
@@ -678,6 +692,11 @@ namespace RenlaVik.ViewModels.Testing
                 bool isServerReachable = await new APIConnector().IsServerReachable();
                 if (isDataValid && isServerReachable && ConnectivityCheck.DoIHaveInternet())
                 {
+                    if (_registrationDataModel != null)
+                    {
+                        await SaveConsentDemographicsAsync(newPreferredemail, newPreferredPhone);
+                        return;
+                    }
                     // Empty strings are sent as null. Placeholder gender and time-zone choices are
                     // sent as null, so the server never receives the "Select" row.
                     AddTestingParams testingParams = new AddTestingParams()
@@ -755,7 +774,12 @@ namespace RenlaVik.ViewModels.Testing
                 await GetCountryAsync();
                 await GetPhoneCodeAsync();
                 await GetEthnicityAsync();
-                await GetTimeZoneApiAsync();
+                // Time zones are read with the signed-in user's token; during registration there
+                // is none and the time zone is not asked.
+                if (AdminSettings.User != null)
+                {
+                    await GetTimeZoneApiAsync();
+                }
                 await GetTestingDemographicInfoAsync();
             }
             else
@@ -777,7 +801,14 @@ namespace RenlaVik.ViewModels.Testing
                 bool isServerReachable = await new APIConnector().IsServerReachable();
                 if (isDataValid && isServerReachable && ConnectivityCheck.DoIHaveInternet())
                 {
-                    _testingDemographicInfoModel = await new APIConnector().GetTestingDemographicInfoByUserIdBearerAuthAsync(AdminSettings.User.UserId);
+                    if (_registrationDataModel != null)
+                    {
+                        _testingDemographicInfoModel = await new APIConnector().GetTestingDemographicInfoByUserNameAsync(_registrationDataModel.RegisterUser.UserName);
+                    }
+                    else
+                    {
+                        _testingDemographicInfoModel = await new APIConnector().GetTestingDemographicInfoByUserIdBearerAuthAsync(AdminSettings.User.UserId);
+                    }
 
                     if (_testingDemographicInfoModel != null)
                     {
@@ -1516,6 +1547,78 @@ namespace RenlaVik.ViewModels.Testing
             {
                 IsPageBusy = false;
             }
+        }
+
+        /// <summary>
+        /// Saves the testing demographics of a testing consent, then the consents kept for this
+        /// step: the old format's testing consent (TestingConsentViewModel), or after sign-in the
+        /// new format's list (the new format's registration saves its list with the security
+        /// questions). Registration then goes on to the site key, a signed-in user to the menu.
+        /// </summary>
+        async Task SaveConsentDemographicsAsync(string email, string phone)
+        {
+            SaveUserDemographicParams demographicParams = new SaveUserDemographicParams()
+            {
+                UserName = _registrationDataModel.RegisterUser.UserName,
+                FirstName = FirstName,
+                MiddleName = MiddleName != "" ? MiddleName : null,
+                LastName = LastName,
+                Dob = DatePickedDOB,
+                Gender = SelectedGender != null && !SelectedGender.GenderCode.Equals(AppResources.Select) ? SelectedGender.GenderCode : null,
+                Race = SelectedRace != null ? SelectedRace.RaceCode : null,
+                Ethnicity = SelectedEthnicity != null ? SelectedEthnicity.EthnicityCode : null,
+                Email = email,
+                Phone = phone,
+                Address = Address != "" ? Address : null,
+                City = SelectedCity != null ? SelectedCity.CityName : null,
+                County = SelectedCounty != null ? SelectedCounty.CountyName : null,
+                State = SelectedState != null ? SelectedState.StateCode : null,
+                ZipCode = ZipCode,
+                CountryCode = SelectedCountry != null ? SelectedCountry.CountryCode : null,
+                TimezoneId = SelectedTimeZones != null && SelectedTimeZones.TimezoneId.HasValue ? SelectedTimeZones.TimezoneId.Value : 0
+            };
+            if (!await new APIConnector().AddDemographicDetailsAsync(demographicParams))
+            {
+                AlertOnMainThread(AppResources.Failed_to_save_details_Please_try_again, false);
+                return;
+            }
+
+            bool isConsentSaved = true;
+            var consents = _registrationDataModel.ConsentUpdateList;
+            if (consents != null && consents.Count > 0)
+            {
+                if (_registrationDataModel.UserConsentSettings == null || !_registrationDataModel.UserConsentSettings.NewConsentFormat)
+                {
+                    isConsentSaved = _registrationDataModel.IsRegistration
+                        ? await new APIConnector().SaveSignedConsentBasicAuthAsync(consents[0])
+                        : await new APIConnector().SaveSignedConsentAuthenticationAsync(consents[0]);
+                }
+                else if (!_registrationDataModel.IsRegistration)
+                {
+                    isConsentSaved = await new APIConnector().SaveAllConsentsBearerAsync(consents, AdminSettings.User.UserName);
+                    if (isConsentSaved)
+                    {
+                        await new APIConnector().SendConsentEmailV2Async(_registrationDataModel.RegisterUser, consents);
+                    }
+                }
+            }
+            if (!isConsentSaved)
+            {
+                AlertOnMainThread(AppResources.Unable_to_update_the_consent_status_Please_try_again, false);
+                return;
+            }
+
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                if (_registrationDataModel.IsRegistration && !_registrationDataModel.RegisterUser.SSOFlag)
+                {
+                    Application.Current.MainPage = new RegistrationSiteKeyPage(_registrationDataModel);
+                }
+                else
+                {
+                    ((App)Application.Current).ShowMenuPage(false);
+                }
+            });
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using RenlaVik.Models;
 using RenlaVik.Resx;
 using RenlaVik.Services;
 using RenlaVik.Settings;
-using RenlaVik.ViewModels.WorkMatters.Health;
 using RenlaVik.Views.WorkMatters.ConsentsV2;
 using Xamarin.Forms;
 

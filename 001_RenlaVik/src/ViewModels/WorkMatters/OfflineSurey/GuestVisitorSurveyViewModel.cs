@@ -1,9 +1,7 @@
 using System.Windows.Input;
 using Microsoft.AppCenter.Crashes;
 using RenlaVik.Helpers;
-using RenlaVik.LocalStorage;
 using RenlaVik.Models;
-using RenlaVik.Stores;
 using RenlaVik.Views.OfflineSurey;
 using RenlaVik.Views.WorkMatters.OfflineSurey;
 using Xamarin.Forms;
@@ -56,7 +54,7 @@ namespace RenlaVik.ViewModels.WorkMatters.OfflineSurey
                     (parentNavPage).Navigation.NavigationStack.Count > 0 &&
                     (parentNavPage).Navigation.NavigationStack[0] is GuestVisitorSurveyPage)
                 {
-                    await (parentNavPage).Navigation.PushAsync(new SubOfflineSurveyPage(byPassGuest:true));
+                    await (parentNavPage).Navigation.PushAsync(new SubOfflineSurveyPage(isGuestSurvey:true));
                 }
             }
             catch (System.Exception ex)

@@ -1,3 +1,4 @@
+using RenlaVik.Models.WorkMatters.Registration;
 using RenlaVik.Resx;
 using RenlaVik.ViewModels;
 using RenlaVik.ViewModels.WorkMatters.ConsentsV2;
@@ -17,9 +18,10 @@ namespace RenlaVik.Views.WorkMatters.ConsentsV2
         private StackLayout activityStack;
         private ActivityIndicator actIndicator;
 
-        public RegistrationV2ConsentPage()
+        public RegistrationV2ConsentPage(RegistrationDataModel registrationData)
         {
             InitializeComponent();
+            BindingContext = new RegistrationV2ConsentViewModel(registrationData);
         }
 
         /// <summary>
