@@ -2651,5 +2651,14 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Zip_Code_Required", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of Birth.
+        /// </summary>
+        public static string Date_of_Birth {
+            get {
+                return ResourceManager.GetString("Date_of_Birth", resourceCulture);
+            }
+        }
     }
 }

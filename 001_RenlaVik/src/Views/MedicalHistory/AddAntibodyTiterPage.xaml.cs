@@ -1,14 +1,36 @@
 using System;
 using RenlaVik.Controls;
+using RenlaVik.Models.MedicalHistory;
 using RenlaVik.Resx;
 using RenlaVik.ViewModels;
+using RenlaVik.ViewModels.MedicalHistory;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace RenlaVik.Views.MedicalHistory
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddAntibodyTiterPage : BaseContentPage
     {
+        /// <summary>
+        /// A null record adds an antibody titer result; a record edits it.
+        /// </summary>
+        public AddAntibodyTiterPage(MedicalHistoryDetailModel medicalHistoryDetail)
+        {
+            InitializeComponent();
+            attachedDocumentsList.ItemTemplate = LoadDataTemplate();
+            BindingContext = new AddAntibodyTiterViewModel(medicalHistoryDetail);
+        }
+
+        /// <summary>
+        /// Scrolls down to the attached documents once one has been added.
+        /// </summary>
+        public void AnimateScrollView()
+        {
+            Device.BeginInvokeOnMainThread(() => scrollView.ScrollToAsync(attachedDocumentsList, ScrollToPosition.End, true));
+        }
+
         DataTemplate LoadDataTemplate()
         {
             // The factory runs once per cell the list creates, so every card gets its own grid,

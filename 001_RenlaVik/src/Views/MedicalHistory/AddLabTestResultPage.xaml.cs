@@ -1,14 +1,6 @@
-using System;
-using System.Collections.ObjectModel;
-using RenlaVik.AppLink;
-using RenlaVik.Common;
-using RenlaVik.Controls.Popups;
-using RenlaVik.Helpers;
-using RenlaVik.Interfaces;
-using RenlaVik.Models;
+using RenlaVik.Models.MedicalHistory;
 using RenlaVik.Resx;
-using RenlaVik.ViewModels.WorkMatters.MedicalHistory;
-using Xamarin.Essentials;
+using RenlaVik.ViewModels.MedicalHistory;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -17,44 +9,27 @@ namespace RenlaVik.Views.MedicalHistory
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddLabTestResultPage : BaseContentPage
     {
-        public ObservableCollection<EPMetaTableResponseModel> AttachedDocuments = new ObservableCollection<EPMetaTableResponseModel>();
-
         #region constructors
         /// <summary>
-        /// With no arguments after the mode, a default identifier and no case number are passed to
-        /// InitData.
+        /// A null record adds a lab test result; a record edits it.
         /// </summary>
-        public AddLabTestResultPage(int selectedMode, string metaTableId = Constants.AppConstants.Default_Guid, string caseNumber = null)
+        public AddLabTestResultPage(MedicalHistoryDetailModel medicalHistoryDetail)
         {
             InitializeComponent();
             // The item template is built in code and must be set before any documents are bound.
             attachedDocumentsList.ItemTemplate = CreateAttachedDocumentTemplate();
-            // The view model is created by the XAML, so it already exists once InitializeComponent
-            // has run.
-            var vm = BindingContext as AddLabTestResultViewModel;
-            if (selectedMode == Constants.AppConstants.Mode_AddNew)
-                PageHeader.Text = vm.PageTitle = AppResources.Medical_History_Add_LabTest_Result_Page_Header_Add_NewTest_Resutls;
-            else PageHeader.Text = vm.PageTitle = AppResources.Medical_History_Add_LabTest_Result_Page_Header_Edit_Lab_Test_Results;
-            // The page hands its own collection to the view model before InitData runs, so any
-            // documents InitData loads or adds land in the list this page displays.
-            vm.Documents = AttachedDocuments;
-            vm.InitData(selectedMode, metaTableId, caseNumber);
-            // The notification header and the attachment frame start hidden.
-            SetInnerVisibility(false);
-            this.BindingContext = vm;
+            BindingContext = new AddLabTestResultViewModel(medicalHistoryDetail);
         }
         #endregion
 
         #region general methods
 
-        private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        /// <summary>
+        /// Scrolls down to the attached documents once one has been added.
+        /// </summary>
+        public void AnimateScrollView()
         {
-            await Navigation.PopAsync();
-        }
-        private void SetInnerVisibility(bool state)
-        {
-            SectionNotificationHeader.IsVisible = state;
-            attachedDocumentsListFrame.IsVisible = state;
+            Device.BeginInvokeOnMainThread(() => scrollView.ScrollToAsync(attachedDocumentsList, ScrollToPosition.End, true));
         }
         #endregion
 

@@ -1,6 +1,5 @@
 using RenlaVik.Models;
 using RenlaVik.Resx;
-using RenlaVik.ViewModels.WorkMatters;
 using Xamarin.Forms;
 
 namespace RenlaVik.Views.MedicalHistory

@@ -1,6 +1,5 @@
 using System.Linq;
 using RenlaVik.Resx;
-using RenlaVik.ViewModels.WorkMatters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using RenlaVik.Controls;
 using RenlaVik.Resx;
-using RenlaVik.ViewModels.WorkMatters;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
