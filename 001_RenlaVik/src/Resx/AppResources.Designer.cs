@@ -3093,5 +3093,6 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("I_attest_for_the_last", resourceCulture);
             }
         }
+        
     }
 }
