@@ -2813,5 +2813,286 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Please_select_a_time_zone", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unlock the app with biometrics instead of your password..
+        /// </summary>
+        public static string Unlock_the_app_with_biometrics_instead_of_your_password {
+            get {
+                return ResourceManager.GetString("Unlock_the_app_with_biometrics_instead_of_your_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You will need your user name and password to sign in again..
+        /// </summary>
+        public static string You_will_need_your_user_name_and_password_to_sign_in_again {
+            get {
+                return ResourceManager.GetString("You_will_need_your_user_name_and_password_to_sign_in_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Current password.
+        /// </summary>
+        public static string Current_password {
+            get {
+                return ResourceManager.GetString("Current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password changed successfully..
+        /// </summary>
+        public static string Password_changed_successfully {
+            get {
+                return ResourceManager.GetString("Password_changed_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to change the password. Please check the current password..
+        /// </summary>
+        public static string Unable_to_change_the_password_Please_check_the_current_password {
+            get {
+                return ResourceManager.GetString("Unable_to_change_the_password_Please_check_the_current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to We'll be back soon.
+        /// </summary>
+        public static string We_will_be_back_soon {
+            get {
+                return ResourceManager.GetString("We_will_be_back_soon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create your password.
+        /// </summary>
+        public static string Create_Password {
+            get {
+                return ResourceManager.GetString("Create_Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use 8 to 20 characters, with an upper case letter, a lower case letter, a number and a special character..
+        /// </summary>
+        public static string Password_Rules {
+            get {
+                return ResourceManager.GetString("Password_Rules", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Confirm password.
+        /// </summary>
+        public static string Confirm_Password {
+            get {
+                return ResourceManager.GetString("Confirm_Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at least 8 characters..
+        /// </summary>
+        public static string Password_Min_Length {
+            get {
+                return ResourceManager.GetString("Password_Min_Length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at most 20 characters..
+        /// </summary>
+        public static string Password_Max_Length {
+            get {
+                return ResourceManager.GetString("Password_Max_Length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password needs an upper case letter, a lower case letter, a number and a special character..
+        /// </summary>
+        public static string Password_Requirement {
+            get {
+                return ResourceManager.GetString("Password_Requirement", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The passwords do not match..
+        /// </summary>
+        public static string Passwords_do_not_match {
+            get {
+                return ResourceManager.GetString("Passwords_do_not_match", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose three security questions and answer them.
+        /// </summary>
+        public static string Security_Questions {
+            get {
+                return ResourceManager.GetString("Security_Questions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Answer.
+        /// </summary>
+        public static string Answer {
+            get {
+                return ResourceManager.GetString("Answer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your account is registered. Sign in with your user name and your new password..
+        /// </summary>
+        public static string Registration_Successful {
+            get {
+                return ResourceManager.GetString("Registration_Successful", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your details for testing.
+        /// </summary>
+        public static string Testing_Demographics {
+            get {
+                return ResourceManager.GetString("Testing_Demographics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to First name.
+        /// </summary>
+        public static string First_Name {
+            get {
+                return ResourceManager.GetString("First_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Middle name.
+        /// </summary>
+        public static string Middle_Name {
+            get {
+                return ResourceManager.GetString("Middle_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last name.
+        /// </summary>
+        public static string Last_Name {
+            get {
+                return ResourceManager.GetString("Last_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone.
+        /// </summary>
+        public static string Phone {
+            get {
+                return ResourceManager.GetString("Phone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of birth.
+        /// </summary>
+        public static string Date_of_Birth {
+            get {
+                return ResourceManager.GetString("Date_of_Birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Address.
+        /// </summary>
+        public static string Address {
+            get {
+                return ResourceManager.GetString("Address", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zip code.
+        /// </summary>
+        public static string Zip_Code {
+            get {
+                return ResourceManager.GetString("Zip_Code", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Vendor.
+        /// </summary>
+        public static string Vendor {
+            get {
+                return ResourceManager.GetString("Vendor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Order type.
+        /// </summary>
+        public static string Order_Type {
+            get {
+                return ResourceManager.GetString("Order_Type", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Test kit quantity.
+        /// </summary>
+        public static string Test_Kit_Quantity {
+            get {
+                return ResourceManager.GetString("Test_Kit_Quantity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Test kits left to order:.
+        /// </summary>
+        public static string Test_kits_left_to_order {
+            get {
+                return ResourceManager.GetString("Test_kits_left_to_order", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to days.
+        /// </summary>
+        public static string days {
+            get {
+                return ResourceManager.GetString("days", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to City.
+        /// </summary>
+        public static string City {
+            get {
+                return ResourceManager.GetString("City", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to I attest to my health status for the last.
+        /// </summary>
+        public static string I_attest_for_the_last {
+            get {
+                return ResourceManager.GetString("I_attest_for_the_last", resourceCulture);
+            }
+        }
+        
     }
 }
