@@ -2808,9 +2808,9 @@ namespace RenlaVik.Resx {
         /// <summary>
         ///   Looks up a localized string similar to Please select a time zone..
         /// </summary>
-        public static string Please_select_a_time_zone {
+        public static string Select_Time_Zone {
             get {
-                return ResourceManager.GetString("Please_select_a_time_zone", resourceCulture);
+                return ResourceManager.GetString("Select_Time_Zone", resourceCulture);
             }
         }
         

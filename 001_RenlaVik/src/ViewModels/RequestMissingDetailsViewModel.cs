@@ -304,7 +304,7 @@ namespace RenlaVik.ViewModels
                 {
                     if (SelectedTimeZone == null || SelectedTimeZone.TimezoneId == null)
                     {
-                        AlertOnMainThread(AppResources.Please_select_a_time_zone);
+                        AlertOnMainThread(AppResources.Select_Time_Zone);
                         return;
                     }
                     timezoneId = SelectedTimeZone.TimezoneId.Value;
