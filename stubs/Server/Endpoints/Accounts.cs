@@ -82,6 +82,7 @@ namespace RenlaVik.Server.Endpoints
                 var user = state.FindUser(body.UserName) ?? Api.CurrentUser(context);
                 var reply = user.ToUserModel();
                 reply.MenuItems = reply.MenuItems ?? state.EmployerOf(user)?.MenuItems;
+                reply.UserSession = state.Settings.UserSessionMinutes;
                 return Api.Json(reply);
             });
             #endregion
