@@ -217,12 +217,14 @@ namespace RenlaVik.Helpers
                 AdminSettings.SSOInfoModel = null;
 
                 var userModel = _userModel ?? AdminSettings.User;
-                if (_browser != null && !string.IsNullOrEmpty(userModel?.SSOMobile_LogoutUrl))
+                // After a restart the client is not set up yet; the platform's browser is asked for.
+                var browser = _browser ?? DependencyService.Get<IBrowser>();
+                if (browser != null && !string.IsNullOrEmpty(userModel?.SSOMobile_LogoutUrl))
                 {
                     var logoutUrl = new RequestUrl(userModel.SSOMobile_LogoutUrl).CreateEndSessionUrl(
                         idTokenHint: string.IsNullOrEmpty(idToken) ? null : idToken,
                         postLogoutRedirectUri: userModel.SSOMobile_RedirectLogoutUri);
-                    await _browser.InvokeAsync(new BrowserOptions(logoutUrl, userModel.SSOMobile_RedirectLogoutUri));
+                    await browser.InvokeAsync(new BrowserOptions(logoutUrl, userModel.SSOMobile_RedirectLogoutUri));
                 }
             }
             catch (Exception ex)
