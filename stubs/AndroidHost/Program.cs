@@ -36,6 +36,8 @@ namespace RenlaVik.AndroidHost
         public static void Launch()
         {
             Assembly.Load("RenlaVik.Droid");
+            // The installed package's version is this program's <Version>, also under a test host.
+            Xamarin.Essentials.StandInHost.AppVersion = typeof(Program).Assembly.GetName().Version;
             var context = Application.Context;
             var launch = context.PackageManager.GetLaunchIntentForPackage(context.PackageName);
             if (launch == null)

@@ -40,6 +40,13 @@ namespace Xamarin.Essentials
         }
 
         /// <summary>
+        /// The installed app's version (on a phone, the package's); when null, the host program's
+        /// (the entry assembly's). The host sets it, so the app started under a test host reports
+        /// its own version too.
+        /// </summary>
+        public static Version AppVersion { get; set; }
+
+        /// <summary>
         /// Receives a one-line description of what Browser, Launcher and Share were asked to open;
         /// when null the line is written to the console.
         /// </summary>

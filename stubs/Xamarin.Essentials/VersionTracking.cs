@@ -19,14 +19,17 @@ namespace Xamarin.Essentials
 
         #region Properties
         /// <summary>
-        /// Major.minor.build of the host program (1.0.0 when there is none).
+        /// Major.minor.build of the installed app (StandInHost.AppVersion, else the host program's;
+        /// 1.0.0 when there is none).
         /// </summary>
-        public static string CurrentVersion => (Assembly.GetEntryAssembly()?.GetName().Version ?? new System.Version(1, 0, 0, 0)).ToString(3);
+        public static string CurrentVersion => AppVersion.ToString(3);
 
         /// <summary>
-        /// The revision part of the host program's version, as the package's build number.
+        /// The revision part of that version, as the package's build number.
         /// </summary>
-        public static string CurrentBuild => (Assembly.GetEntryAssembly()?.GetName().Version?.Revision ?? 0).ToString();
+        public static string CurrentBuild => AppVersion.Revision.ToString();
+
+        private static System.Version AppVersion => StandInHost.AppVersion ?? Assembly.GetEntryAssembly()?.GetName().Version ?? new System.Version(1, 0, 0, 0);
         #endregion
 
         #region Methods
