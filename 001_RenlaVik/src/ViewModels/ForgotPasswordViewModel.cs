@@ -5,6 +5,7 @@ using RenlaVik.Helpers;
 using RenlaVik.Models;
 using RenlaVik.Resx;
 using RenlaVik.Services;
+using RenlaVik.ViewModels.Registration;
 using RenlaVik.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -204,6 +205,12 @@ namespace RenlaVik.ViewModels
                 if (string.IsNullOrWhiteSpace(NewPassword))
                 {
                     AlertOnMainThread(AppResources.Please_enter_a_valid_password, false);
+                    return;
+                }
+                // The rules a password gets at registration.
+                if (!RegistrationPasswordViewModel.CheckPasswordRules(NewPassword).Successful)
+                {
+                    AlertOnMainThread(AppResources.Password_Rules, false);
                     return;
                 }
                 bool serverCheckPass = await new APIConnector().IsServerReachable();
