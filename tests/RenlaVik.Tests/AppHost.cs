@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -30,6 +31,32 @@ namespace RenlaVik.Tests
             _thread.Start();
             _loop.Post(_ => AndroidHost.Program.Launch(), null);
             WaitIdle();
+        }
+
+        /// <summary>
+        /// Starts the app as on a phone it was just installed on: an empty data folder, and none
+        /// of the last run's session left in memory.
+        /// </summary>
+        public static AppHost Installed()
+        {
+            var dataFolder = Path.Combine(Path.GetTempPath(), "RenlaVik.Tests." + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataFolder);
+            Xamarin.Essentials.StandInHost.AppDataDirectory = dataFolder;
+            return Started();
+        }
+
+        /// <summary>
+        /// Starts the app again on the same data folder, as a new process: none of the last run's
+        /// session left in memory.
+        /// </summary>
+        public static AppHost Started()
+        {
+            RenlaVik.Settings.AdminSettings.ClearAllSettings();
+            foreach (var field in typeof(App).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                field.SetValue(null, null);
+            }
+            return new AppHost();
         }
 
         #region Properties
