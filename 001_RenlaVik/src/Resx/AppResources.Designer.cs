@@ -2653,6 +2653,385 @@ namespace RenlaVik.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Save user name.
+        /// </summary>
+        public static string Save_username {
+            get {
+                return ResourceManager.GetString("Save_username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save password.
+        /// </summary>
+        public static string Save_password {
+            get {
+                return ResourceManager.GetString("Save_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log in.
+        /// </summary>
+        public static string Login {
+            get {
+                return ResourceManager.GetString("Login", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot user name?.
+        /// </summary>
+        public static string Forgot_username {
+            get {
+                return ResourceManager.GetString("Forgot_username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot password?.
+        /// </summary>
+        public static string Forgot_password {
+            get {
+                return ResourceManager.GetString("Forgot_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Back.
+        /// </summary>
+        public static string Back {
+            get {
+                return ResourceManager.GetString("Back", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your user name has been sent to your email..
+        /// </summary>
+        public static string Your_user_name_has_been_sent_to_your_email {
+            get {
+                return ResourceManager.GetString("Your_user_name_has_been_sent_to_your_email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset password.
+        /// </summary>
+        public static string Reset_password {
+            get {
+                return ResourceManager.GetString("Reset_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your answer.
+        /// </summary>
+        public static string Your_answer {
+            get {
+                return ResourceManager.GetString("Your_answer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New password.
+        /// </summary>
+        public static string New_password {
+            get {
+                return ResourceManager.GetString("New_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your password has been reset. Please log in with the new password..
+        /// </summary>
+        public static string Password_has_been_reset_successfully {
+            get {
+                return ResourceManager.GetString("Password_has_been_reset_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please provide the missing details.
+        /// </summary>
+        public static string Please_provide_the_missing_details {
+            get {
+                return ResourceManager.GetString("Please_provide_the_missing_details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate phone.
+        /// </summary>
+        public static string Alternate_phone {
+            get {
+                return ResourceManager.GetString("Alternate_phone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate email.
+        /// </summary>
+        public static string Alternate_email {
+            get {
+                return ResourceManager.GetString("Alternate_email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not ask again.
+        /// </summary>
+        public static string Do_not_ask_again {
+            get {
+                return ResourceManager.GetString("Do_not_ask_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time zone.
+        /// </summary>
+        public static string Time_zone {
+            get {
+                return ResourceManager.GetString("Time_zone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of birth.
+        /// </summary>
+        public static string Date_of_birth {
+            get {
+                return ResourceManager.GetString("Date_of_birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select a time zone..
+        /// </summary>
+        public static string Select_Time_Zone {
+            get {
+                return ResourceManager.GetString("Select_Time_Zone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unlock the app with biometrics instead of your password..
+        /// </summary>
+        public static string Unlock_the_app_with_biometrics_instead_of_your_password {
+            get {
+                return ResourceManager.GetString("Unlock_the_app_with_biometrics_instead_of_your_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You will need your user name and password to sign in again..
+        /// </summary>
+        public static string You_will_need_your_user_name_and_password_to_sign_in_again {
+            get {
+                return ResourceManager.GetString("You_will_need_your_user_name_and_password_to_sign_in_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Current password.
+        /// </summary>
+        public static string Current_password {
+            get {
+                return ResourceManager.GetString("Current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password changed successfully..
+        /// </summary>
+        public static string Password_changed_successfully {
+            get {
+                return ResourceManager.GetString("Password_changed_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to change the password. Please check the current password..
+        /// </summary>
+        public static string Unable_to_change_the_password_Please_check_the_current_password {
+            get {
+                return ResourceManager.GetString("Unable_to_change_the_password_Please_check_the_current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to We'll be back soon.
+        /// </summary>
+        public static string We_will_be_back_soon {
+            get {
+                return ResourceManager.GetString("We_will_be_back_soon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create your password.
+        /// </summary>
+        public static string Create_Password {
+            get {
+                return ResourceManager.GetString("Create_Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use 8 to 20 characters, with an upper case letter, a lower case letter, a number and a special character..
+        /// </summary>
+        public static string Password_Rules {
+            get {
+                return ResourceManager.GetString("Password_Rules", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Confirm password.
+        /// </summary>
+        public static string Confirm_Password {
+            get {
+                return ResourceManager.GetString("Confirm_Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at least 8 characters..
+        /// </summary>
+        public static string Password_Min_Length {
+            get {
+                return ResourceManager.GetString("Password_Min_Length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at most 20 characters..
+        /// </summary>
+        public static string Password_Max_Length {
+            get {
+                return ResourceManager.GetString("Password_Max_Length", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password needs an upper case letter, a lower case letter, a number and a special character..
+        /// </summary>
+        public static string Password_Requirement {
+            get {
+                return ResourceManager.GetString("Password_Requirement", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The passwords do not match..
+        /// </summary>
+        public static string Passwords_do_not_match {
+            get {
+                return ResourceManager.GetString("Passwords_do_not_match", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose three security questions and answer them.
+        /// </summary>
+        public static string Security_Questions {
+            get {
+                return ResourceManager.GetString("Security_Questions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Answer.
+        /// </summary>
+        public static string Answer {
+            get {
+                return ResourceManager.GetString("Answer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your account is registered. Sign in with your user name and your new password..
+        /// </summary>
+        public static string Registration_Successful {
+            get {
+                return ResourceManager.GetString("Registration_Successful", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your details for testing.
+        /// </summary>
+        public static string Testing_Demographics {
+            get {
+                return ResourceManager.GetString("Testing_Demographics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to First name.
+        /// </summary>
+        public static string First_Name {
+            get {
+                return ResourceManager.GetString("First_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Middle name.
+        /// </summary>
+        public static string Middle_Name {
+            get {
+                return ResourceManager.GetString("Middle_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last name.
+        /// </summary>
+        public static string Last_Name {
+            get {
+                return ResourceManager.GetString("Last_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone.
+        /// </summary>
+        public static string Phone {
+            get {
+                return ResourceManager.GetString("Phone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of birth.
+        /// </summary>
+        public static string Date_of_Birth {
+            get {
+                return ResourceManager.GetString("Date_of_Birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Address.
+        /// </summary>
+        public static string Address {
+            get {
+                return ResourceManager.GetString("Address", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zip code.
+        /// </summary>
+        public static string Zip_Code {
+            get {
+                return ResourceManager.GetString("Zip_Code", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
         ///   Looks up a localized string similar to Vendor.
         /// </summary>
         public static string Vendor {
@@ -2714,5 +3093,6 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("I_attest_for_the_last", resourceCulture);
             }
         }
+        
     }
 }
