@@ -57,34 +57,37 @@ namespace RenlaVik.Tests
         [Fact]
         public void NewTestKitIsRegisteredAndItsKeyListed()
         {
-            using (var host = SignedIn())
+            KeepingJdoe(() =>
             {
-                host.Run("tap " + Number(host, "Testing"));
-                Shows(host, AppResources.Take_New_Test);
-                host.Run("tap " + Number(host, AppResources.Take_New_Test));
-                Shows(host, "TK-3F9A21C7");
-                host.Run("tap " + Number(host, AppResources.Add_new_test));
-                host.WaitFor(() => host.Page is TestingResultConsentPage && !((TakeNewTestConsentViewModel)host.Page.BindingContext).IsPageBusy);
-                host.Run("show");
-                host.Run("tap " + Number(host, AppResources.Accept));
-                host.WaitFor(() => host.Page is TestResultDemographicPage page && ((TakeNewTestDemographicViewModel)page.BindingContext).TimeZonesList != null
-                    && ((TakeNewTestDemographicViewModel)page.BindingContext).Counties != null);
-                host.Run("show");
-                Assert.Contains("Entry \"" + AppResources.First_Name + "\" = \"Jane\"", host.Screen);
+                using (var host = SignedIn())
+                {
+                    host.Run("tap " + Number(host, "Testing"));
+                    Shows(host, AppResources.Take_New_Test);
+                    host.Run("tap " + Number(host, AppResources.Take_New_Test));
+                    Shows(host, "TK-3F9A21C7");
+                    host.Run("tap " + Number(host, AppResources.Add_new_test));
+                    host.WaitFor(() => host.Page is TestingResultConsentPage && !((TakeNewTestConsentViewModel)host.Page.BindingContext).IsPageBusy);
+                    host.Run("show");
+                    host.Run("tap " + Number(host, AppResources.Accept));
+                    host.WaitFor(() => host.Page is TestResultDemographicPage page && ((TakeNewTestDemographicViewModel)page.BindingContext).TimeZonesList != null
+                        && ((TakeNewTestDemographicViewModel)page.BindingContext).Counties != null);
+                    host.Run("show");
+                    Assert.Contains("Entry \"" + AppResources.First_Name + "\" = \"Jane\"", host.Screen);
 
-                host.Run("type " + Number(host, AppResources.First_Name) + " ");
-                Assert.Equal(AppResources.FirstName_Required, Alert(host, "tap " + Number(host, AppResources.submit)));
-                host.Run("type " + Number(host, AppResources.First_Name) + " Jane");
-                host.Run("type " + Number(host, AppResources.Zip_Code) + " 92I01");
-                Assert.Equal(AppResources.Invalid_Zipcode, Alert(host, "tap " + Number(host, AppResources.submit)));
-                host.Run("type " + Number(host, AppResources.Zip_Code) + " 92101");
+                    host.Run("type " + Number(host, AppResources.First_Name) + " ");
+                    Assert.Equal(AppResources.FirstName_Required, SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    host.Run("type " + Number(host, AppResources.First_Name) + " Jane");
+                    host.Run("type " + Number(host, AppResources.Zip_Code) + " 92I01");
+                    Assert.Equal(AppResources.Invalid_Zipcode, SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    host.Run("type " + Number(host, AppResources.Zip_Code) + " 92101");
 
-                var message = Alert(host, "tap " + Number(host, AppResources.submit));
-                var key = Regex.Match(message, "TK-[0-9A-F]{8}").Value;
-                Assert.Equal(AppResources.Test_added_successfully_Your_testing_reference_key_is + " " + key, message);
-                Shows(host, key);
-                Assert.Equal(key, _fixture.Server.State.FindUser("jdoe").Tests[0].TestingKey);
-            }
+                    var message = SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit));
+                    var key = Regex.Match(message, "TK-[0-9A-F]{8}").Value;
+                    Assert.Equal(AppResources.Test_added_successfully_Your_testing_reference_key_is + " " + key, message);
+                    Shows(host, key);
+                    Assert.Equal(key, _fixture.Server.State.FindUser("jdoe").Tests[0].TestingKey);
+                }
+            });
         }
         #endregion
 
@@ -96,62 +99,101 @@ namespace RenlaVik.Tests
         [Fact]
         public void OrderIsPlacedAndTheRemainingQuantityFalls()
         {
-            using (var host = SignedIn())
+            KeepingJdoe(() =>
             {
-                int remaining = OpenOrderPage(host);
-                host.Run("type " + Number(host, "Cost center") + " CC-100");
-                host.Run("type " + Number(host, AppResources.Test_Kit_Quantity) + " " + (remaining + 1));
-                Assert.Equal(AppResources.You_cannot_place_order_for_more_than + " " + remaining + " " + AppResources.Test_Kit_s,
-                    Alert(host, "tap " + Number(host, AppResources.submit)));
-                host.Run("type " + Number(host, AppResources.Test_Kit_Quantity) + " 1");
-                host.Run("type " + Number(host, AppResources.Address) + " ");
-                Assert.Equal(AppResources.Street_Address_is_required, Alert(host, "tap " + Number(host, AppResources.submit)));
-                host.Run("type " + Number(host, AppResources.Address) + " 12 Harbor Street");
+                using (var host = SignedIn())
+                {
+                    int remaining = OpenOrderPage(host);
+                    host.Run("type " + Number(host, "Cost center") + " CC-100");
+                    host.Run("type " + Number(host, AppResources.Test_Kit_Quantity) + " " + (remaining + 1));
+                    Assert.Equal(AppResources.You_cannot_place_order_for_more_than + " " + remaining + " " + AppResources.Test_Kit_s,
+                        SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    host.Run("type " + Number(host, AppResources.Test_Kit_Quantity) + " 1");
+                    host.Run("type " + Number(host, AppResources.Address) + " ");
+                    Assert.Equal(AppResources.Street_Address_is_required, SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    host.Run("type " + Number(host, AppResources.Address) + " 12 Harbor Street");
 
-                Assert.Equal(AppResources.Order_placed_successfully, Alert(host, "tap " + Number(host, AppResources.submit)));
-                host.WaitFor(() => host.Page is MenuPage);
-                Assert.Equal(remaining - 1, OpenOrderPage(host));
-            }
+                    Assert.Equal(AppResources.Order_placed_successfully, SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    host.WaitFor(() => host.Page is MenuPage);
+                    Assert.Equal(remaining - 1, OpenOrderPage(host));
+                }
+            });
         }
 
         /// <summary>
         /// The attestation tile opens the overlay; unchecked it is refused, checked it is submitted,
-        /// and the rebuilt menu no longer offers it.
+        /// and the menu, rebuilt and on the next start, no longer offers it.
         /// </summary>
         [Fact]
         public void AttestationIsSubmittedAndNoLongerAsked()
         {
-            using (var host = SignedIn())
+            KeepingJdoe(() =>
             {
-                host.Run("tap " + Number(host, AppResources.Attestation));
-                Shows(host, AppResources.I_attest_for_the_last);
-                Assert.Equal(AppResources.Please_accept_the_consent_by_checking_the_box, Alert(host, "tap " + Number(host, AppResources.submit)));
-                host.Run("tap " + Number(host, "CheckBox"));
-                Assert.Equal(AppResources.You_have_successfully_submitted_your_attestation, Alert(host, "tap " + Number(host, AppResources.submit)));
-
-                host.WaitFor(() => !((MenuViewModel)host.Page.BindingContext).IsPageBusy);
-                host.Run("show");
-                Assert.DoesNotContain(AppResources.Attestation, host.Screen);
+                using (var host = SignedIn())
+                {
+                    host.Run("tap " + Number(host, AppResources.Attestation));
+                    Shows(host, AppResources.I_attest_for_the_last);
+                    Assert.Equal(AppResources.Please_accept_the_consent_by_checking_the_box, SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    host.Run("tap " + Number(host, "CheckBox"));
+                    Assert.Equal(AppResources.You_have_successfully_submitted_your_attestation, SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)));
+                    WaitForMenu(host);
+                    Assert.DoesNotContain(AppResources.Attestation, host.Screen);
+                }
+                using (var host = AppHost.Started())
+                {
+                    WaitForMenu(host);
+                    Assert.DoesNotContain(AppResources.Attestation, host.Screen);
+                    Assert.Contains(AppResources.Order, host.Screen);
+                }
                 Assert.Single(_fixture.Server.State.FindUser("jdoe").Attestations);
-            }
+            });
         }
         #endregion
 
         #region Helpers
+        /// <summary>
+        /// Runs the job, then gives jdoe back the kits, details, orders, attestations and
+        /// notifications the seed gave, as the other tests expect them.
+        /// </summary>
+        private void KeepingJdoe(Action job)
+        {
+            var user = _fixture.Server.State.FindUser("jdoe");
+            var tests = user.Tests.ToList();
+            var demographic = user.Demographic;
+            var orders = user.Orders.ToList();
+            var attestations = user.Attestations.ToList();
+            var notifications = user.Notifications.ToList();
+            try
+            {
+                job();
+            }
+            finally
+            {
+                user.Tests = tests;
+                user.Demographic = demographic;
+                user.Orders = orders;
+                user.Attestations = attestations;
+                user.Notifications = notifications;
+            }
+        }
+
         /// <summary>
         /// A fresh install signed in as jdoe, on the menu with its tiles.
         /// </summary>
         private static AppHost SignedIn()
         {
             var host = AppHost.Installed();
-            host.WaitFor(() => host.Page is LoginPage);
-            host.Run("type 1 jdoe");
-            host.WaitFor(() => host.Page.BindingContext is LoginViewModel login && login.IsPasswordEntryVisible);
-            host.Run("show");
-            host.Run("type 1 Welcome#2024");
+            SignInJobTests.LogIn(host, "jdoe", "Welcome#2024");
+            return host;
+        }
+
+        /// <summary>
+        /// Waits for the menu with its tiles built (again, after the attestation), and shows it.
+        /// </summary>
+        private static void WaitForMenu(AppHost host)
+        {
             host.WaitFor(() => host.Page is MenuPage menu && ((MenuViewModel)menu.BindingContext).TileItems != null && !((MenuViewModel)menu.BindingContext).IsPageBusy);
             host.Run("show");
-            return host;
         }
 
         /// <summary>
@@ -191,18 +233,6 @@ namespace RenlaVik.Tests
         private static void Shows(AppHost host, string text)
         {
             host.WaitFor(() => host.Run("show").Contains(text));
-        }
-
-        /// <summary>
-        /// Runs the command and answers the alert it raised; gives the alert's message.
-        /// </summary>
-        private static string Alert(AppHost host, string command)
-        {
-            host.Run(command);
-            host.WaitFor(() => host.Question != null);
-            var message = host.Question.Split(": ", 2)[1];
-            host.Run("answer OK");
-            return message.Substring(0, message.LastIndexOf(" [", StringComparison.Ordinal));
         }
         #endregion
     }

@@ -12,6 +12,8 @@ using RenlaVik.Resx;
 using RenlaVik.Services;
 using RenlaVik.Settings;
 using RenlaVik.Views;
+using RenlaVik.Views.Testing;
+using RenlaVik.Views.WorkMatters.OrderTests;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -357,17 +359,16 @@ namespace RenlaVik.ViewModels
                         // Sonde.AudioRecorderView.
                         break;
                     case TileType.Testing:
-                        // TestingPage (J16, J17) joins with issue 13.
+                        PushPageAsync(new TestingPage());
                         break;
                     case TileType.MedicalHistory:
                         // MedicalHistoryPage (J18 to J21) joins with issue 14.
                         break;
                     case TileType.Attestation:
-                        // The attestation overlay's view (J22) joins with issue 17.
                         EmployeeAttestIsVisible = true;
                         break;
                     case TileType.Order:
-                        // The order page (J23) joins with issue 17.
+                        PushPageAsync(new PlaceOrderPage());
                         break;
                     case TileType.Notifications:
                         LoadNotificationPage();

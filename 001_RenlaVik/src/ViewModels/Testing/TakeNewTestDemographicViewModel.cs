@@ -145,6 +145,11 @@ namespace RenlaVik.ViewModels.Testing
             get { return _selectedCountry; }
             set
             {
+                // The picker hands back the value it was given; only a real change reloads.
+                if (value == _selectedCountry)
+                {
+                    return;
+                }
                 _selectedCountry = value;
                 SelectedCounty = null;
                 SelectedCity = null;
@@ -169,6 +174,10 @@ namespace RenlaVik.ViewModels.Testing
             get { return _selectedState; }
             set
             {
+                if (value == _selectedState)
+                {
+                    return;
+                }
                 _selectedState = value;
                 SelectedCounty = null;
                 SelectedCity = null;
