@@ -2651,5 +2651,68 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Zip_Code_Required", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Microphone permission is required..
+        /// </summary>
+        public static string Microphone_Permission_Required {
+            get {
+                return ResourceManager.GetString("Microphone_Permission_Required", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Record your voice sample.
+        /// </summary>
+        public static string Record_your_voice_sample {
+            get {
+                return ResourceManager.GetString("Record_your_voice_sample", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Recording....
+        /// </summary>
+        public static string Recording {
+            get {
+                return ResourceManager.GetString("Recording", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start recording.
+        /// </summary>
+        public static string Start_Recording {
+            get {
+                return ResourceManager.GetString("Start_Recording", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stop recording.
+        /// </summary>
+        public static string Stop_Recording {
+            get {
+                return ResourceManager.GetString("Stop_Recording", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Year of birth.
+        /// </summary>
+        public static string Year_of_birth {
+            get {
+                return ResourceManager.GetString("Year_of_birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your score is.
+        /// </summary>
+        public static string Your_score_is {
+            get {
+                return ResourceManager.GetString("Your_score_is", resourceCulture);
+            }
+        }
     }
 }

@@ -115,7 +115,7 @@ namespace RenlaVik.Services
                 APIResponse result = null;
                 // A fresh token is fetched only when this condition holds; otherwise the stored
                 // token is used as is.
-                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) && SondeAPISettings.TokenExpireTime > DateTime.Now)
+                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) || SondeAPISettings.TokenExpireTime <= DateTime.Now)
                 {
                     var isSuccess = await SondeTokenFetchAsync();
                     if (isSuccess)
@@ -149,7 +149,7 @@ namespace RenlaVik.Services
                 var apiRequest = BuildAPIRequest(SondeAPISettings.FilesAPI);
                 var requestJson = JsonConvert.SerializeObject(audioParams);
                 APIResponse result = null;
-                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) && SondeAPISettings.TokenExpireTime > DateTime.Now)
+                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) || SondeAPISettings.TokenExpireTime <= DateTime.Now)
                 {
                     var isSuccess = await SondeTokenFetchAsync();
                     if (isSuccess)
@@ -182,7 +182,7 @@ namespace RenlaVik.Services
                 // returned by the file-details call.
                 var apiRequest = BuildSondeAPIUploadRequest(uploadUrl);
                 APIResponse result = null;
-                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) && SondeAPISettings.TokenExpireTime > DateTime.Now)
+                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) || SondeAPISettings.TokenExpireTime <= DateTime.Now)
                 {
                     var isSuccess = await SondeTokenFetchAsync();
                     if (isSuccess)
@@ -216,7 +216,7 @@ namespace RenlaVik.Services
                 var apiRequest = BuildAPIRequest(SondeAPISettings.ScoresAPI);
                 var requestJson = JsonConvert.SerializeObject(measureScoreParams);
                 APIResponse result = null;
-                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) && SondeAPISettings.TokenExpireTime > DateTime.Now)
+                if (String.IsNullOrEmpty(SondeAPISettings.BEARER_TOKEN) || SondeAPISettings.TokenExpireTime <= DateTime.Now)
                 {
                     var isSuccess = await SondeTokenFetchAsync();
                     if (isSuccess)

@@ -51,7 +51,7 @@ namespace RenlaVik.Models.Sonde
 	/// Gender choices for a picker; the first entry has a null enum value so nothing is chosen
 	/// until the user picks.
 	/// </summary>
-	class SondeGenderModel
+	public class SondeGenderModel
 	{
 		public SondeGender? GenderEnumName { get; set; }
 		public string DisplayName { get; set; }
