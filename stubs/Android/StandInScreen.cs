@@ -234,7 +234,12 @@ namespace Xamarin.Forms.Platform.Android
         private static void Describe(Element element, int depth, bool inRow, StringBuilder text)
         {
             if (element is VisualElement visual && !visual.IsVisible)
+            {
+                // A hidden web view still loads its page, as Android's does.
+                if (element is WebView hiddenWebView)
+                    Load(hiddenWebView);
                 return;
+            }
             switch (element)
             {
                 case Label label:

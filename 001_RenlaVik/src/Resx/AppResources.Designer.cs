@@ -3157,5 +3157,32 @@ namespace RenlaVik.Resx {
                 return ResourceManager.GetString("Your_score_is", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enjoying the app? Please take a moment to rate it..
+        /// </summary>
+        public static string Rate_the_app_message {
+            get {
+                return ResourceManager.GetString("Rate_the_app_message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rate now.
+        /// </summary>
+        public static string Rate_now {
+            get {
+                return ResourceManager.GetString("Rate_now", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No thanks.
+        /// </summary>
+        public static string No_thanks {
+            get {
+                return ResourceManager.GetString("No_thanks", resourceCulture);
+            }
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using RenlaVik.Helpers;
 using RenlaVik.Models;
 using RenlaVik.Resx;
+using RenlaVik.Services;
 using RenlaVik.Settings;
 using RenlaVik.Views;
 using Microsoft.AppCenter.Crashes;
@@ -71,6 +72,21 @@ namespace RenlaVik.ViewModels
                 NotifyPropertyChanged(nameof(TitleText));
             }
         }
+
+        private bool _isAddToWalletVisible;
+        /// <summary>
+        /// The add button shows only where the platform's wallet handler has a pass library; the
+        /// Android handler answers that it has none.
+        /// </summary>
+        public bool IsAddToWalletVisible
+        {
+            get => _isAddToWalletVisible;
+            set
+            {
+                _isAddToWalletVisible = value;
+                NotifyPropertyChanged(nameof(IsAddToWalletVisible));
+            }
+        }
         #endregion
         #region -- Public properties  --
         NotificationModel_V2 _notificationDisplay;
@@ -84,6 +100,7 @@ namespace RenlaVik.ViewModels
             TitleText = AppResources.Add_to + " Apple Wallet";
             AddToWalletCommand = new Command(ExecuteAddToWalletCommand);
             CloseViewCommand = new Command(ExecuteCloseViewCommand);
+            IsAddToWalletVisible = DependencyService.Get<IWalletPassHandler>()?.IsPassLibraryAvailable() ?? false;
 
             // Not awaited: the constructor returns before the database query finishes, and errors
             // inside are caught and logged in the method itself.

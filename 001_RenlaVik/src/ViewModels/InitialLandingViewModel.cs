@@ -240,7 +240,7 @@ namespace RenlaVik.ViewModels
             });
         }
 
-        private void OpenStorePage()
+        public static void OpenStorePage()
         {
             if (Device.RuntimePlatform == "iOS")
             {
@@ -252,7 +252,7 @@ namespace RenlaVik.ViewModels
             }
         }
 
-        private async void OpenBrowser(string url)
+        private static async void OpenBrowser(string url)
         {
             try
             {

@@ -241,10 +241,53 @@ namespace RenlaVik.ViewModels
         }
 
         /// <summary>
-        /// The rate-the-app prompt (J33) joins with issue 16.
+        /// Asks the user to rate the app, where the server allows it. The first time the menu
+        /// shows, the first ask is set the server's interval ahead; "Remind me later" (or leaving
+        /// the prompt unanswered) asks again after the interval; "No thanks" and rating end it.
         /// </summary>
-        public void ShowAlertForRateReview(bool isFromMenu)
+        public async void ShowAlertForRateReview(bool isFromMenu)
         {
+            try
+            {
+                string status = PreferencesHelper.RateReviewShowingStatus;
+                if (status == RateReviewShowValues.NoThanks.ToString() || status == RateReviewShowValues.RatedApp.ToString())
+                {
+                    return;
+                }
+                if (status != null && DateTime.Now < PreferencesHelper.CalculatedAlertDisplayDate)
+                {
+                    return;
+                }
+                AppRatingModel appRating = await new APIConnector().MobileAppRatingStatusAsync();
+                if (appRating == null || !appRating.AppReviewAllowed)
+                {
+                    return;
+                }
+                PreferencesHelper.CalculatedAlertDisplayDate = DateTime.Now.AddDays(appRating.RemindLaterIntervalDays);
+                if (status == null)
+                {
+                    PreferencesHelper.RateReviewShowingStatus = RateReviewShowValues.NotDisplayed.ToString();
+                    return;
+                }
+                string answer = await Application.Current.MainPage.DisplayActionSheet(AppResources.Rate_the_app_message, null, null, AppResources.Rate_now, AppResources.Remind_me_later, AppResources.No_thanks);
+                if (answer == AppResources.Rate_now)
+                {
+                    PreferencesHelper.RateReviewShowingStatus = RateReviewShowValues.RatedApp.ToString();
+                    InitialLandingViewModel.OpenStorePage();
+                }
+                else if (answer == AppResources.No_thanks)
+                {
+                    PreferencesHelper.RateReviewShowingStatus = RateReviewShowValues.NoThanks.ToString();
+                }
+                else
+                {
+                    PreferencesHelper.RateReviewShowingStatus = RateReviewShowValues.RemindMeLater.ToString();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
         }
         #endregion
 
@@ -353,8 +396,7 @@ namespace RenlaVik.ViewModels
                     case TileType.Risk:
                     case TileType.RTW:
                     case TileType.DailySymptomsTracker:
-                        // SubMenuPage(tileItem) (J13) joins with issue 16, which writes its
-                        // Sonde.AudioRecorderView.
+                        PushPageAsync(new SubMenuPage(tileItem));
                         break;
                     case TileType.Testing:
                         // TestingPage (J16, J17) joins with issue 13.
