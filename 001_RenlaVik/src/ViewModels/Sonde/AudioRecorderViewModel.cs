@@ -32,6 +32,7 @@ namespace RenlaVik.ViewModels.Sonde
         private SubMenuViewModel _subMenuViewModel;
         private SondeUserDetailsModel _sondeUser;
         private int _surveyId;
+        private Task<string> _recordingTask;
         private string _recordingFilePath;
 
         private List<SondeGenderModel> _genderList;
@@ -193,6 +194,9 @@ namespace RenlaVik.ViewModels.Sonde
             IsPageBusy = false;
         }
 
+        /// <summary>
+        /// The first tap starts recording, the second stops it and keeps the file.
+        /// </summary>
         private async void ExecuteRecordCommand()
         {
             try
@@ -200,16 +204,16 @@ namespace RenlaVik.ViewModels.Sonde
                 if (_recorder.IsRecording)
                 {
                     await _recorder.StopRecording();
+                    _recordingFilePath = await _recordingTask;
+                    IsRecording = false;
+                    StatusText = null;
+                    IsSubmitVisible = _recordingFilePath != null;
                     return;
                 }
                 IsSubmitVisible = false;
                 StatusText = AppResources.Recording;
-                var recordingTask = await _recorder.StartRecording();
+                _recordingTask = await _recorder.StartRecording();
                 IsRecording = true;
-                _recordingFilePath = await recordingTask;
-                IsRecording = false;
-                StatusText = null;
-                IsSubmitVisible = _recordingFilePath != null;
             }
             catch (Exception ex)
             {
