@@ -1,6 +1,7 @@
 // Stand-in for Google Play services (Xamarin.GooglePlayServices.Base) and Xamarin.Firebase.Messaging.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Android.App;
@@ -65,9 +66,29 @@ namespace Firebase.Messaging
         /// </summary>
         public static void Deliver(RemoteMessage message)
         {
+            AppService().OnMessageReceived(message);
+        }
+
+        /// <summary>
+        /// What Firebase does when the app's process starts: the first time (no token kept in the
+        /// app's data folder yet) it makes the device's registration token and hands it to the
+        /// app's service.
+        /// </summary>
+        public static void Start()
+        {
+            var path = Path.Combine(Xamarin.Essentials.StandInHost.AppDataDirectory, "firebase-token");
+            if (File.Exists(path))
+                return;
+            var token = Guid.NewGuid().ToString("N");
+            File.WriteAllText(path, token);
+            AppService().OnNewToken(token);
+        }
+
+        private static FirebaseMessagingService AppService()
+        {
             var type = AppHost.Types(typeof(FirebaseMessagingService))
                 .First(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
-            ((FirebaseMessagingService)Activator.CreateInstance(type, true)).OnMessageReceived(message);
+            return (FirebaseMessagingService)Activator.CreateInstance(type, true);
         }
     }
 }

@@ -46,6 +46,7 @@ namespace Xamarin.Forms.Platform.Android
             ["pick"] = arg => Pick(Target(First(arg, out var item)), item),
             ["back"] = _ => Back(),
             ["answer"] = Answer,
+            ["push"] = arg => Firebase.Messaging.FirebaseMessagingService.Deliver(new Firebase.Messaging.RemoteMessage("stand-in", Pairs(arg))),
             ["sleep"] = _ => global::Android.App.Application.CurrentActivity?.Pause(),
             ["resume"] = _ => global::Android.App.Application.CurrentActivity?.Resume(),
             ["quit"] = _ => MainLoop.Instance.Quit(),
@@ -521,6 +522,17 @@ namespace Xamarin.Forms.Platform.Android
         private static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => " [" + b + "]"));
 
         private static string Quote(string text) => "\"" + text + "\"";
+
+        /// <summary>
+        /// "key=value key2=some text": each key with the text up to the next key.
+        /// </summary>
+        private static Dictionary<string, string> Pairs(string line)
+        {
+            var pairs = new Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(line, @"(\w+)=(.*?)(?=\s+\w+=|$)"))
+                pairs[match.Groups[1].Value] = match.Groups[2].Value;
+            return pairs;
+        }
 
         private static string First(string line, out string rest)
         {

@@ -45,6 +45,7 @@ namespace RenlaVik.AndroidHost
                 return;
             }
             context.StartActivity(launch);
+            MainLoop.Instance.Post(_ => Firebase.Messaging.FirebaseMessagingService.Start(), null);
         }
     }
 }

@@ -274,7 +274,7 @@ namespace RenlaVik.ViewModels
         public void LoadNotificationPage()
         {
             AdminSettings.IsNotification = false;
-            // NotificationsPage (J24) joins with issue 15: it is pushed here.
+            PushPageAsync(new NotificationsPage());
         }
 
         /// <summary>
@@ -373,10 +373,10 @@ namespace RenlaVik.ViewModels
                         LoadNotificationPage();
                         break;
                     case TileType.Settings:
-                        // SettingsPage (J25 to J28) joins with issue 15.
+                        PushPageAsync(new SettingsPage());
                         break;
                     case TileType.About:
-                        // AboutPage (J29) joins with issue 15, with its HelpAppPage.
+                        PushPageAsync(new AboutPage());
                         break;
                 }
             }

@@ -154,7 +154,8 @@ namespace RenlaVik.ViewModels
                     {
                         _notification.IsRead = true;
                         await App.Database.UpdateNotificationReadStatusAsync(_notification.EmailLogId);
-                        await NotificationHelper.UpdateUnreadCountAsync();
+                        PreferencesHelper.IsNotiBadgeVisible = readStatus.UnreadCount > 0;
+                        DependencyService.Get<INotificationManager>()?.UpdateNotificationBadgeCount(readStatus.UnreadCount);
                     }
                 }
             }
@@ -165,8 +166,8 @@ namespace RenlaVik.ViewModels
         }
 
         /// <summary>
-        /// Opens the notification a link in the body names by its id; the server is asked for new
-        /// ones when the device does not hold it yet.
+        /// Opens the notification a link in the body names by its id; the menu asks the server for
+        /// new ones when the device does not hold it yet.
         /// </summary>
         public async Task OpenNotificationDetail(string emailLogId)
         {
@@ -176,8 +177,9 @@ namespace RenlaVik.ViewModels
                 if (int.TryParse(emailLogId, out var id))
                 {
                     notification = await App.Database.GetNotificationAsync(id);
-                    if (notification == null && await NotificationHelper.FetchNewNotificationsAsync())
+                    if (notification == null && ((App)Application.Current).AppNavPage?.RootPage?.BindingContext is MenuViewModel menuViewModel)
                     {
+                        await menuViewModel.FetchNewNotificationsAsync();
                         notification = await App.Database.GetNotificationAsync(id);
                     }
                 }
@@ -212,7 +214,6 @@ namespace RenlaVik.ViewModels
                 if (await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.Are_you_sure_you_want_to_permanently_delete_the_Item, AppResources.Delete, AppResources.cancel))
                 {
                     await App.Database.DeleteNotificationAsync(_notification.EmailLogId);
-                    await NotificationHelper.UpdateUnreadCountAsync();
                     await PopPageAsync();
                 }
             }

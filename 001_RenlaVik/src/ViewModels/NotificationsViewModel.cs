@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Microsoft.AppCenter.Crashes;
 using RenlaVik.Helpers;
 using RenlaVik.Models;
-using RenlaVik.Services;
 using RenlaVik.Settings;
 using RenlaVik.Views;
 using Xamarin.Forms;
@@ -105,15 +104,11 @@ namespace RenlaVik.ViewModels
                 if (!loadMore)
                 {
                     IsPageBusy = true;
-                    var isServerReachable = await new APIConnector().IsServerReachable();
-                    if (isServerReachable && ConnectivityCheck.DoIHaveInternet())
+                    // The menu keeps the device's notifications in step with the server (and its
+                    // badge); without a connection the rows kept on the device are shown.
+                    if (((App)Application.Current).AppNavPage?.RootPage?.BindingContext is MenuViewModel menuViewModel)
                     {
-                        await NotificationHelper.FetchNewNotificationsAsync();
-                    }
-                    else
-                    {
-                        // The rows kept on the device are still shown.
-                        ConnectivityCheck.DisplayNoConnectivityAlert(isServerReachable);
+                        await menuViewModel.FetchNewNotificationsAsync();
                     }
                     var firstPage = await App.Database.GetNotificationsAsync(userId, 0, NotificationListLimit);
                     NotificationList = new ObservableRangeCollection<NotificationModel_V2>(firstPage);

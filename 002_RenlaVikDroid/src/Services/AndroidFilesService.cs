@@ -118,11 +118,11 @@ namespace RenlaVik.Droid.Services
                 // empty.
                 if (FileDownloadUrl == AdminSettings.DataPrivacyPolicyUrl)
                 {
-                    filePath = Path.Combine(folderPath, "ObraVo_-Privacy-Policy_0820.pdf");
+                    filePath = Path.Combine(folderPath, Path.GetFileName(FileDownloadUrl));
                 }
                 else if (FileDownloadUrl == AdminSettings.CCPAAddendumUrl)
                 {
-                    filePath = Path.Combine(folderPath, "ObraVo-_CCPA-Addendum_0820.pdf");
+                    filePath = Path.Combine(folderPath, Path.GetFileName(FileDownloadUrl));
                 }
                 else
                 {
