@@ -20,6 +20,8 @@ namespace RenlaVik.Tests
             var dataFolder = Path.Combine(Path.GetTempPath(), "RenlaVik.Tests." + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataFolder);
             StandInHost.AppDataDirectory = dataFolder;
+            // The app's database goes in LocalApplicationData: this run's own, beside its data.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dataFolder, "local"));
             Server = await StandInServer.StartAsync();
             Environment.SetEnvironmentVariable("SONDE_API_BASE_URL", "http://localhost:443/sonde");
         }

@@ -82,6 +82,8 @@ namespace RenlaVik.Server.Endpoints
                 var user = state.FindUser(body.UserName) ?? Api.CurrentUser(context);
                 var reply = user.ToUserModel();
                 reply.MenuItems = reply.MenuItems ?? state.EmployerOf(user)?.MenuItems;
+                // The app keeps this user in place of the signed-in one, session length included.
+                reply.UserSession = state.Settings.UserSessionMinutes;
                 return Api.Json(reply);
             });
             #endregion
