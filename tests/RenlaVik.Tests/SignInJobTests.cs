@@ -412,7 +412,7 @@ namespace RenlaVik.Tests
             host.Run("show");
         }
 
-        private static void LogIn(AppHost host, string userName, string password, bool toMenu = true)
+        internal static void LogIn(AppHost host, string userName, string password, bool toMenu = true)
         {
             ToPasswordStep(host, userName);
             host.Run("type 1 " + password);
@@ -425,7 +425,7 @@ namespace RenlaVik.Tests
         /// <summary>
         /// Waits for the menu with its tiles, and shows it.
         /// </summary>
-        private static void WaitForMenu(AppHost host)
+        internal static void WaitForMenu(AppHost host)
         {
             host.WaitFor(() => host.Page is MenuPage menu && menu.BindingContext is MenuViewModel model && model.TileItems != null);
             host.Run("show");
@@ -434,7 +434,7 @@ namespace RenlaVik.Tests
         /// <summary>
         /// Runs the command and answers the alert it raised; gives the alert's message.
         /// </summary>
-        private static string Alert(AppHost host, string command)
+        internal static string Alert(AppHost host, string command)
         {
             host.Run(command);
             host.WaitFor(() => host.Question != null);

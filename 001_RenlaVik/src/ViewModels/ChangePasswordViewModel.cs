@@ -97,19 +97,10 @@ namespace RenlaVik.ViewModels
                     await AlertAsync(AppResources.Password_required);
                     return;
                 }
-                var check = RegistrationPasswordViewModel.CheckPasswordRules(NewPassword);
-                if (!check.Successful)
+                // The rules a password gets at registration.
+                if (!RegistrationPasswordViewModel.CheckPasswordRules(NewPassword).Successful)
                 {
-                    string message = AppResources.Password_Requirement;
-                    if (check.ResponseFrom == PasswordCheckRespFrom.PasswordMinLength.ToString())
-                    {
-                        message = AppResources.Password_Min_Length;
-                    }
-                    else if (check.ResponseFrom == PasswordCheckRespFrom.PasswordMaxLength.ToString())
-                    {
-                        message = AppResources.Password_Max_Length;
-                    }
-                    await AlertAsync(message);
+                    await AlertAsync(AppResources.Password_Rules);
                     return;
                 }
                 if (NewPassword != ConfirmPassword)
