@@ -77,6 +77,11 @@ namespace RenlaVik.Server.Endpoints
                     return Api.Json(false);
                 }
                 user.ConsentStatuses[body.ConsentId] = "Accept";
+                // Signing the registration consent is the user's legal agreement.
+                if (ConsentOfType(state, user, RegistrationConsent)?.ConsentId == body.ConsentId)
+                {
+                    user.Legal_agreement = true;
+                }
                 return Api.Json(true);
             });
 
