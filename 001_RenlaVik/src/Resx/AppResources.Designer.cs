@@ -2653,6 +2653,213 @@ namespace RenlaVik.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Save user name.
+        /// </summary>
+        public static string Save_username {
+            get {
+                return ResourceManager.GetString("Save_username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save password.
+        /// </summary>
+        public static string Save_password {
+            get {
+                return ResourceManager.GetString("Save_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log in.
+        /// </summary>
+        public static string Login {
+            get {
+                return ResourceManager.GetString("Login", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot user name?.
+        /// </summary>
+        public static string Forgot_username {
+            get {
+                return ResourceManager.GetString("Forgot_username", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forgot password?.
+        /// </summary>
+        public static string Forgot_password {
+            get {
+                return ResourceManager.GetString("Forgot_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Back.
+        /// </summary>
+        public static string Back {
+            get {
+                return ResourceManager.GetString("Back", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your user name has been sent to your email..
+        /// </summary>
+        public static string Your_user_name_has_been_sent_to_your_email {
+            get {
+                return ResourceManager.GetString("Your_user_name_has_been_sent_to_your_email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset password.
+        /// </summary>
+        public static string Reset_password {
+            get {
+                return ResourceManager.GetString("Reset_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your answer.
+        /// </summary>
+        public static string Your_answer {
+            get {
+                return ResourceManager.GetString("Your_answer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New password.
+        /// </summary>
+        public static string New_password {
+            get {
+                return ResourceManager.GetString("New_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your password has been reset. Please log in with the new password..
+        /// </summary>
+        public static string Password_has_been_reset_successfully {
+            get {
+                return ResourceManager.GetString("Password_has_been_reset_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please provide the missing details.
+        /// </summary>
+        public static string Please_provide_the_missing_details {
+            get {
+                return ResourceManager.GetString("Please_provide_the_missing_details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate phone.
+        /// </summary>
+        public static string Alternate_phone {
+            get {
+                return ResourceManager.GetString("Alternate_phone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate email.
+        /// </summary>
+        public static string Alternate_email {
+            get {
+                return ResourceManager.GetString("Alternate_email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not ask again.
+        /// </summary>
+        public static string Do_not_ask_again {
+            get {
+                return ResourceManager.GetString("Do_not_ask_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time zone.
+        /// </summary>
+        public static string Time_zone {
+            get {
+                return ResourceManager.GetString("Time_zone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date of birth.
+        /// </summary>
+        public static string Date_of_birth {
+            get {
+                return ResourceManager.GetString("Date_of_birth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select a time zone..
+        /// </summary>
+        public static string Select_Time_Zone {
+            get {
+                return ResourceManager.GetString("Select_Time_Zone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unlock the app with biometrics instead of your password..
+        /// </summary>
+        public static string Unlock_the_app_with_biometrics_instead_of_your_password {
+            get {
+                return ResourceManager.GetString("Unlock_the_app_with_biometrics_instead_of_your_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You will need your user name and password to sign in again..
+        /// </summary>
+        public static string You_will_need_your_user_name_and_password_to_sign_in_again {
+            get {
+                return ResourceManager.GetString("You_will_need_your_user_name_and_password_to_sign_in_again", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Current password.
+        /// </summary>
+        public static string Current_password {
+            get {
+                return ResourceManager.GetString("Current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password changed successfully..
+        /// </summary>
+        public static string Password_changed_successfully {
+            get {
+                return ResourceManager.GetString("Password_changed_successfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to change the password. Please check the current password..
+        /// </summary>
+        public static string Unable_to_change_the_password_Please_check_the_current_password {
+            get {
+                return ResourceManager.GetString("Unable_to_change_the_password_Please_check_the_current_password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to We'll be back soon.
         /// </summary>
         public static string We_will_be_back_soon {
@@ -2823,13 +3030,69 @@ namespace RenlaVik.Resx {
             }
         }
         
+        
         /// <summary>
-        ///   Looks up a localized string similar to Select time zone.
+        ///   Looks up a localized string similar to Vendor.
         /// </summary>
-        public static string Select_Time_Zone {
+        public static string Vendor {
             get {
-                return ResourceManager.GetString("Select_Time_Zone", resourceCulture);
+                return ResourceManager.GetString("Vendor", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Order type.
+        /// </summary>
+        public static string Order_Type {
+            get {
+                return ResourceManager.GetString("Order_Type", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Test kit quantity.
+        /// </summary>
+        public static string Test_Kit_Quantity {
+            get {
+                return ResourceManager.GetString("Test_Kit_Quantity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Test kits left to order:.
+        /// </summary>
+        public static string Test_kits_left_to_order {
+            get {
+                return ResourceManager.GetString("Test_kits_left_to_order", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to days.
+        /// </summary>
+        public static string days {
+            get {
+                return ResourceManager.GetString("days", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to City.
+        /// </summary>
+        public static string City {
+            get {
+                return ResourceManager.GetString("City", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to I attest to my health status for the last.
+        /// </summary>
+        public static string I_attest_for_the_last {
+            get {
+                return ResourceManager.GetString("I_attest_for_the_last", resourceCulture);
+            }
+        }
+        
     }
 }
