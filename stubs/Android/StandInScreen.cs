@@ -29,6 +29,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<Prompt> Prompts = new List<Prompt>();
         private static readonly HashSet<WebView> Loaded = new HashSet<WebView>();
         private static readonly HashSet<Picker> Pickers = new HashSet<Picker>();
+        private static readonly HashSet<ScrollView> ScrollViews = new HashSet<ScrollView>();
         private static List<Page> _shown = new List<Page>();
         private static Prompt _printedPrompt;
         private static string _lastText;
@@ -91,6 +92,7 @@ namespace Xamarin.Forms.Platform.Android
             Numbered.Clear();
             Loaded.Clear();
             Pickers.Clear();
+            ScrollViews.Clear();
             _shown = new List<Page>();
             if (_started)
                 return;
@@ -166,6 +168,7 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     page.SendAppearing();
                     HookPickers(page);
+                    HookScrollViews(page);
                 }
                 Show();
             }
@@ -203,6 +206,26 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 HookPickers(child);
+        }
+
+        /// <summary>
+        /// A scroll the app asks for is done at once, as Android's renderer reports it when it
+        /// has scrolled (ScrollToAsync ends).
+        /// </summary>
+        private static void HookScrollViews(Element element)
+        {
+            if (element is ScrollView scrollView && ScrollViews.Add(scrollView))
+            {
+                scrollView.ScrollToRequested += (sender, e) =>
+                {
+                    var controller = (IScrollViewController)scrollView;
+                    if (e.Mode == ScrollToMode.Position)
+                        controller.SetScrolledPosition(e.ScrollX, e.ScrollY);
+                    controller.SendScrollFinished();
+                };
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                HookScrollViews(child);
         }
 
         private static void Show()

@@ -2941,15 +2941,6 @@ namespace RenlaVik.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Answer.
-        /// </summary>
-        public static string Answer {
-            get {
-                return ResourceManager.GetString("Answer", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Your account is registered. Sign in with your user name and your new password..
         /// </summary>
         public static string Registration_Successful {
