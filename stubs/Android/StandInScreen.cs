@@ -29,6 +29,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<Prompt> Prompts = new List<Prompt>();
         private static readonly HashSet<WebView> Loaded = new HashSet<WebView>();
         private static readonly HashSet<Picker> Pickers = new HashSet<Picker>();
+        private static readonly HashSet<ScrollView> ScrollViews = new HashSet<ScrollView>();
         private static List<Page> _shown = new List<Page>();
         private static Prompt _printedPrompt;
         private static string _lastText;
@@ -46,6 +47,7 @@ namespace Xamarin.Forms.Platform.Android
             ["pick"] = arg => Pick(Target(First(arg, out var item)), item),
             ["back"] = _ => Back(),
             ["answer"] = Answer,
+            ["push"] = arg => Firebase.Messaging.FirebaseMessagingService.Deliver(new Firebase.Messaging.RemoteMessage("stand-in", Pairs(arg))),
             ["sleep"] = _ => global::Android.App.Application.CurrentActivity?.Pause(),
             ["resume"] = _ => global::Android.App.Application.CurrentActivity?.Resume(),
             ["quit"] = _ => MainLoop.Instance.Quit(),
@@ -91,6 +93,7 @@ namespace Xamarin.Forms.Platform.Android
             Numbered.Clear();
             Loaded.Clear();
             Pickers.Clear();
+            ScrollViews.Clear();
             _shown = new List<Page>();
             if (_started)
                 return;
@@ -166,6 +169,7 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     page.SendAppearing();
                     HookPickers(page);
+                    HookScrollViews(page);
                 }
                 Show();
             }
@@ -203,6 +207,26 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 HookPickers(child);
+        }
+
+        /// <summary>
+        /// A scroll the app asks for is done at once, as Android's renderer reports it when it
+        /// has scrolled (ScrollToAsync ends).
+        /// </summary>
+        private static void HookScrollViews(Element element)
+        {
+            if (element is ScrollView scrollView && ScrollViews.Add(scrollView))
+            {
+                scrollView.ScrollToRequested += (sender, e) =>
+                {
+                    var controller = (IScrollViewController)scrollView;
+                    if (e.Mode == ScrollToMode.Position)
+                        controller.SetScrolledPosition(e.ScrollX, e.ScrollY);
+                    controller.SendScrollFinished();
+                };
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                HookScrollViews(child);
         }
 
         private static void Show()
@@ -526,6 +550,17 @@ namespace Xamarin.Forms.Platform.Android
         private static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => " [" + b + "]"));
 
         private static string Quote(string text) => "\"" + text + "\"";
+
+        /// <summary>
+        /// "key=value key2=some text": each key with the text up to the next key.
+        /// </summary>
+        private static Dictionary<string, string> Pairs(string line)
+        {
+            var pairs = new Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(line, @"(\w+)=(.*?)(?=\s+\w+=|$)"))
+                pairs[match.Groups[1].Value] = match.Groups[2].Value;
+            return pairs;
+        }
 
         private static string First(string line, out string rest)
         {
