@@ -425,7 +425,7 @@ namespace RenlaVik.Tests
         /// <summary>
         /// Waits for the menu with its tiles, and shows it.
         /// </summary>
-        private static void WaitForMenu(AppHost host)
+        internal static void WaitForMenu(AppHost host)
         {
             host.WaitFor(() => host.Page is MenuPage menu && menu.BindingContext is MenuViewModel model && model.TileItems != null);
             host.Run("show");
