@@ -42,6 +42,9 @@ namespace RenlaVik.Tests
             var dataFolder = Path.Combine(Path.GetTempPath(), "RenlaVik.Tests." + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataFolder);
             Xamarin.Essentials.StandInHost.AppDataDirectory = dataFolder;
+            // The app's database lives in LocalApplicationData (on Linux under XDG_DATA_HOME), on
+            // a phone a folder of the app's own that goes with it.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             return Started();
         }
 
