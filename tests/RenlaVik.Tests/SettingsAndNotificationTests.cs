@@ -36,8 +36,10 @@ namespace RenlaVik.Tests
         [Fact]
         public void OpenedNotificationIsMarkedRead()
         {
-            var notification = _fixture.Server.State.FindUser("jdoe").Notifications.Single(n => n.EmailLogId == 9002);
-            notification.IsRead = false;
+            // Other tests may have left unread notifications for jdoe: only this one is unread here.
+            var notifications = _fixture.Server.State.FindUser("jdoe").Notifications;
+            notifications.ForEach(n => n.IsRead = n.EmailLogId != 9002);
+            var notification = notifications.Single(n => n.EmailLogId == 9002);
             using (var host = AppHost.Installed())
             {
                 LogIn(host);
@@ -48,7 +50,7 @@ namespace RenlaVik.Tests
                 Assert.Contains("WebView html \"<p>Your result of the test of 03/11/2024 is in: Negative.", host.Run("show"));
                 host.Run("back");
                 host.WaitFor(() => Show(host).Contains("Item \"New test result"));
-                Assert.False(PreferencesHelper.IsNotiBadgeVisible);
+                host.WaitFor(() => !PreferencesHelper.IsNotiBadgeVisible);
             }
         }
 
