@@ -360,7 +360,7 @@ namespace RenlaVik.ViewModels
                         // TestingPage (J16, J17) joins with issue 13.
                         break;
                     case TileType.MedicalHistory:
-                        // MedicalHistoryPage (J18 to J21) joins with issue 14.
+                        _ = PushPageAsync(new Views.MedicalHistory.MedicalHistoryPage());
                         break;
                     case TileType.Attestation:
                         // The attestation overlay's view (J22) joins with issue 17.

@@ -654,9 +654,10 @@ namespace RenlaVik.ViewModels.MedicalHistory
             AttachedDocumentListVisibie = false;
             AttachedDocumentsListHeight = 0;
             _failedFunctionsList = new List<int>();
-            // Run the loads off the constructor so the page can open immediately. The property
-            // setters it reaches then raise change notifications from a background thread.
-            _ = Task.Run(async () => await CallVaccinationApis());
+            // Run the loads after the constructor so the page can open immediately, on the main
+            // thread: the pickers' two-way bindings write back into the same setters, and a product
+            // list replaced from another thread could clear the product just restored.
+            Device.BeginInvokeOnMainThread(async () => await CallVaccinationApis());
         }
 
         #endregion
