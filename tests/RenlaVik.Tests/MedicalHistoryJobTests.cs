@@ -2,12 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using RenlaVik.Models;
 using RenlaVik.Server;
-using RenlaVik.Views;
 using RenlaVik.Views.MedicalHistory;
-using Xamarin.Essentials;
 using Xunit;
+using static RenlaVik.Tests.RegistrationTests;
+using static RenlaVik.Tests.SignInJobTests;
 
 namespace RenlaVik.Tests
 {
@@ -42,7 +41,7 @@ namespace RenlaVik.Tests
             host.WaitFor(() => Shows(host, "LOT-J18"));
             TapIn(host, "LOT-J18", "View Documents");
             host.WaitFor(() => host.Page is MedicalHistoryDocumentsPage && Shows(host, "card-j18.pdf"));
-            Tap(host, "Grid");
+            Act(host, "tap", "Grid");
             host.WaitFor(() => host.Output.Contains("Launcher: file") && host.Output.Contains("card-j18.pdf"));
 
             host.Run("back");
@@ -65,21 +64,19 @@ namespace RenlaVik.Tests
             using var host = OpenHistory("jdoe", "Welcome#2024");
             try
             {
-                Tap(host, "Button \"+\"");
+                Act(host, "tap", "Button \"+\"");
                 host.WaitFor(() => host.Page is AddVaccinationDetailsPage && Shows(host, "Picker \"Manufacturer\""));
-                Pick(host, "Picker \"Vaccine\"", "COVID-19");
-                Pick(host, "Picker \"Manufacturer\"", "Moderna");
+                Act(host, "pick", "Picker \"Vaccine\"", "COVID-19");
+                Act(host, "pick", "Picker \"Manufacturer\"", "Moderna");
                 host.WaitFor(() => Shows(host, "Picker \"Dose\""));
-                Pick(host, "Picker \"Dose\"", "1");
-                Type(host, "Entry \"Lot Number\"", "LOT-J19");
-                Pick(host, "DatePicker", "2024-09-15");
-                Type(host, "Entry \"Health Care Professional or Clinic Site\"", "City clinic");
+                Act(host, "pick", "Picker \"Dose\"", "1");
+                Act(host, "type", "Entry \"Lot Number\"", "LOT-J19");
+                Act(host, "pick", "DatePicker", "2024-09-15");
+                Act(host, "type", "Entry \"Health Care Professional or Clinic Site\"", "City clinic");
                 Attach(host, "Documents", card);
                 host.WaitFor(() => Shows(host, "card-j19.pdf"));
-                Tap(host, "Button \"Add\"");
-                host.WaitFor(() => host.Question != null);
-                Assert.Contains("Details have been added successfully.", host.Question);
-                host.Run("answer OK");
+                Act(host, "tap", "Button \"Add\"");
+                AssertAlert(host, "Details have been added successfully.");
                 host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "LOT-J19"));
 
                 var saved = User("jdoe").MedicalHistory.Single(r => r.LotNumber == "LOT-J19");
@@ -90,11 +87,9 @@ namespace RenlaVik.Tests
                 TapIn(host, "LOT-J19", "Edit");
                 host.WaitFor(() => host.Page is AddVaccinationDetailsPage && Shows(host, "Picker \"Dose\" = \"1\""));
                 Assert.Contains("Button \"Update\" (disabled)", host.Screen);
-                Pick(host, "Picker \"Dose\"", "2");
-                Tap(host, "Button \"Update\"");
-                host.WaitFor(() => host.Question != null);
-                Assert.Contains("Details updated successfully.", host.Question);
-                host.Run("answer OK");
+                Act(host, "pick", "Picker \"Dose\"", "2");
+                Act(host, "tap", "Button \"Update\"");
+                AssertAlert(host, "Details updated successfully.");
                 host.WaitFor(() => host.Page is MedicalHistoryPage);
                 Assert.Equal(2, saved.Dose);
                 Assert.Single(saved.Documents);
@@ -114,16 +109,14 @@ namespace RenlaVik.Tests
             using var host = OpenHistory("jdoe", "Welcome#2024");
             try
             {
-                Tap(host, "Button \"Antibody Titer\"");
-                Tap(host, "Button \"+\"");
+                Act(host, "tap", "Button \"Antibody Titer\"");
+                Act(host, "tap", "Button \"+\"");
                 host.WaitFor(() => host.Page is AddAntibodyTiterPage && Shows(host, "Picker \"Lab Name\" = \"Self-Reported\""));
-                Pick(host, "Picker \"Test Type\"", "Varicella immunity");
-                Pick(host, "DatePicker", "2025-06-01");
-                Pick(host, "Picker \"Result\"", "Not immune");
-                Tap(host, "Button \"Add\"");
-                host.WaitFor(() => host.Question != null);
-                Assert.Contains("Details have been added successfully.", host.Question);
-                host.Run("answer OK");
+                Act(host, "pick", "Picker \"Test Type\"", "Varicella immunity");
+                Act(host, "pick", "DatePicker", "2025-06-01");
+                Act(host, "pick", "Picker \"Result\"", "Not immune");
+                Act(host, "tap", "Button \"Add\"");
+                AssertAlert(host, "Details have been added successfully.");
                 host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "Varicella immunity"));
 
                 var saved = User("jdoe").MedicalHistory.Single(r => r.Type == "antibodytitertest" && r.TestDate == new DateTime(2025, 6, 1));
@@ -145,18 +138,16 @@ namespace RenlaVik.Tests
             using var host = OpenHistory("jdoe", "Welcome#2024");
             try
             {
-                Tap(host, "Button \"Lab Testing\"");
-                Tap(host, "Button \"+\"");
+                Act(host, "tap", "Button \"Lab Testing\"");
+                Act(host, "tap", "Button \"+\"");
                 host.WaitFor(() => host.Page is AddLabTestResultPage && Shows(host, "Picker \"Lab Name\" = \"Self-Reported\""));
-                Pick(host, "Picker \"Test Type\"", "PCR");
-                Pick(host, "DatePicker", "2025-11-03");
-                Pick(host, "Picker \"Result\"", "Negative");
+                Act(host, "pick", "Picker \"Test Type\"", "PCR");
+                Act(host, "pick", "DatePicker", "2025-11-03");
+                Act(host, "pick", "Picker \"Result\"", "Negative");
                 Attach(host, "Documents", report);
                 host.WaitFor(() => Shows(host, "pcr-j21.pdf"));
-                Tap(host, "Button \"Add\"");
-                host.WaitFor(() => host.Question != null);
-                Assert.Contains("Details have been added successfully.", host.Question);
-                host.Run("answer OK");
+                Act(host, "tap", "Button \"Add\"");
+                AssertAlert(host, "Details have been added successfully.");
                 host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "11/03/2025"));
 
                 var saved = User("jdoe").MedicalHistory.Single(r => r.Type == "testing" && r.TestDate == new DateTime(2025, 11, 3));
@@ -181,21 +172,19 @@ namespace RenlaVik.Tests
         {
             using var host = OpenHistory("jdoe", "Welcome#2024");
             int records = User("jdoe").MedicalHistory.Count;
-            Tap(host, "Button \"+\"");
+            Act(host, "tap", "Button \"+\"");
             host.WaitFor(() => host.Page is AddVaccinationDetailsPage && Shows(host, "Picker \"Manufacturer\""));
 
-            Tap(host, "Button \"Add\"");
-            Assert.Contains("Vaccine is required.", host.Question);
-            host.Run("answer OK");
+            Act(host, "tap", "Button \"Add\"");
+            AssertAlert(host, "Vaccine is required.");
 
-            Pick(host, "Picker \"Vaccine\"", "COVID-19");
-            Pick(host, "Picker \"Manufacturer\"", "Moderna");
+            Act(host, "pick", "Picker \"Vaccine\"", "COVID-19");
+            Act(host, "pick", "Picker \"Manufacturer\"", "Moderna");
             host.WaitFor(() => Shows(host, "Picker \"Dose\""));
-            Pick(host, "Picker \"Dose\"", "1");
-            Type(host, "Entry \"Health Care Professional or Clinic Site\"", "City clinic");
-            Tap(host, "Button \"Add\"");
-            Assert.Contains("Vaccination date is required.", host.Question);
-            host.Run("answer OK");
+            Act(host, "pick", "Picker \"Dose\"", "1");
+            Act(host, "type", "Entry \"Health Care Professional or Clinic Site\"", "City clinic");
+            Act(host, "tap", "Button \"Add\"");
+            AssertAlert(host, "Vaccination date is required.");
             Assert.IsType<AddVaccinationDetailsPage>(host.Page);
             Assert.Equal(records, User("jdoe").MedicalHistory.Count);
         }
@@ -213,20 +202,18 @@ namespace RenlaVik.Tests
             try
             {
                 using var host = OpenHistory("jdoe", "Welcome#2024");
-                Tap(host, "Button \"Lab Testing\"");
-                Tap(host, "Button \"+\"");
+                Act(host, "tap", "Button \"Lab Testing\"");
+                Act(host, "tap", "Button \"+\"");
                 host.WaitFor(() => host.Page is AddLabTestResultPage && Shows(host, "Picker \"Lab Name\" = \"\""));
-                Pick(host, "Picker \"Test Type\"", "Rapid antigen");
-                Tap(host, "Label \"Select\"");
-                Pick(host, "Picker \"Result\"", "Positive");
-                Tap(host, "Button \"Add\"");
-                Assert.Contains("Lab name is required.", host.Question);
-                host.Run("answer OK");
+                Act(host, "pick", "Picker \"Test Type\"", "Rapid antigen");
+                Act(host, "tap", "Label \"Select\"");
+                Act(host, "pick", "Picker \"Result\"", "Positive");
+                Act(host, "tap", "Button \"Add\"");
+                AssertAlert(host, "Lab name is required.");
 
-                Pick(host, "Picker \"Lab Name\"", "Pacific Labs");
-                Tap(host, "Button \"Add\"");
-                Assert.Contains("Please attach a document.", host.Question);
-                host.Run("answer OK");
+                Act(host, "pick", "Picker \"Lab Name\"", "Pacific Labs");
+                Act(host, "tap", "Button \"Add\"");
+                AssertAlert(host, "Please attach a document.");
                 Assert.IsType<AddLabTestResultPage>(host.Page);
             }
             finally
@@ -247,14 +234,14 @@ namespace RenlaVik.Tests
             try
             {
                 using var host = OpenHistory("jdoe", "Welcome#2024");
-                Tap(host, "Button \"Antibody Titer\"");
+                Act(host, "tap", "Button \"Antibody Titer\"");
                 host.WaitFor(() => Shows(host, "Hepatitis B immunity"));
                 Assert.DoesNotContain("Button \"+\"", host.Screen);
                 Assert.DoesNotContain("Button \"Edit\"", host.Screen);
                 Assert.DoesNotContain("Button \"Delete\"", host.Screen);
                 Assert.Contains("Button \"View Documents\"", host.Screen);
 
-                Tap(host, "Button \"Lab Testing\"");
+                Act(host, "tap", "Button \"Lab Testing\"");
                 Assert.Contains("Button \"+\"", host.Run("show"));
             }
             finally
@@ -277,9 +264,7 @@ namespace RenlaVik.Tests
 
             TapIn(host, "LOT-GONE", "Delete");
             host.Run("answer Delete");
-            host.WaitFor(() => host.Question != null);
-            Assert.Contains("Unable to delete the item. Please try again.", host.Question);
-            host.Run("answer OK");
+            AssertAlert(host, "Unable to delete the item. Please try again.");
             Assert.IsType<MedicalHistoryPage>(host.Page);
         }
 
@@ -288,22 +273,14 @@ namespace RenlaVik.Tests
         #region Helpers
 
         /// <summary>
-        /// Starts the app, signs the user in and opens the Medical history tile.
+        /// Starts the app as just installed, signs the user in and opens the Medical history tile.
         /// </summary>
         private static AppHost OpenHistory(string userName, string password)
         {
-            // Each run starts as a fresh install: no saved user or session from an earlier test.
-            StandInHost.AppDataDirectory = Path.Combine(Path.GetTempPath(), "RenlaVik.Tests." + Guid.NewGuid().ToString("N"));
-            var host = new AppHost();
-            host.WaitFor(() => Shows(host, "Entry \"User name\"") || Shows(host, "Entry \"Enter password\""));
-            if (host.Screen.Contains("Entry \"User name\""))
-            {
-                host.Run("type 1 " + userName);
-                host.WaitFor(() => Shows(host, "Entry \"Enter password\""));
-            }
-            host.Run("type 1 " + password);
-            host.WaitFor(() => host.Page is MenuPage && Shows(host, "Medical Testing History"));
-            Tap(host, "Medical Testing History");
+            var host = AppHost.Installed();
+            LogIn(host, userName, password);
+            var tile = Regex.Match(host.Screen, @"\[(\d+)\] MenuTileView\s*\n\s*Medical Testing History");
+            host.Run("tap " + tile.Groups[1].Value);
             host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "Button \"Lab Testing\"") && !Shows(host, "(busy)"));
             return host;
         }
@@ -352,51 +329,30 @@ namespace RenlaVik.Tests
         }
 
         /// <summary>
-        /// The number of the first numbered element at or above the first line holding the text.
-        /// </summary>
-        /// <summary>
         /// Prints the screen afresh and looks for the text.
         /// </summary>
         private static bool Shows(AppHost host, string text) => host.Run("show").Contains(text);
 
-        private static int Number(string screen, string text, int fromLine = 0)
-        {
-            var lines = screen.Split('\n');
-            int at = Array.FindIndex(lines, fromLine, l => l.Contains(text));
-            Assert.True(at >= 0, "Not on the screen: " + text + "\n" + screen);
-            for (int i = at; i >= 0; i--)
-            {
-                var match = Regex.Match(lines[i], @"^\s*\[(\d+)\]");
-                if (match.Success)
-                    return int.Parse(match.Groups[1].Value);
-            }
-            throw new InvalidOperationException("No numbered element above " + text);
-        }
-
-        private static void Tap(AppHost host, string text) => host.Run("tap " + Number(host.Run("show"), text));
-
         /// <summary>
-        /// Taps the element with the text inside the list row that holds rowText.
+        /// Taps the first element with the label below the line that holds anchor (in a list row,
+        /// or after a caption).
         /// </summary>
-        private static void TapIn(AppHost host, string rowText, string text)
+        private static void TapIn(AppHost host, string anchor, string label)
         {
             var screen = host.Run("show");
-            int row = Array.FindIndex(screen.Split('\n'), l => l.Contains(rowText));
-            host.Run("tap " + Number(screen, text, row));
+            int from = screen.IndexOf(anchor, StringComparison.Ordinal);
+            Assert.True(from >= 0, anchor + " is not on the screen:\n" + screen);
+            var found = Regex.Match(screen.Substring(from), @"\[(\d+)\] [^\n]*" + Regex.Escape(label));
+            Assert.True(found.Success, label + " is not below " + anchor + ":\n" + screen);
+            host.Run("tap " + found.Groups[1].Value);
         }
 
-        private static void Pick(AppHost host, string text, string item) => host.Run("pick " + Number(host.Run("show"), text) + " " + item);
-
-        private static void Type(AppHost host, string text, string typed) => host.Run("type " + Number(host.Run("show"), text) + " " + typed);
-
         /// <summary>
-        /// The Documents row's add button, then the picker named, then the file.
+        /// The Documents caption's add button, then the picker named, then the file.
         /// </summary>
         private static void Attach(AppHost host, string picker, string path)
         {
-            var screen = host.Run("show");
-            int documents = Array.FindIndex(screen.Split('\n'), l => l.Trim() == "Documents");
-            host.Run("tap " + Number(screen, "Button \"+\"", documents));
+            TapIn(host, "Documents", "Button \"+\"");
             host.Run("answer " + picker);
             host.WaitFor(() => host.Question != null && host.Question.Contains("Pick a"));
             host.Run("answer " + path);
