@@ -2995,15 +2995,6 @@ namespace RenlaVik.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Date of birth.
-        /// </summary>
-        public static string Date_of_Birth {
-            get {
-                return ResourceManager.GetString("Date_of_Birth", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Address.
         /// </summary>
         public static string Address {
