@@ -404,7 +404,7 @@ namespace RenlaVik.ViewModels
                         PushPageAsync(new TestingPage());
                         break;
                     case TileType.MedicalHistory:
-                        // MedicalHistoryPage (J18 to J21) joins with issue 14.
+                        _ = PushPageAsync(new Views.MedicalHistory.MedicalHistoryPage());
                         break;
                     case TileType.Attestation:
                         EmployeeAttestIsVisible = true;
