@@ -229,7 +229,7 @@ namespace Xamarin.Forms.Platform.Android
                 HookScrollViews(child);
         }
 
-        private static void Show()
+        private static void Show(bool write = true)
         {
             var text = new StringBuilder();
             Numbered.Clear();
@@ -248,6 +248,8 @@ namespace Xamarin.Forms.Platform.Android
             if (_printedPrompt != null)
                 text.AppendLine("? " + _printedPrompt.Text);
             Text = text.ToString();
+            if (!write)
+                return;
             Out.Write(Text);
             Out.Flush();
         }
@@ -374,6 +376,17 @@ namespace Xamarin.Forms.Platform.Android
 
         private static object Target(string number)
         {
+            // The numbers are those of the screen as it is now: if number n stands for something
+            // else than when the screen was last printed (a step of the page shown, a list
+            // loaded), the screen is printed again and the command is not run.
+            var printed = Numbers(Text);
+            Show(false);
+            var now = Numbers(Text);
+            if (int.TryParse(number, out var k) && k >= 1 && (k > printed.Count || k > now.Count || printed[k - 1] != now[k - 1]))
+            {
+                Out.Write(Text);
+                throw new ArgumentException("The screen changed since it was printed: its numbers are above; type the command again.");
+            }
             if (!int.TryParse(number, out var n) || n < 1 || n > Numbered.Count)
                 throw new ArgumentException("There is no [" + number + "] on the screen.");
             return Numbered[n - 1];
@@ -561,6 +574,13 @@ namespace Xamarin.Forms.Platform.Android
                 pairs[match.Groups[1].Value] = match.Groups[2].Value;
             return pairs;
         }
+
+        /// <summary>
+        /// What each number stands for (its element and label, without the value it holds).
+        /// </summary>
+        private static List<string> Numbers(string screen) =>
+            screen.Split('\n').Where(line => line.TrimStart().StartsWith("["))
+                .Select(line => (line.Contains(" = ") ? line.Substring(0, line.IndexOf(" = ")) : line.TrimEnd()).Replace(" (disabled)", "")).ToList();
 
         private static string First(string line, out string rest)
         {
