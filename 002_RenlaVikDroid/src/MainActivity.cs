@@ -173,6 +173,12 @@ namespace RenlaVik.Droid
             // never complete.
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            // The answer to RequestNotificationsPermission (code 1) goes to the handler it stored.
+            if (requestCode == 1 && _notifictionCompletionHandler != null)
+            {
+                _notifictionCompletionHandler(grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted);
+                _notifictionCompletionHandler = null;
+            }
             foreach (string permission in permissions)
             {
                 if (permission.Equals("android.permission.RECORD_AUDIO"))

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -316,7 +317,8 @@ namespace Android.App
     }
 
     /// <summary>
-    /// Keeps the scheduled alarms (the host sends each when its time comes).
+    /// Keeps the scheduled alarms and, when an alarm's time comes, sends its pending intent on the
+    /// main loop that set it.
     /// </summary>
     public class AlarmManager : Java.Lang.Object
     {
@@ -329,15 +331,43 @@ namespace Android.App
         /// </summary>
         public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
-            Scheduled.RemoveAll(a => a.Operation.Equals(operation));
-            Scheduled.Add(new ScheduledAlarm { Type = type, TriggerAtMillis = triggerAtMillis, Operation = operation });
+            Cancel(operation);
+            var alarm = new ScheduledAlarm { Type = type, TriggerAtMillis = triggerAtMillis, Operation = operation };
+            Scheduled.Add(alarm);
             Console.WriteLine("Alarm set for " + DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).ToLocalTime() + ": " + operation.Intent);
+            Arm(alarm, Xamarin.Forms.Platform.Android.MainLoop.Instance);
         }
 
         public void Cancel(PendingIntent operation) => Scheduled.RemoveAll(a => a.Operation.Equals(operation));
 
+        /// <summary>
+        /// Waits for the alarm's time (a long wait in steps a timer takes), then sends its pending
+        /// intent on the loop, unless it was cancelled or replaced meanwhile.
+        /// </summary>
+        private static void Arm(ScheduledAlarm alarm, SynchronizationContext loop)
+        {
+            var wait = Math.Clamp(alarm.TriggerAtMillis - Java.Lang.JavaSystem.CurrentTimeMillis(), 0, int.MaxValue);
+            alarm.timer = new Timer(_ => loop.Post(__ =>
+            {
+                if (!Scheduled.Contains(alarm))
+                    return;
+                if (alarm.TriggerAtMillis > Java.Lang.JavaSystem.CurrentTimeMillis())
+                {
+                    Arm(alarm, loop);
+                    return;
+                }
+                Scheduled.Remove(alarm);
+                alarm.Operation.Send();
+            }, null), null, wait, Timeout.Infinite);
+        }
+
         public class ScheduledAlarm
         {
+            /// <summary>
+            /// Held while the alarm is set: an unreferenced timer may be collected before it fires.
+            /// </summary>
+            internal Timer timer;
+
             public AlarmType Type { get; internal set; }
 
             /// <summary>

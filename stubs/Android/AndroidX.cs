@@ -72,8 +72,11 @@ namespace AndroidX.Core.App
     {
         public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => false;
 
-        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) =>
+        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
+        {
+            Console.WriteLine("Permission granted: " + string.Join(", ", permissions));
             AppHost.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()));
+        }
     }
 }
 

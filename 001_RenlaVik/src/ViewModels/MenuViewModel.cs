@@ -162,6 +162,8 @@ namespace RenlaVik.ViewModels
                     TileItems = MenuTileHandler.TileItems(showTesting, showMedicalHistory, showAttestation, showOrder);
                     IsPageBusy = false;
 
+                    // The signed-in user is asked to allow notifications (Android 13 and later).
+                    NotificationHelper.CheckNotificationPermission();
                     await FetchNewNotificationsAsync();
                     if (AdminSettings.IsNotification)
                     {
