@@ -74,7 +74,39 @@ namespace Android.App
             }
         }
 
-        public void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
+        /// <summary>
+        /// Starts the activity. An intent to pick content (GET_CONTENT, also inside a chooser) is
+        /// answered by another app: the user gives a file's path on the screen, which comes back
+        /// as the result (OK with the file, else Canceled).
+        /// </summary>
+        public void StartActivityForResult(Intent intent, int requestCode)
+        {
+            var target = intent;
+            while (target?.Action == Intent.ActionChooser)
+            {
+                target = target.Extras?.Get(Intent.ExtraIntent) as Intent;
+            }
+            if (target?.Action == Intent.ActionGetContent)
+            {
+                PickContent(intent.Extras?.GetString(Intent.ExtraTitle) ?? "Pick a file", requestCode);
+                return;
+            }
+            StartActivity(intent);
+        }
+
+        private async void PickContent(string title, int requestCode)
+        {
+            var ask = Xamarin.Essentials.StandInHost.AskForFile;
+            var path = ask == null ? null : await ask(title);
+            if (!string.IsNullOrEmpty(path) && System.IO.File.Exists(path))
+            {
+                OnActivityResult(requestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path))));
+            }
+            else
+            {
+                OnActivityResult(requestCode, Result.Canceled, null);
+            }
+        }
 
         /// <summary>
         /// The app's activity an intent names, or else the one whose [IntentFilter] takes its
@@ -93,15 +125,19 @@ namespace Android.App
         /// <summary>
         /// Starts the activity an intent names: a running SingleInstance activity gets the intent
         /// through OnNewIntent, otherwise a new one is made and created. Activities with NoHistory
-        /// finish once another starts. An intent no activity of the app takes is printed (another
-        /// app on the device would take it).
+        /// finish once another starts. An intent no activity of the app takes goes to the screen
+        /// as opened by another app (printed when no screen listens).
         /// </summary>
         internal static void Launch(Intent intent)
         {
             var type = Resolve(intent);
             if (type == null)
             {
-                Console.WriteLine("StartActivity: " + intent);
+                var open = Xamarin.Essentials.StandInHost.OpenRequest;
+                if (open != null)
+                    open(intent.ToString());
+                else
+                    Console.WriteLine("StartActivity: " + intent);
                 return;
             }
             foreach (var left in Application.activities.Where(a => a.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true).ToList())

@@ -387,6 +387,12 @@ namespace Android.Webkit
 
     public class WebView : Android.Views.View
     {
+        /// <summary>
+        /// The client that answers the page's requests (such as a file input); null until set.
+        /// </summary>
+        public WebChromeClient WebChromeClient { get; private set; }
+
+        public virtual void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
     }
 
     public class WebChromeClient : Java.Lang.Object

@@ -28,6 +28,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<object> Numbered = new List<object>();
         private static readonly List<Prompt> Prompts = new List<Prompt>();
         private static readonly HashSet<WebView> Loaded = new HashSet<WebView>();
+        private static readonly Dictionary<WebView, WebViewRenderer> Renderers = new Dictionary<WebView, WebViewRenderer>();
         private static readonly HashSet<Picker> Pickers = new HashSet<Picker>();
         private static readonly HashSet<ScrollView> ScrollViews = new HashSet<ScrollView>();
         private static List<Page> _shown = new List<Page>();
@@ -43,6 +44,7 @@ namespace Xamarin.Forms.Platform.Android
             ["show"] = _ => Show(),
             ["tap"] = arg => Tap(Target(arg)),
             ["go"] = arg => Navigate((WebView)Target(First(arg, out var url)), url, true),
+            ["file"] = arg => ChooseFile((WebView)Target(arg)),
             ["type"] = arg => Type(Target(First(arg, out var text)), text),
             ["pick"] = arg => Pick(Target(First(arg, out var item)), item),
             ["back"] = _ => Back(),
@@ -92,6 +94,7 @@ namespace Xamarin.Forms.Platform.Android
             Prompts.Clear();
             Numbered.Clear();
             Loaded.Clear();
+            Renderers.Clear();
             Pickers.Clear();
             ScrollViews.Clear();
             _shown = new List<Page>();
@@ -483,12 +486,20 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The first time a web view is shown it loads its source, and again whenever the app sets it.
+        /// The first time a web view is shown it loads its source, and again whenever the app sets
+        /// it. A web view the app exports a renderer for gets it then, as on Android.
         /// </summary>
         private static void Load(WebView webView)
         {
             if (!Loaded.Add(webView))
                 return;
+            var rendererType = Internals.Registrar.Registered.GetHandlerType(webView.GetType());
+            if (rendererType != null && typeof(WebViewRenderer).IsAssignableFrom(rendererType))
+            {
+                var renderer = (WebViewRenderer)Activator.CreateInstance(rendererType, global::Android.App.Application.CurrentActivity);
+                Renderers[webView] = renderer;
+                renderer.SetElement(webView);
+            }
             webView.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == WebView.SourceProperty.PropertyName && Loaded.Contains(webView))
@@ -503,6 +514,17 @@ namespace Xamarin.Forms.Platform.Android
                 Navigate(webView, url.Url, false);
             else if (webView.Source is HtmlWebViewSource html)
                 ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, html, html.BaseUrl, WebNavigationResult.Success));
+        }
+
+        /// <summary>
+        /// The web view's page asks for a file (a file input tapped): the chrome client its
+        /// renderer set answers; what the page gets is printed.
+        /// </summary>
+        private static void ChooseFile(WebView webView)
+        {
+            var control = Renderers.TryGetValue(webView, out var renderer) ? renderer.Control : null;
+            if (control?.WebChromeClient?.OnShowFileChooser(control, new PageFileInput(), null) != true)
+                Print("(the page's file input does nothing: no chrome client answers it)");
         }
 
         /// <summary>
@@ -595,6 +617,18 @@ namespace Xamarin.Forms.Platform.Android
             Out.Flush();
         }
         #endregion
+
+        /// <summary>
+        /// The page's file input: it gets the files the chrome client gives it.
+        /// </summary>
+        private class PageFileInput : Java.Lang.Object, global::Android.Webkit.IValueCallback
+        {
+            public void OnReceiveValue(Java.Lang.Object value)
+            {
+                var files = (value as global::Android.Runtime.JavaArray<Java.Lang.Object>)?.Items;
+                Print("The page's file input gets: " + (files == null || files.Length == 0 ? "no file" : string.Join(", ", files.Select(f => f.ToString()))));
+            }
+        }
 
         private class Prompt
         {

@@ -40,8 +40,23 @@ namespace Xamarin.Forms
             Device.Info = new StandInDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, StandInSystemResourcesProvider>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             StandInScreen.Start();
             IsInitialized = true;
+        }
+    }
+}
+
+namespace Xamarin.Forms
+{
+    /// <summary>
+    /// Names the renderer of a view type (Forms.Init registers them).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+        {
         }
     }
 }
@@ -237,6 +252,50 @@ namespace Xamarin.Forms.Platform.Android
         VisualElement Element { get; }
 
         global::Android.Views.View View { get; }
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+
+        public TElement NewElement { get; }
+    }
+
+    /// <summary>
+    /// The renderer of a web view the app exports one for ([ExportRenderer]): it holds the native
+    /// web view (Control), whose chrome client answers the page's file inputs. The page itself
+    /// is the screen's part.
+    /// </summary>
+    public class WebViewRenderer : IVisualElementRenderer
+    {
+        public WebViewRenderer(Context context)
+        {
+        }
+
+        public WebView Element { get; private set; }
+
+        public global::Android.Webkit.WebView Control { get; } = new global::Android.Webkit.WebView();
+
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        global::Android.Views.View IVisualElementRenderer.View => Control;
+
+        public void SetElement(VisualElement element)
+        {
+            var oldElement = Element;
+            Element = (WebView)element;
+            OnElementChanged(new ElementChangedEventArgs<WebView>(oldElement, Element));
+        }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        {
+        }
     }
 
     public static class VisualElementExtensions

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using RenlaVik.Helpers;
 using RenlaVik.Settings;
 using RenlaVik.Views;
@@ -41,6 +42,11 @@ namespace RenlaVik.Tests
             string status = host.Run("show");
             Assert.Contains("Offline Screening", status);
             Assert.Contains("Go to Work", status);
+            // The status card is captured as a PNG and handed to the share sheet.
+            Act(host, "tap", "Button \"Share Card\"");
+            var card = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "OfflineSurveyStatusResult.jpg");
+            Assert.Contains("Opened by another app: Share: ", host.Output);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(card).Take(4));
             Act(host, "tap", "Button \"HOME\"");
             host.WaitFor(() => host.Page is OfflineSurveyHomePage);
         }

@@ -315,8 +315,8 @@ namespace RenlaVik.Tests
 
         #region J29: about and help
         /// <summary>
-        /// About's page opens in the browser, the privacy policy is downloaded (for a PDF viewer),
-        /// and Help shows the employer's help text.
+        /// About's page opens in the browser, the privacy policy is downloaded and opened in the PDF
+        /// viewer, and Help shows the employer's help text.
         /// </summary>
         [Fact]
         public void AboutOpensItsDocumentsAndHelpShowsTheEmployersText()
@@ -332,6 +332,7 @@ namespace RenlaVik.Tests
                 var pdf = Path.Combine(DependencyService.Get<IFilesService>().StorageDirectory, "PdfFiles", "data-privacy-policy.pdf");
                 host.WaitFor(() => !((AboutViewModel)host.Page.BindingContext).IsPageBusy);
                 Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+                Assert.Contains("Opened by another app: Intent { act=android.intent.action.VIEW dat=content://com.obravoapps.workmatters.fileprovider" + pdf + " typ=application/pdf", host.Output);
 
                 TapRow(host, AppResources.Help);
                 host.WaitFor(() => host.Page is HelpAppPage && Show(host).Contains("WebView html \"<p>Questions about the app? Call Northwind Clinics HR"));
