@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -90,6 +91,25 @@ namespace RenlaVik.Tests
         #endregion
 
         #region Methods
+        /// <summary>
+        /// The number of the element on the first screen line holding text, or of the last
+        /// numbered line above it (a tile's or a row's texts are printed under its number).
+        /// </summary>
+        public static int Number(string screen, string text)
+        {
+            var lines = screen.Split('\n');
+            var index = Array.FindIndex(lines, line => line.Contains(text));
+            for (var i = index; i >= 0; i--)
+            {
+                var match = Regex.Match(lines[i], @"^\s*\[(\d+)\]");
+                if (match.Success)
+                {
+                    return int.Parse(match.Groups[1].Value);
+                }
+            }
+            throw new InvalidOperationException("No \"" + text + "\" on the screen:\n" + screen);
+        }
+
         /// <summary>
         /// Runs a screen command ("tap 3", "type 1 alice", "answer OK", ...) and returns the screen.
         /// </summary>

@@ -90,7 +90,7 @@ namespace RenlaVik.Tests
                     host.Run("push body=Attestation reminder");
                     host.WaitFor(() => PreferencesHelper.IsNotiBadgeVisible);
                     host.Run("show");
-                    host.Run("tap " + Number(host, "Notification \"Attestation reminder\""));
+                    host.Run("tap " + AppHost.Number(host.Screen, "Notification \"Attestation reminder\""));
                     host.WaitFor(() => host.Page is NotificationsPage && Show(host).Contains("Item \"● | Attestation reminder"));
                 }
                 finally
@@ -168,8 +168,8 @@ namespace RenlaVik.Tests
                 using (var host = AppHost.Installed())
                 {
                     OpenProfile(host);
-                    host.Run("type " + Number(host, "Entry \"" + AppResources.Phone + "\"") + " 5555550123");
-                    Assert.Equal(AppResources.Details_updated_successfully, SignInJobTests.Alert(host, "tap " + Number(host, "Button \"" + AppResources.submit + "\"")));
+                    host.Run("type " + AppHost.Number(host.Screen, "Entry \"" + AppResources.Phone + "\"") + " 5555550123");
+                    Assert.Equal(AppResources.Details_updated_successfully, SignInJobTests.Alert(host, "tap " + AppHost.Number(host.Screen, "Button \"" + AppResources.submit + "\"")));
                     host.WaitFor(() => host.Page is MenuPage);
                     Assert.Equal("+15555550123", user.AltPhone);
                 }
@@ -190,8 +190,8 @@ namespace RenlaVik.Tests
             using (var host = AppHost.Installed())
             {
                 OpenProfile(host);
-                host.Run("type " + Number(host, "Entry \"" + AppResources.Email + "\"") + " jane.doe@");
-                Assert.Equal(AppResources.Invalid_Email_Id, SignInJobTests.Alert(host, "tap " + Number(host, "Button \"" + AppResources.submit + "\"")));
+                host.Run("type " + AppHost.Number(host.Screen, "Entry \"" + AppResources.Email + "\"") + " jane.doe@");
+                Assert.Equal(AppResources.Invalid_Email_Id, SignInJobTests.Alert(host, "tap " + AppHost.Number(host.Screen, "Button \"" + AppResources.submit + "\"")));
                 Assert.IsType<UserProfilePage>(host.Page);
                 Assert.Equal("jane.doe@example.com", user.AltEmail);
             }
@@ -216,7 +216,7 @@ namespace RenlaVik.Tests
                     Assert.Equal(AppResources.Password_changed_successfully, SignInJobTests.Alert(host, "type 4 Spring#2025"));
                     host.WaitFor(() => host.Page is SettingsPage);
                     host.Run("show");
-                    host.Run("tap " + Number(host, AppResources.Logout));
+                    host.Run("tap " + AppHost.Number(host.Screen, AppResources.Logout));
                     host.Run("answer " + AppResources.Logout);
                     LogIn(host, "Spring#2025");
                 }
@@ -264,7 +264,7 @@ namespace RenlaVik.Tests
                 using (var host = AppHost.Installed())
                 {
                     OpenSettings(host);
-                    host.Run("tap " + Number(host, AppResources.App_Language));
+                    host.Run("tap " + AppHost.Number(host.Screen, AppResources.App_Language));
                     Assert.StartsWith("Picker", host.Question);
                     host.Run("answer Spanish");
                     Assert.Equal("es", LocalizationResourceManager.Current.CurrentCulture.Name);
@@ -293,7 +293,7 @@ namespace RenlaVik.Tests
             using (var host = AppHost.Installed())
             {
                 OpenSettings(host);
-                var toggle = "tap " + Number(host, "Switch \"" + AppResources.Use_Fingerprint_to_login + "\"");
+                var toggle = "tap " + AppHost.Number(host.Screen, "Switch \"" + AppResources.Use_Fingerprint_to_login + "\"");
                 host.Run(toggle);
                 host.Run("answer no");
                 Assert.Contains("Switch \"" + AppResources.Use_Fingerprint_to_login + "\" = off", host.Run("show"));
@@ -376,7 +376,7 @@ namespace RenlaVik.Tests
         /// </summary>
         private static void Open(AppHost host, string entry, Func<bool> ready)
         {
-            host.Run("tap " + Number(host, entry));
+            host.Run("tap " + AppHost.Number(host.Screen, entry));
             host.WaitFor(ready);
             host.Run("show");
         }
@@ -407,22 +407,6 @@ namespace RenlaVik.Tests
         private static string Show(AppHost host)
         {
             return host.Run("show");
-        }
-
-        /// <summary>
-        /// The number of the first line holding the text, or of the numbered line above it (a
-        /// tile or a tappable row holds its texts on the lines below its number).
-        /// </summary>
-        private static string Number(AppHost host, string text)
-        {
-            var lines = host.Screen.Split('\n');
-            var index = Array.FindIndex(lines, l => l.Contains(text));
-            Assert.True(index >= 0, "No \"" + text + "\" on the screen:\n" + host.Screen);
-            while (!lines[index].TrimStart().StartsWith("["))
-            {
-                index--;
-            }
-            return NumberOf(lines[index]);
         }
 
         /// <summary>
