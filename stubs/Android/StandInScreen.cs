@@ -6,7 +6,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.App;
 using Plugin.Fingerprint;
@@ -29,6 +31,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<Prompt> Prompts = new List<Prompt>();
         private static readonly HashSet<WebView> Loaded = new HashSet<WebView>();
         private static readonly Dictionary<WebView, WebViewRenderer> Renderers = new Dictionary<WebView, WebViewRenderer>();
+        private static readonly Dictionary<WebView, string> Pages = new Dictionary<WebView, string>();
         private static readonly HashSet<Picker> Pickers = new HashSet<Picker>();
         private static readonly HashSet<ScrollView> ScrollViews = new HashSet<ScrollView>();
         private static List<Page> _shown = new List<Page>();
@@ -95,6 +98,7 @@ namespace Xamarin.Forms.Platform.Android
             Numbered.Clear();
             Loaded.Clear();
             Renderers.Clear();
+            Pages.Clear();
             Pickers.Clear();
             ScrollViews.Clear();
             _shown = new List<Page>();
@@ -316,6 +320,9 @@ namespace Xamarin.Forms.Platform.Android
                     Load(webView);
                     var html = (webView.Source as HtmlWebViewSource)?.Html ?? "";
                     Line(webView, "WebView " + (webView.Source is UrlWebViewSource url ? url.Url : "html " + Quote(html.Substring(0, Math.Min(60, html.Length)))), depth, text);
+                    if (Pages.TryGetValue(webView, out var shownPage))
+                        foreach (var pageLine in shownPage.Split('\n'))
+                            text.AppendLine(new string(' ', (depth + 1) * 2) + pageLine);
                     return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
@@ -467,7 +474,9 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// A web view loads a page: Navigating, then (unless cancelled) the source and Navigated, as
-        /// Android's renderer reports a link followed, a script's navigation or a source set.
+        /// Android's renderer reports a link followed, a script's navigation or a source set. A web
+        /// address is loaded with a real GET first: the screen shows the page's text and links
+        /// under the web view, and a load that fails (no connection) is reported as failed.
         /// </summary>
         private static void Navigate(WebView webView, string url, bool followed)
         {
@@ -482,8 +491,50 @@ namespace Xamarin.Forms.Platform.Android
                 ((IElementController)webView).SetValueFromRenderer(WebView.SourceProperty, source);
                 Loaded.Add(webView);
             }
-            ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+            Pages.Remove(webView);
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var address) || (address.Scheme != Uri.UriSchemeHttp && address.Scheme != Uri.UriSchemeHttps))
+            {
+                ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+                return;
+            }
+            // The load is work under way on the main loop until its page is shown.
+            var loop = MainLoop.Instance;
+            loop.OperationStarted();
+            Task.Run(() => Get(url)).ContinueWith(load => loop.Post(_ =>
+            {
+                loop.OperationCompleted();
+                var result = load.IsCanceled ? WebNavigationResult.Timeout : load.IsFaulted ? WebNavigationResult.Failure : WebNavigationResult.Success;
+                Pages[webView] = result == WebNavigationResult.Success ? load.Result : "Webpage not available" + (load.IsFaulted ? ": " + load.Exception.GetBaseException().Message : "");
+                ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
+                Element page = webView;
+                while (page != null && !(page is Page))
+                    page = page.Parent;
+                if (page == ShownPage)
+                    Show();
+            }, null));
         }
+
+        /// <summary>
+        /// The page at a web address, as text: its lines, then each link's text and address
+        /// (relative ones made absolute).
+        /// </summary>
+        private static async Task<string> Get(string url)
+        {
+            string html;
+            using (var client = new System.Net.Http.HttpClient())
+                html = await (await client.GetAsync(url)).Content.ReadAsStringAsync();
+            var links = Regex.Matches(html, @"<a\s[^>]*href\s*=\s*""([^""]*)""[^>]*>([\s\S]*?)</a>", RegexOptions.IgnoreCase).Cast<Match>().Select(link =>
+            {
+                var href = WebUtility.HtmlDecode(link.Groups[1].Value);
+                return "Link " + Quote(PlainText(link.Groups[2].Value).Trim()) + ": " + (Uri.TryCreate(href, UriKind.Absolute, out _) ? href : new Uri(new Uri(url), href).AbsoluteUri);
+            });
+            var body = Regex.Replace(html, @"<(head|script|style)\b[\s\S]*?</\1>", "", RegexOptions.IgnoreCase);
+            body = Regex.Replace(body, @"<(br|p|div|h\d|li|tr)\b[^>]*>|</(p|div|h\d|li|tr)>", "\n", RegexOptions.IgnoreCase);
+            var lines = PlainText(body).Split('\n').Select(line => Regex.Replace(line, @"\s+", " ").Trim()).Where(line => line.Length > 0);
+            return string.Join("\n", lines.Concat(links));
+        }
+
+        private static string PlainText(string html) => WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", ""));
 
         /// <summary>
         /// The first time a web view is shown it loads its source, and again whenever the app sets

@@ -65,6 +65,7 @@ namespace RenlaVik.Views
 			var navBar = new CustomNavBarView();
 			Grid.SetRow(navBar, 0);
 			Grid.SetColumn(navBar, 0);
+			navBar.SetBinding(CustomNavBarView.BackCommandProperty, new Binding("BindingContext.OnMenuSelected", source: this));
 			navBar.SetValue(CustomNavBarView.IsRightImageVisibleProperty, true);
 			navBar.SetBinding(CustomNavBarView.IsNotificationVisibleProperty, new Binding("BindingContext.IsNotificationVisible", source: this));
 			navBar.SetValue(CustomNavBarView.IsRightButtonVisibleProperty, true);

@@ -1,7 +1,8 @@
 // Stand-in for the app's backend and its maintenance API: look-up lists, the user's profile,
-// the menu, app version and rating settings, the maintenance details and the policy pages.
+// the menu, app version and rating settings, the maintenance details, the policy pages and the screening survey pages.
 using System.Net;
 using System.Text;
+using Newtonsoft.Json;
 using RenlaVik.Models;
 using RenlaVik.Settings;
 
@@ -135,14 +136,48 @@ namespace RenlaVik.Server.Endpoints
                 {
                     return Results.File(Pdf.FromText(document.Title, document.Paragraphs), "application/pdf", name);
                 }
-                var html = new StringBuilder($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{WebUtility.HtmlEncode(document.Title)}</title></head><body><h1>{WebUtility.HtmlEncode(document.Title)}</h1>");
-                foreach (var paragraph in document.Paragraphs)
-                {
-                    html.Append($"<p>{WebUtility.HtmlEncode(paragraph)}</p>");
-                }
-                return Results.Content(html.Append("</body></html>").ToString(), "text/html", Encoding.UTF8);
+                return Html(document.Title, document.Paragraphs.Select(p => $"<p>{WebUtility.HtmlEncode(p)}</p>"));
             });
             #endregion
+
+            #region Screening survey pages
+            // The survey of a screening tile (seed.json's tile addresses), for the user that the
+            // app's encrypted mobiledata names; its links are the call-backs the app's survey web
+            // view takes: the pass image, a print, and the voice sample of this survey.
+            open.MapGet("/survey/{type}", (string type, string mobiledata) =>
+            {
+                var data = Cipher.Decrypt(mobiledata);
+                var survey = data == null ? null : JsonConvert.DeserializeObject<UserSurveyModel>(data);
+                var user = state.FindUserById(survey?.userId);
+                var tile = user == null ? null : state.EmployerOf(user).MenuItems.FirstOrDefault(t => t.Url.EndsWith("/survey/" + type));
+                if (tile == null)
+                {
+                    return Html("Survey not available", new[] { "<p>This survey could not be opened for you.</p>" }, 400);
+                }
+                return Html(tile.Title, new[]
+                {
+                    $"<p>{WebUtility.HtmlEncode(survey.fullName)}</p>",
+                    $"<p><a href=\"data:image/png;base64,{BlankPng}\">My pass</a></p>",
+                    $"<p><a href=\"data:print/png;base64,{BlankPng}\">Print</a></p>",
+                    $"<p><a href=\"Inference:voice?surveyId={state.NextId()}\">Record a voice sample</a></p>"
+                });
+            });
+            #endregion
+        }
+
+        /// <summary>
+        /// The pass image of the survey pages: a blank placeholder (1 x 1 PNG).
+        /// </summary>
+        private const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=";
+
+        /// <summary>
+        /// An HTML page: the title as its heading, then the body's parts.
+        /// </summary>
+        private static IResult Html(string title, IEnumerable<string> body, int statusCode = 200)
+        {
+            var encoded = WebUtility.HtmlEncode(title);
+            var html = $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{encoded}</title></head><body><h1>{encoded}</h1>{string.Concat(body)}</body></html>";
+            return Results.Content(html, "text/html", Encoding.UTF8, statusCode);
         }
 
         private static List<StateModel> StatesOf(ServerState state, string countryCode)
