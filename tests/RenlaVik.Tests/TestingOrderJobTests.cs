@@ -52,7 +52,8 @@ namespace RenlaVik.Tests
         /// <summary>
         /// The new test tab lists the kits; after the consent, the form refuses an empty first name
         /// and a zip code that is no number, then registers the kit and shows its testing key, which
-        /// the list then holds first.
+        /// the list then holds first; a second kit registered in the same visit is listed too, and
+        /// each kit once.
         /// </summary>
         [Fact]
         public void NewTestKitIsRegisteredAndItsKeyListed()
@@ -65,13 +66,7 @@ namespace RenlaVik.Tests
                     Shows(host, AppResources.Take_New_Test);
                     host.Run("tap " + Number(host, AppResources.Take_New_Test));
                     Shows(host, "TK-3F9A21C7");
-                    host.Run("tap " + Number(host, AppResources.Add_new_test));
-                    host.WaitFor(() => host.Page is TestingResultConsentPage && !((TakeNewTestConsentViewModel)host.Page.BindingContext).IsPageBusy);
-                    host.Run("show");
-                    host.Run("tap " + Number(host, AppResources.Accept));
-                    host.WaitFor(() => host.Page is TestResultDemographicPage page && ((TakeNewTestDemographicViewModel)page.BindingContext).TimeZonesList != null
-                        && ((TakeNewTestDemographicViewModel)page.BindingContext).Counties != null);
-                    host.Run("show");
+                    OpenNewTestForm(host);
                     Assert.Contains("Entry \"" + AppResources.First_Name + "\" = \"Jane\"", host.Screen);
 
                     host.Run("type " + Number(host, AppResources.First_Name) + " ");
@@ -86,6 +81,12 @@ namespace RenlaVik.Tests
                     Assert.Equal(AppResources.Test_added_successfully_Your_testing_reference_key_is + " " + key, message);
                     Shows(host, key);
                     Assert.Equal(key, _fixture.Server.State.FindUser("jdoe").Tests[0].TestingKey);
+
+                    OpenNewTestForm(host);
+                    var second = Regex.Match(SignInJobTests.Alert(host, "tap " + Number(host, AppResources.submit)), "TK-[0-9A-F]{8}").Value;
+                    Shows(host, second);
+                    Assert.Single(Regex.Matches(host.Screen, key));
+                    Assert.Single(Regex.Matches(host.Screen, second));
                 }
             });
         }
@@ -193,6 +194,21 @@ namespace RenlaVik.Tests
         private static void WaitForMenu(AppHost host)
         {
             host.WaitFor(() => host.Page is MenuPage menu && ((MenuViewModel)menu.BindingContext).TileItems != null && !((MenuViewModel)menu.BindingContext).IsPageBusy);
+            host.Run("show");
+        }
+
+        /// <summary>
+        /// From the new test tab: adds a test, accepts the consent and waits for the form with its
+        /// lists loaded, and shows it.
+        /// </summary>
+        private static void OpenNewTestForm(AppHost host)
+        {
+            host.Run("tap " + Number(host, AppResources.Add_new_test));
+            host.WaitFor(() => host.Page is TestingResultConsentPage && !((TakeNewTestConsentViewModel)host.Page.BindingContext).IsPageBusy);
+            host.Run("show");
+            host.Run("tap " + Number(host, AppResources.Accept));
+            host.WaitFor(() => host.Page is TestResultDemographicPage page && ((TakeNewTestDemographicViewModel)page.BindingContext).TimeZonesList != null
+                && ((TakeNewTestDemographicViewModel)page.BindingContext).Counties != null);
             host.Run("show");
         }
 

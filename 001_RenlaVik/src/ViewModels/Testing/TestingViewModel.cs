@@ -199,10 +199,12 @@ namespace RenlaVik.ViewModels.Testing
 
         /// <summary>
         /// After a new test kit is registered: restarts the new test list from its first item, so
-        /// the new testing key is listed when the page shows again.
+        /// the new testing key is listed when the page shows again. The value passes through -1
+        /// (which the view does not reload on), so it changes also when it is already 0.
         /// </summary>
         public void ResetTakeNewTestValues()
         {
+            ShouldReloadTakeNewTest = -1;
             ShouldReloadTakeNewTest = 0;
         }
 
