@@ -252,8 +252,8 @@ namespace RenlaVik.Tests
 
         #region J27: app language and biometric unlock
         /// <summary>
-        /// The language picked in the settings is the app's language, and still is after the app
-        /// starts again.
+        /// The language picked in the settings is the app's language (the menu shows its texts),
+        /// and still is after the app starts again.
         /// </summary>
         [Fact]
         public void ChosenAppLanguageIsKeptAfterARestart()
@@ -268,6 +268,8 @@ namespace RenlaVik.Tests
                     Assert.StartsWith("Picker", host.Question);
                     host.Run("answer Spanish");
                     Assert.Equal("es", LocalizationResourceManager.Current.CurrentCulture.Name);
+                    host.Run("tap " + AppHost.Number(host.Screen, "backNavIcon"));
+                    host.WaitFor(() => host.Page is MenuPage && host.Run("show").Contains("  Configuración\n"));
                 }
                 using (var host = AppHost.Started())
                 {

@@ -214,7 +214,7 @@ namespace RenlaVik.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to App Version.
+        ///   Looks up a localized string similar to App Version: .
         /// </summary>
         public static string App_Version {
             get {
