@@ -1,5 +1,6 @@
 // Stand-in for the app's backend and its maintenance API: look-up lists, the user's profile,
-// the menu, app version and rating settings, the maintenance details, the policy pages and the screening survey pages.
+// the menu, app version and rating settings, the maintenance details, the policy pages and the
+// screening survey pages.
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;
