@@ -82,7 +82,7 @@ namespace RenlaVik.Helpers
                 var newFile = Path.Combine(FileSystem.CacheDirectory, photo.FileName);
                 // Uses the picked file's own name, so a second photo with the same name goes to
                 // the same cache path.
-                using (var newStream = File.OpenWrite(newFile))
+                using (var newStream = File.Create(newFile))
                     await stream.CopyToAsync(newStream);
 
                 return newFile;
