@@ -84,7 +84,7 @@ namespace RenlaVik.Helpers
                         {
                             var _apiparams = new DeleteDeviceParams();
                             _apiparams.UserId = oldUserId;
-                            _apiparams.PushNotificationToken = PreferencesHelper.DeviceToken;
+                            _apiparams.PushNotificationToken = PreferencesHelper.PreviousDeviceToken;
 
                             var apiConnector = new APIConnector();
                             var isServerReachable = await apiConnector.IsServerReachable();
