@@ -124,7 +124,7 @@ namespace RenlaVik.Helpers
             userModel.DeviceToken = DeviceToken;
             userModel.UserSession = UserSession;
             userModel.Legal_agreement = legal_agreement;
-            gender = userModel.Gender;
+            userModel.Gender = gender;
             userModel.SSOFlag = SSOFlag;
             userModel.SSOMobile_ClientId = SSOMobileClientId;
             userModel.SSOMobile_LoginUrl = SSOMobileLoginUrl;
