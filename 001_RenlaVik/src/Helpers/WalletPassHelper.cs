@@ -502,6 +502,6 @@ namespace RenlaVik.Helpers
         /// other handles off the file while it is open.
         /// </summary>
         Stream OpenStream(string path)
-            => new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None, bufferSize);
+            => new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize);
     }
 }
