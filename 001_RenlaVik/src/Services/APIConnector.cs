@@ -70,14 +70,14 @@ namespace RenlaVik.Services
         /// <summary>
         /// Strips JSON string quoting from a raw response body. Regex.Unescape first turns escaped
         /// sequences such as \" and \n into real characters. The loop then trims double quotes from
-        /// both ends until none remain anywhere in the text. For example, "\"success\"" becomes
+        /// both ends until neither end has one. For example, "\"success\"" becomes
         /// "success". If a quote sits inside the text rather than at an end, Trim cannot remove it,
-        /// so without singleTrim the loop never ends.
+        /// so it is left in place.
         /// </summary>
         string DeserializeAPIResponseString(string response, bool singleTrim = false)
         {
             string responseVal = Regex.Unescape(response);
-            while (responseVal.Contains("\""))
+            while (responseVal.StartsWith("\"") || responseVal.EndsWith("\""))
             {
                 responseVal = responseVal.Trim('"');
 
@@ -1933,8 +1933,7 @@ namespace RenlaVik.Services
                 {
                     // The body is a JSON object sent as a quoted, escaped string. It is unwrapped
                     // once with singleTrim so the inner property quotes survive, then parsed as
-                    // the model. A full trim would never stop on this text, because quotes remain
-                    // inside it.
+                    // the model. A full trim would leave the inner quotes in place as well.
                     return JsonConvert.DeserializeObject<UserTestingDemographicInfoModel>(DeserializeAPIResponseString(result.Response, true), _jsonSerializerSettings);
                 }
             }
