@@ -1350,11 +1350,11 @@ namespace RenlaVik.ViewModels.MedicalHistory
                     IsUploaded = false,
                 };
                 // The pick is copied into the cache directory under its own file name, so a later
-                // pick with the same name writes over the earlier copy. OpenWrite does not
-                // truncate, so a shorter file can leave trailing bytes from the old one.
+                // pick with the same name replaces the earlier copy. File.Create truncates any
+                // existing file, so no bytes from the old one remain.
                 var newFile = System.IO.Path.Combine(FileSystem.CacheDirectory, fileResult.FileName);
                 using (var stream = await fileResult.OpenReadAsync())
-                using (var newStream = System.IO.File.OpenWrite(newFile))
+                using (var newStream = System.IO.File.Create(newFile))
                     await stream.CopyToAsync(newStream);
                 // The cache copy replaces the picker's path, and the original FullPath is kept
                 // only if the copy is missing.
@@ -1433,7 +1433,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 var addMedicalHistoryParams = new AddEditMedicalHistoryModel()
                 {
                     UserId = long.Parse(AdminSettings.User.UserId),
-                    TestDate = DatePickedTestDate.ToString("MM/dd/yyyy"),
+                    TestDate = DatePickedTestDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture),
                     ResultId = SelectedResult?.ResultId,
                     Result = SelectedResult?.ResultName,
                     LabId = SelectedLab?.VendorID,

@@ -1216,7 +1216,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 VaccineId = SelectedVaccineItem == null ? null : SelectedVaccineItem.VaccineId,
                 ManufacturerId = SelectedManufacturerItem == null ? null : SelectedManufacturerItem.ManufacturerId,
                 ProductId = SelectedProduct == null ? null : SelectedProduct.ProductId,
-                VaccinationDate = VaccinationDate.ToString("MM/dd/yyyy"),
+                VaccinationDate = VaccinationDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture),
                 UserId = long.Parse(AdminSettings.User.UserId),
                 LotNumber = !string.IsNullOrEmpty(LotNumber) ? LotNumber : null,
                 HealthCareProfessionalOrClinicSite = HealthCareProfessionalOrClinicSite,
