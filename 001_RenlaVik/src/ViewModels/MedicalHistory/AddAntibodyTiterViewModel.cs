@@ -432,7 +432,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
 
         /// <summary>
         /// Recomputes IsUpdateEnable in edit mode only. It turns true as soon as the result,
-        /// testing purpose or test date differs from the saved record, or a document was added
+        /// testing purpose, test date or lab differs from the saved record, or a document was added
         /// during this edit. Setters call it on every change, including the initial assignments
         /// made while the lookups load.
         /// </summary>
@@ -471,6 +471,16 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 // Only the calendar day is compared, so a time-of-day difference between
                 // DateTime.Now and the stored date does not count as a change.
                 if (!_medicalHistoryDetail.TestDate.Date.Equals(DatePickedTestDate.Date))
+                {
+                    if (SubmittBtnTitle != null && SubmittBtnTitle.Equals(AppResources.Update))
+                    {
+                        IsUpdateEnable = true;
+                        return;
+                    }
+                }
+
+                if (_medicalHistoryDetail.LabId != 0 &&
+                    SelectedLab != null && _medicalHistoryDetail.LabId != SelectedLab.VendorID)
                 {
                     if (SubmittBtnTitle != null && SubmittBtnTitle.Equals(AppResources.Update))
                     {

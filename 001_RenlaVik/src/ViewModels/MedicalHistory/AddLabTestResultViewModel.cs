@@ -609,8 +609,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
 
         /// <summary>
         /// Works out IsUpdateEnable in edit mode. It starts as false and turns true if the result,
-        /// test type or test date differs from the stored record, or if new documents were added.
-        /// Lab changes do not count. In add mode the method does nothing.
+        /// test type, test date or lab differs from the stored record, or if new documents were added.
+        /// In add mode the method does nothing.
         /// </summary>
         private void CheckDataUpdate()
         {
@@ -631,6 +631,11 @@ namespace RenlaVik.ViewModels.MedicalHistory
                     IsUpdateEnable = true;
                 }
                 else if (!(_medicalHistoryDetail.TestDate).Date.Equals(DatePickedTestDate.Date) && SubmittBtnTitle != null && SubmittBtnTitle.Equals(AppResources.Update))
+                {
+                    IsUpdateEnable = true;
+                }
+                else if (_medicalHistoryDetail.LabId != 0 && SelectedLab != null &&
+                    _medicalHistoryDetail.LabId != SelectedLab.VendorID && SubmittBtnTitle != null && SubmittBtnTitle.Equals(AppResources.Update))
                 {
                     IsUpdateEnable = true;
                 }
@@ -1644,7 +1649,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
 
                 string newFile = Path.Combine(FileSystem.CacheDirectory, fileResult.FileName);
                 using (var stream = await fileResult.OpenReadAsync())
-                using (var newStream = File.OpenWrite(newFile))
+                using (var newStream = File.Create(newFile))
                     await stream.CopyToAsync(newStream);
 
                 if (File.Exists(newFile))
