@@ -19,11 +19,13 @@ namespace Xamarin.Essentials
         public static Task<FileResult> PickPhotoAsync() => StandInHost.PickFileAsync("Pick a photo");
 
         /// <summary>
-        /// Writes a blank image into the cache folder, under a new name, and returns it.
+        /// Writes a blank image into a new folder under the cache folder, under a new name, and
+        /// returns it; the app's own copies into the cache folder are then separate files.
         /// </summary>
         public static Task<FileResult> CapturePhotoAsync()
         {
-            var path = Path.Combine(FileSystem.CacheDirectory, "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".png");
+            var folder = Directory.CreateDirectory(Path.Combine(FileSystem.CacheDirectory, Guid.NewGuid().ToString("N"))).FullName;
+            var path = Path.Combine(folder, "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".png");
             File.WriteAllBytes(path, Convert.FromBase64String(BlankImage));
             return Task.FromResult(new FileResult(path));
         }

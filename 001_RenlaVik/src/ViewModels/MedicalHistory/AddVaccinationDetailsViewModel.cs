@@ -1942,7 +1942,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 // afterwards.
                 string newFile = Path.Combine(FileSystem.CacheDirectory, fileResult.FileName);
                 using (var stream = await fileResult.OpenReadAsync())
-                using (var newStream = File.OpenWrite(newFile))
+                using (var newStream = File.Create(newFile))
                     await stream.CopyToAsync(newStream);
 
 
