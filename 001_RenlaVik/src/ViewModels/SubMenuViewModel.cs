@@ -453,7 +453,7 @@ namespace RenlaVik.ViewModels
 					Console.WriteLine("SetWebViewOnPageLoadFinished - " + (url != null && url.Contains("?") ? url.Substring(0, url.IndexOf("?")) : url));
 					if (!string.IsNullOrEmpty(url))
 					{
-						if (url.Contains("?"))
+						if (url.Contains("?") && !(url.Contains("data:image") || url.Contains("data:print") || url.Contains("Inference:")))
 						{
 							// Only the part before the query is compared. The query carries the
 							// encrypted profile, so it never matches BaseUrl.
@@ -469,7 +469,7 @@ namespace RenlaVik.ViewModels
 								return;
 							}
 						}
-                        else if (url.Contains("data:image") || url.Contains("Inference:"))
+                        else if (url.Contains("data:image") || url.Contains("data:print") || url.Contains("Inference:"))
 						{
 							HandleCustomUrl(url);
 							return;
