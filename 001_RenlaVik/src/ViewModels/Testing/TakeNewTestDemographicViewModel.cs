@@ -258,7 +258,7 @@ namespace RenlaVik.ViewModels.Testing
             get { return _datePickedDOB; }
             // Fixed month/day/year text, sent as-is as the DOB. For example, 5 March 1990 becomes
             // "03/05/1990".
-            set { _datePickedDOB = value; DOBPickedLabel = _datePickedDOB.ToString("MM/dd/yyyy"); }
+            set { _datePickedDOB = value; DOBPickedLabel = _datePickedDOB.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture); }
         }
         public DateTime MinDOBDate
         {
@@ -603,6 +603,11 @@ namespace RenlaVik.ViewModels.Testing
                         return;
                     }
                     else if (!UtilityHelper.IsValidPhoneNumber(PreferredPhone))
+                    {
+                        AlertOnMainThread(AppResources.Enter_valid_phone_with_country_code, false);
+                        return;
+                    }
+                    else if (string.IsNullOrEmpty(SelectedCountryPhoneCode))
                     {
                         AlertOnMainThread(AppResources.Enter_valid_phone_with_country_code, false);
                         return;
