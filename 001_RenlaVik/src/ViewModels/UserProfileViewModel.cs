@@ -1023,7 +1023,10 @@ namespace RenlaVik.ViewModels
             {
                 // Runs even on failure, unlike the country load, so the profile load always counts
                 // toward clearing the busy state.
-                _apiCompleted--;
+                if (_apiCompleted > 0)
+                {
+                    _apiCompleted--;
+                }
                 HideActivity();
             }
         }
@@ -1164,14 +1167,14 @@ namespace RenlaVik.ViewModels
                 }
                 else
                 {
-                    timeZoneId = SelectedTimeZones.TimezoneId.ToString();
+                    timeZoneId = SelectedTimeZones?.TimezoneId.ToString();
                 }
 
 
                 StateModel stateModel = StateModel.DefaultValues();
                 string stateCode;
                 // Same three cases as the time zone. If there is no selection and no saved state,
-                // SelectedState is null and the last branch throws.
+                // SelectedState is null and the last branch sends null.
                 if (SelectedState == null && _userProfileModel != null && !string.IsNullOrEmpty(_userProfileModel.StateCode))
                 {
                     stateCode = _userProfileModel.StateCode;
@@ -1182,7 +1185,7 @@ namespace RenlaVik.ViewModels
                 }
                 else
                 {
-                    stateCode = SelectedState.StateCode.ToString();
+                    stateCode = SelectedState?.StateCode.ToString();
                 }              
 
                 IsPageBusy = true;
