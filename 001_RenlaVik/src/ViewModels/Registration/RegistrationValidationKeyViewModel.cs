@@ -495,8 +495,8 @@ namespace RenlaVik.ViewModels.Registration
         /// <returns></returns>
         private async Task<bool> VerifyValidationKeyApiAsync()
         {
-            // Turns busy on; only the alert paths turn it off again, so a valid key leaves the
-            // page busy while the next page loads.
+            // Turns busy on; only the alert and offline paths turn it off again, so a valid key
+            // leaves the page busy while the next page loads.
             bool hasError = true;
             IsPageBusy = true;
             var result = await new APIConnector().IsServerReachable();
@@ -527,6 +527,7 @@ namespace RenlaVik.ViewModels.Registration
             else
             {
                 ConnectivityCheck.DisplayNoConnectivityAlert(result);
+                IsPageBusy = false;
             }
             return false;
         } 

@@ -152,8 +152,9 @@ namespace RenlaVik.ViewModels.WorkMatters.ConsentsV2
             }
             else
             {
-                // IsPageBusy is not cleared on this path.
+                // IsPageBusy is cleared here directly.
                 ConnectivityCheck.DisplayNoConnectivityAlert(_isServerReachable);
+                IsPageBusy = false;
             }
             return false;
         }
