@@ -631,7 +631,11 @@ namespace RenlaVik.ViewModels.WorkMatters.OrderTests
                 }
 
                 var stateDefaultValue = StateModel.DefaultValues();
-                if (SelectedState != null && SelectedState.StateName != stateDefaultValue.StateName)
+                if (StateList != null && StateList.Count == 0)
+                {
+                    // The selected country has no states, so no state is sent.
+                }
+                else if (SelectedState != null && SelectedState.StateName != stateDefaultValue.StateName)
                 {
                     // The state must belong to the country selected right now. This catches a
                     // state that was left from an earlier country list.
@@ -1050,7 +1054,7 @@ namespace RenlaVik.ViewModels.WorkMatters.OrderTests
 
         /// <summary>
         /// Loads the states as index 6 for the current SelectedCountry. An empty state response
-        /// leaves StateList unchanged.
+        /// leaves StateList empty.
         /// </summary>
         private async Task GetStateFromCountryAsync(bool showActivity = false)
         {
@@ -1091,6 +1095,10 @@ namespace RenlaVik.ViewModels.WorkMatters.OrderTests
                                 {
                                     SelectedState = StateList[0];
                                 }
+                            }
+                            else
+                            {
+                                StateList = new ObservableRangeCollection<StateModel>(stateResponse);
                             }
                         }
                         else
@@ -1355,7 +1363,8 @@ namespace RenlaVik.ViewModels.WorkMatters.OrderTests
         }
 
         /// <summary>
-        /// Set before the dispatch and cleared once the user dismisses the alert. Any alert
+        /// Set before the dispatch and cleared once the user dismisses the alert. The offline
+        /// alert leaves it set, as the page closes. Any alert
         /// requested while this is true is dropped, not queued.
         /// </summary>
         bool _alertVisible;
@@ -1439,9 +1448,8 @@ namespace RenlaVik.ViewModels.WorkMatters.OrderTests
                             if(message == AppResources.Your_internet_connection_offline)
                             {
                                 // This alert is shown by ConnectivityCheck rather than awaited
-                                // here, so the flag is cleared and the page closes straight away.
+                                // here, so the page closes straight away and the flag stays set.
                                 ConnectivityCheck.DisplayNoConnectivityAlert(isServerReachable);
-                                _alertVisible = false;
                                 await PopPageAsync();
                             }
                             else
