@@ -65,7 +65,7 @@ namespace RenlaVik.Views
                     if (fingerprintAuthenticationType != AuthenticationType.Face)
                     {
                         _didShowBioMetric = true;
-                        ShowBioMetric();
+                        MainThread.BeginInvokeOnMainThread(ShowBioMetric);
                     }
                 }
                 catch (Exception ex)
@@ -146,8 +146,8 @@ namespace RenlaVik.Views
             {
                 Crashes.TrackError(ex);
 
-                // The alert is marshalled to the main thread because this method can be reached
-                // from the Task.Run in ShowBiometricOnStart.
+                // The alert is marshalled to the main thread so it is shown there whichever
+                // thread reached this method.
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     string message = "There is some problem processing authentication. Please check app permissions and try again.";
