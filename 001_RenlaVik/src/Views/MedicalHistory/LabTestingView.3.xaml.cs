@@ -22,7 +22,7 @@ namespace RenlaVik.Views.MedicalHistory
                     {
                         // A new value only invalidates the layout; it does not fetch results
                         // again.
-                        var layout = (Layout)bindable;
+                        var layout = (LabTestingView)bindable;
                         layout.InvalidateLayout();
                     },
                     defaultBindingMode: BindingMode.TwoWay,
@@ -71,7 +71,7 @@ namespace RenlaVik.Views.MedicalHistory
             // to records with IsSavedToProved false.
             var url = ApiConstants.MedicalHistory + entityId +
                     "?$expand=Employee,MedicalHistories,CompanyEmployer($expand=CompanyEmail)" +
-                    "&$expand=ExecutiveSummaries($expand=EmailMessages($expand=VisitResult),LocHseSubContractorEvalForm,MedicalAttachments),OtherLayouts&$expand=Company&$filter=IsSavedToProved eq false";
+                    ",ExecutiveSummaries($expand=EmailMessages($expand=VisitResult),LocHseSubContractorEvalForm,MedicalAttachments),OtherLayouts,Company&$filter=IsSavedToProved eq false";
             try
             {
                     var listLabTest =
