@@ -42,6 +42,7 @@ namespace RenlaVik.Views
         /// </summary>
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             addWallet.BindingContext = BindingContext;
         }
 
@@ -61,6 +62,7 @@ namespace RenlaVik.Views
             // normally.
             if(e.Url.Contains("notificationDetail://int.portal.example/"))
             {
+                e.Cancel = true;
                 // The appended "&" ends the query value when the URL has no "&", so "...?abc"
                 // yields "abc".
                 var strendUuid = e.Url + "&";
