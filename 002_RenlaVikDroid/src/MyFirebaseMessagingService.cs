@@ -87,9 +87,9 @@ namespace RenlaVik.Droid
                 }
                 notificationDataTile = new NotificationModel_V2();
                 notificationDataTile.Body = intent.GetStringExtra("body");
-                // OneShot with a fixed request code: a later notification reuses the same
+                // OneShot with a random request code: each notification gets its own
                 // PendingIntent slot, and each intent can fire only once.
-                var pendingIntent = PendingIntent.GetActivity(mContext, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+                var pendingIntent = PendingIntent.GetActivity(mContext, (new Random()).Next(), intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
                 var notificationBuilder = new global::AndroidX.Core.App.NotificationCompat.Builder(mContext, MainActivity.CHANNEL_MAIN_ID)
                             .SetSmallIcon(Resource.Drawable.notification_icon)
@@ -114,7 +114,7 @@ namespace RenlaVik.Droid
                             // Parsed with the invariant culture and compared to UtcNow, so the
                             // payload time is expected in UTC; a past or equal time falls through
                             // and shows immediately.
-                            var scheduledDateTime = DateTime.Parse(scheduledTime, CultureInfo.InvariantCulture);
+                            var scheduledDateTime = DateTime.Parse(scheduledTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
                             var currentDateTime = DateTime.UtcNow;
                             if (scheduledDateTime > currentDateTime)
                             {
