@@ -149,9 +149,8 @@ namespace RenlaVik.Droid.Renderers
                 }
             }
 
-            // captureImageUri is null when no capture file was made, so this dereference throws in
-            // that case.
-            if (captureImageUri.AbsolutePath != null)
+            // captureImageUri is null when no capture file was made.
+            if (captureImageUri != null && captureImageUri.AbsolutePath != null)
             {
                 Java.IO.File file = new Java.IO.File(captureImageUri.AbsolutePath);
                 if (file.Exists() && requestCode == filechooser)
@@ -168,6 +167,11 @@ namespace RenlaVik.Droid.Renderers
                     captureImageUri = null;
                     return;
                 }
+            }
+            if (this.message != null)
+            {
+                message.OnReceiveValue(null);
+                message = null;
             }
         }
         /// <summary>
