@@ -129,8 +129,11 @@ namespace RenlaVik.Droid.Services
                     Toast.MakeText(context, "Unable to open the file", ToastLength.Short)
                         .Show();
                 }
-                // Runs even when filePath is empty, after the toast.
-                OpenFile(filePath);
+                // Runs only when one of the policy URLs set filePath.
+                if (!string.IsNullOrEmpty(filePath))
+                {
+                    OpenFile(filePath);
+                }
             }
 
         }
