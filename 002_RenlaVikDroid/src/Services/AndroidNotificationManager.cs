@@ -49,7 +49,7 @@ namespace RenlaVik.Droid.Services
             try
             {
                 long notifyTimeInMilliseconds;
-                TimeSpan elapsedTime = notifyTime - _jan1st1970;
+                TimeSpan elapsedTime = notifyTime.ToUniversalTime() - _jan1st1970;
 
                 // Milliseconds since the Unix epoch, the same scale as CurrentTimeMillis;
                 // 1970-01-01 00:00:01 gives 1000.
