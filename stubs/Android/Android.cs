@@ -299,6 +299,8 @@ namespace Android.Media
 
         public void SetDataSource(string path) => this.path = path;
 
+        public void Release() => path = null;
+
         public void Prepare()
         {
             using (var reader = new BinaryReader(File.OpenRead(path)))

@@ -32,6 +32,11 @@ namespace RenlaVik.Droid.Services
             {
                 Crashes.TrackError(ex);
             }
+            finally
+            {
+                mediaPlayer?.Release();
+                mediaPlayer = null;
+            }
             return 0d;
         }
     }
