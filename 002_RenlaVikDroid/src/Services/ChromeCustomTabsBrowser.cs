@@ -50,19 +50,27 @@ namespace RenlaVik.Droid.Services
             customTabsIntent.Intent.AddFlags(Android.Content.ActivityFlags.NoHistory);
 
             Action<string> callback = null;
+            CancellationTokenRegistration registration = default(CancellationTokenRegistration);
 
             // The callback removes itself before completing, so a later redirect cannot complete
             // this task a second time.
             callback = url =>
             {
                 OidcCallbackActivity.Callbacks -= callback;
-                task.SetResult(new BrowserResult { Response = url });
+                registration.Dispose();
+                task.TrySetResult(new BrowserResult { Response = url });
             };
 
             OidcCallbackActivity.Callbacks += callback;
 
+            registration = cancellationToken.Register(() =>
+            {
+                OidcCallbackActivity.Callbacks -= callback;
+                task.TrySetCanceled(cancellationToken);
+            });
+
             customTabsIntent.LaunchUrl(_context, Android.Net.Uri.Parse(options.StartUrl));
-            // The task completes only on redirect; closing the tab or cancelling the token leaves
+            // The task completes on redirect or when the token is cancelled; closing the tab leaves
             // it pending.
             return task.Task;
         }
