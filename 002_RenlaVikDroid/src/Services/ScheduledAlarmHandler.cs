@@ -34,9 +34,10 @@ namespace RenlaVik.Droid.Services
             // bad XML throws and nothing is shown.
             var notification = DeserializeNotification(serializedNotification);
 
+            var notificationId = (new Random()).Next();
             var resultIntent = new Intent(context, typeof(MainActivity));
             resultIntent.AddFlags(ActivityFlags.ClearTop);
-            var resultPendingIntent = PendingIntent.GetActivity(context, MainActivity.NOTIFICATION_ID, resultIntent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            var resultPendingIntent = PendingIntent.GetActivity(context, notificationId, resultIntent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
             // Posted on the local channel, so users can mute scheduled reminders apart from live
             // pushes.
@@ -50,7 +51,7 @@ namespace RenlaVik.Droid.Services
 
             var resultNotificationManager = NotificationManagerCompat.From(global::Android.App.Application.Context);
             // A random id keeps several fired reminders as separate notifications.
-            resultNotificationManager.Notify((new Random()).Next(), resultNotificationBuilder.Build());
+            resultNotificationManager.Notify(notificationId, resultNotificationBuilder.Build());
         }
 
 
