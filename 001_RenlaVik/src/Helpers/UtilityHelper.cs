@@ -320,36 +320,37 @@ namespace RenlaVik.Helpers
 
         /// <summary>
         /// Opens a link clicked in a web view outside the app: web links in the browser, mail and
-        /// phone links with the app that takes them. Returns true when it did, so the web view
+        /// phone links with the app that takes them. Returns true when it does, so the web view
         /// cancels its navigation; the web view's own loading of its HTML (data:, about:blank,
-        /// file:) is no link and returns false.
+        /// file:) is no link and returns false. The answer comes before the other app has opened,
+        /// because the web view reads the cancel flag as soon as its Navigating handler returns.
         /// </summary>
-        public static async Task<bool> LoadLinkFromHTMLAsync(string url)
+        public static Task<bool> LoadLinkFromHTMLAsync(string url)
         {
+            Task opening = null;
             try
             {
                 if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url, UriKind.Absolute, out var uri))
                 {
-                    return false;
+                    return Task.FromResult(false);
                 }
 
                 var scheme = uri.Scheme.ToLowerInvariant();
                 if (scheme == Uri.UriSchemeHttp || scheme == Uri.UriSchemeHttps)
                 {
-                    await Browser.OpenAsync(url, BrowserLaunchMode.External);
-                    return true;
+                    opening = Browser.OpenAsync(url, BrowserLaunchMode.External);
                 }
-                if (scheme == Uri.UriSchemeMailto || scheme == "tel")
+                else if (scheme == Uri.UriSchemeMailto || scheme == "tel")
                 {
-                    await Launcher.OpenAsync(url);
-                    return true;
+                    opening = Launcher.OpenAsync(url);
                 }
+                opening?.ContinueWith(failed => Crashes.TrackError(failed.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
             }
-            return false;
+            return Task.FromResult(opening != null);
         }
         #endregion
     }
