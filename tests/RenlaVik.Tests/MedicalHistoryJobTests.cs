@@ -268,6 +268,78 @@ namespace RenlaVik.Tests
             Assert.IsType<MedicalHistoryPage>(host.Page);
         }
 
+        /// <summary>
+        /// A lab test whose lab alone is changed can be updated, and the new lab is saved.
+        /// </summary>
+        [Fact]
+        public void LabTestWithOnlyItsLabChangedIsUpdated()
+        {
+            var record = new MedicalHistoryRecord
+            {
+                Type = "testing",
+                TestResultId = _fixture.Server.State.NextId(),
+                CreatedBy = long.Parse(User("jdoe").UserId),
+                TestTypeId = 1,
+                ResultId = 1,
+                LabId = 1,
+                TestDate = new DateTime(2025, 10, 7)
+            };
+            record.Documents.Add(new StoredDocument { FileId = _fixture.Server.State.NextId(), FileName = "pcr.pdf", FileType = "application/pdf", IsUploaded = true, Content = new byte[] { 0x25 } });
+            User("jdoe").MedicalHistory.Add(record);
+            try
+            {
+                using var host = OpenHistory("jdoe", "Welcome#2024");
+                Act(host, "tap", "Button \"Lab Testing\"");
+                host.WaitFor(() => Shows(host, "10/07/2025"));
+                TapIn(host, "10/07/2025", "Edit");
+                host.WaitFor(() => host.Page is AddLabTestResultPage && Shows(host, "Picker \"Lab Name\" = \"Pacific Labs\"") && Shows(host, "pcr.pdf"));
+                Assert.Contains("Button \"Update\" (disabled)", host.Screen);
+                Act(host, "pick", "Picker \"Lab Name\"", "Summit Diagnostics");
+                Act(host, "tap", "Button \"Update\"");
+                AssertAlert(host, "Details updated successfully.");
+                Assert.Equal(2, record.LabId);
+            }
+            finally
+            {
+                User("jdoe").MedicalHistory.Remove(record);
+            }
+        }
+
+        /// <summary>
+        /// A document picked after a longer one of the same name is uploaded exactly as picked,
+        /// with nothing left over from the earlier copy.
+        /// </summary>
+        [Fact]
+        public void ShorterDocumentWithAnEarlierOnesNameIsUploadedAsPicked()
+        {
+            var longer = TempFile("scan-j21.pdf", "%PDF-1.4 " + new string('A', 4000));
+            var shorter = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "scan-j21.pdf");
+            File.WriteAllText(shorter, "%PDF-1.4 PCR negative");
+            using var host = OpenHistory("jdoe", "Welcome#2024");
+            try
+            {
+                Act(host, "tap", "Button \"Lab Testing\"");
+                Act(host, "tap", "Button \"+\"");
+                host.WaitFor(() => host.Page is AddLabTestResultPage && Shows(host, "Picker \"Lab Name\" = \"Self-Reported\""));
+                Act(host, "pick", "Picker \"Test Type\"", "PCR");
+                Act(host, "pick", "DatePicker", "2025-11-04");
+                Act(host, "pick", "Picker \"Result\"", "Negative");
+                Attach(host, "Documents", longer);
+                host.WaitFor(() => Shows(host, "scan-j21.pdf"));
+                Attach(host, "Documents", shorter);
+                host.WaitFor(() => Regex.Matches(host.Run("show"), "scan-j21.pdf").Count == 2);
+                Act(host, "tap", "Button \"Add\"");
+                AssertAlert(host, "Details have been added successfully.");
+
+                var saved = User("jdoe").MedicalHistory.Single(r => r.Type == "testing" && r.TestDate == new DateTime(2025, 11, 4));
+                Assert.Equal(File.ReadAllBytes(shorter), saved.Documents.Last().Content);
+            }
+            finally
+            {
+                User("jdoe").MedicalHistory.RemoveAll(r => r.Type == "testing" && r.TestDate == new DateTime(2025, 11, 4));
+            }
+        }
+
         #endregion
 
         #region Helpers
