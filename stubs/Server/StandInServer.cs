@@ -8,7 +8,7 @@ namespace RenlaVik.Server
 {
     /// <summary>
     /// A running stand-in server. StartAsync starts one; State is what it holds, so a test can
-    /// check what a job left there; DisposeAsync stops it.
+    /// check what a test left there; DisposeAsync stops it.
     /// </summary>
     public sealed class StandInServer : IAsyncDisposable
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// The Android head's own jobs (issue 18) on the app as the host starts it: a scheduled push
+    /// The Android head's own work on the app as the host starts it: a scheduled push
     /// and the notification permission. The push, its tap, the files and the sign-in callback are
     /// in the tests of the jobs that use them.
     /// </summary>

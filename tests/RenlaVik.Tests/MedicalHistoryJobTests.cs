@@ -11,7 +11,7 @@ using static RenlaVik.Tests.SignInJobTests;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// The medical history jobs (J18 to J21) typed at the screen: from sign-in through the menu's
+    /// Medical history records and their documents, typed at the screen: from sign-in through the menu's
     /// Medical history tile, against the stand-in server.
     /// </summary>
     [Collection(StandInServerCollection.Name)]
@@ -29,38 +29,38 @@ namespace RenlaVik.Tests
         #region Jobs
 
         /// <summary>
-        /// J18: a record shows in its tab, its document opens from the documents page, and Delete
+        /// A record shows in its tab, its document opens from the documents page, and Delete
         /// (confirmed) removes it on the server.
         /// </summary>
         [Fact]
         public void HistoryListsARecordOpensItsDocumentAndDeletesIt()
         {
-            var record = AddRecord("LOT-J18", withDocument: true);
+            var record = AddRecord("LOT-STORED", withDocument: true);
             using var host = OpenHistory("jdoe", "Welcome#2024");
 
-            host.WaitFor(() => Shows(host, "LOT-J18"));
-            TapIn(host, "LOT-J18", "View Documents");
-            host.WaitFor(() => host.Page is MedicalHistoryDocumentsPage && Shows(host, "card-j18.pdf"));
+            host.WaitFor(() => Shows(host, "LOT-STORED"));
+            TapIn(host, "LOT-STORED", "View Documents");
+            host.WaitFor(() => host.Page is MedicalHistoryDocumentsPage && Shows(host, "card-stored.pdf"));
             Act(host, "tap", "Grid");
-            host.WaitFor(() => host.Output.Contains("Launcher: file") && host.Output.Contains("card-j18.pdf"));
+            host.WaitFor(() => host.Output.Contains("Launcher: file") && host.Output.Contains("card-stored.pdf"));
 
             host.Run("back");
-            host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "LOT-J18"));
-            TapIn(host, "LOT-J18", "Delete");
+            host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "LOT-STORED"));
+            TapIn(host, "LOT-STORED", "Delete");
             Assert.Contains("Are you sure you want to permanently delete the item?", host.Question);
             host.Run("answer Delete");
-            host.WaitFor(() => !Shows(host, "LOT-J18"));
+            host.WaitFor(() => !Shows(host, "LOT-STORED"));
             Assert.DoesNotContain(record, User("jdoe").MedicalHistory);
         }
 
         /// <summary>
-        /// J19: a vaccination is added with a document picked at the screen, then its dose is
+        /// A vaccination is added with a document picked at the screen, then its dose is
         /// edited.
         /// </summary>
         [Fact]
         public void VaccinationIsAddedWithADocumentAndItsDoseEdited()
         {
-            var card = TempFile("card-j19.pdf", "%PDF-1.4 vaccination card");
+            var card = TempFile("card-picked.pdf", "%PDF-1.4 vaccination card");
             using var host = OpenHistory("jdoe", "Welcome#2024");
             try
             {
@@ -70,21 +70,21 @@ namespace RenlaVik.Tests
                 Act(host, "pick", "Picker \"Manufacturer\"", "Moderna");
                 host.WaitFor(() => Shows(host, "Picker \"Dose\""));
                 Act(host, "pick", "Picker \"Dose\"", "1");
-                Act(host, "type", "Entry \"Lot Number\"", "LOT-J19");
+                Act(host, "type", "Entry \"Lot Number\"", "LOT-ADDED");
                 Act(host, "pick", "DatePicker", "2024-09-15");
                 Act(host, "type", "Entry \"Health Care Professional or Clinic Site\"", "City clinic");
                 Attach(host, "Documents", card);
-                host.WaitFor(() => Shows(host, "card-j19.pdf"));
+                host.WaitFor(() => Shows(host, "card-picked.pdf"));
                 Act(host, "tap", "Button \"Add\"");
                 AssertAlert(host, "Details have been added successfully.");
-                host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "LOT-J19"));
+                host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "LOT-ADDED"));
 
-                var saved = User("jdoe").MedicalHistory.Single(r => r.LotNumber == "LOT-J19");
+                var saved = User("jdoe").MedicalHistory.Single(r => r.LotNumber == "LOT-ADDED");
                 Assert.Equal(1, saved.Dose);
                 Assert.Equal(new DateTime(2024, 9, 15), saved.VaccinationDate);
                 Assert.Equal(File.ReadAllBytes(card), saved.Documents.Single().Content);
 
-                TapIn(host, "LOT-J19", "Edit");
+                TapIn(host, "LOT-ADDED", "Edit");
                 host.WaitFor(() => host.Page is AddVaccinationDetailsPage && Shows(host, "Picker \"Dose\" = \"1\""));
                 Assert.Contains("Button \"Update\" (disabled)", host.Screen);
                 Act(host, "pick", "Picker \"Dose\"", "2");
@@ -96,12 +96,12 @@ namespace RenlaVik.Tests
             }
             finally
             {
-                User("jdoe").MedicalHistory.RemoveAll(r => r.LotNumber == "LOT-J19");
+                User("jdoe").MedicalHistory.RemoveAll(r => r.LotNumber == "LOT-ADDED");
             }
         }
 
         /// <summary>
-        /// J20: an antibody titer result is added in its tab.
+        /// An antibody titer result is added in its tab.
         /// </summary>
         [Fact]
         public void AntibodyTiterResultIsAdded()
@@ -129,12 +129,12 @@ namespace RenlaVik.Tests
         }
 
         /// <summary>
-        /// J21: a lab test result is added with the document the employer requires.
+        /// A lab test result is added with the document the employer requires.
         /// </summary>
         [Fact]
         public void LabTestResultIsAddedWithItsDocument()
         {
-            var report = TempFile("pcr-j21.pdf", "%PDF-1.4 PCR negative");
+            var report = TempFile("pcr-report.pdf", "%PDF-1.4 PCR negative");
             using var host = OpenHistory("jdoe", "Welcome#2024");
             try
             {
@@ -145,13 +145,13 @@ namespace RenlaVik.Tests
                 Act(host, "pick", "DatePicker", "2025-11-03");
                 Act(host, "pick", "Picker \"Result\"", "Negative");
                 Attach(host, "Documents", report);
-                host.WaitFor(() => Shows(host, "pcr-j21.pdf"));
+                host.WaitFor(() => Shows(host, "pcr-report.pdf"));
                 Act(host, "tap", "Button \"Add\"");
                 AssertAlert(host, "Details have been added successfully.");
                 host.WaitFor(() => host.Page is MedicalHistoryPage && Shows(host, "11/03/2025"));
 
                 var saved = User("jdoe").MedicalHistory.Single(r => r.Type == "testing" && r.TestDate == new DateTime(2025, 11, 3));
-                Assert.Equal("pcr-j21.pdf", saved.Documents.Single().FileName);
+                Assert.Equal("pcr-report.pdf", saved.Documents.Single().FileName);
             }
             finally
             {
@@ -312,8 +312,8 @@ namespace RenlaVik.Tests
         [Fact]
         public void ShorterDocumentWithAnEarlierOnesNameIsUploadedAsPicked()
         {
-            var longer = TempFile("scan-j21.pdf", "%PDF-1.4 " + new string('A', 4000));
-            var shorter = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "scan-j21.pdf");
+            var longer = TempFile("scan.pdf", "%PDF-1.4 " + new string('A', 4000));
+            var shorter = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "scan.pdf");
             File.WriteAllText(shorter, "%PDF-1.4 PCR negative");
             using var host = OpenHistory("jdoe", "Welcome#2024");
             try
@@ -325,9 +325,9 @@ namespace RenlaVik.Tests
                 Act(host, "pick", "DatePicker", "2025-11-04");
                 Act(host, "pick", "Picker \"Result\"", "Negative");
                 Attach(host, "Documents", longer);
-                host.WaitFor(() => Shows(host, "scan-j21.pdf"));
+                host.WaitFor(() => Shows(host, "scan.pdf"));
                 Attach(host, "Documents", shorter);
-                host.WaitFor(() => Regex.Matches(host.Run("show"), "scan-j21.pdf").Count == 2);
+                host.WaitFor(() => Regex.Matches(host.Run("show"), "scan.pdf").Count == 2);
                 Act(host, "tap", "Button \"Add\"");
                 AssertAlert(host, "Details have been added successfully.");
 
@@ -382,9 +382,9 @@ namespace RenlaVik.Tests
                 record.Documents.Add(new StoredDocument
                 {
                     FileId = fileId,
-                    FileName = "card-j18.pdf",
+                    FileName = "card-stored.pdf",
                     FileType = "application/pdf",
-                    FilePath = "medicalhistory/" + fileId + "/card-j18.pdf",
+                    FilePath = "medicalhistory/" + fileId + "/card-stored.pdf",
                     IsUploaded = true,
                     Content = new byte[] { 0x25, 0x50, 0x44, 0x46 }
                 });

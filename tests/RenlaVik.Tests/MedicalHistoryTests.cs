@@ -11,7 +11,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// Adding a vaccination record with a document (J19) and reading it back (J18), against the
+    /// Adding a vaccination record with a document and reading it back, against the
     /// stand-in server.
     /// </summary>
     [Collection(StandInServerCollection.Name)]

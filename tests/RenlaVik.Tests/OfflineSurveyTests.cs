@@ -11,7 +11,7 @@ using static RenlaVik.Tests.RegistrationTests;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// The maintenance screen with its offline survey when the server is down (J30): no stand-in
+    /// The maintenance screen with its offline survey when the server is down: no stand-in
     /// server runs for these tests.
     /// </summary>
     public class ServerDownTests
@@ -53,7 +53,7 @@ namespace RenlaVik.Tests
     }
 
     /// <summary>
-    /// The guest survey from the login page (J31) and the maintenance window (J30), with the
+    /// The guest survey from the login page and the maintenance window, with the
     /// stand-in server running.
     /// </summary>
     [Collection(StandInServerCollection.Name)]

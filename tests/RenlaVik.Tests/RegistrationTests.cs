@@ -21,8 +21,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// Registration (J7, J8), consents after sign-in (J9) and the testing consent with its
-    /// demographics (J10), typed at the screen against the stand-in server; then the rules the
+    /// Registration, consents after sign-in and the testing consent with its demographics, typed at the screen against the stand-in server; then the rules the
     /// registration pages keep.
     /// </summary>
     [Collection(StandInServerCollection.Name)]

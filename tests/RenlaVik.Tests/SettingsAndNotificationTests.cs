@@ -14,7 +14,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// Notifications, push registration, settings, profile, password, about and help (issue 15),
+    /// Notifications, push registration, settings, profile, password, about and help,
     /// typed at the screen of the app as the host starts it, against the stand-in server.
     /// </summary>
     [Collection(StandInServerCollection.Name)]
@@ -28,7 +28,7 @@ namespace RenlaVik.Tests
             _fixture = fixture;
         }
 
-        #region J24 and J34: notifications and push registration
+        #region Notifications and push registration
         /// <summary>
         /// The unread notification is marked in the list; opened, its body shows, the server
         /// holds it read and the list no longer marks it.
@@ -153,7 +153,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J25: user profile
+        #region User profile
         /// <summary>
         /// The phone edited in the profile is saved on the server with its country code, and the
         /// app goes back to the menu.
@@ -198,7 +198,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J26: change password
+        #region Change password
         /// <summary>
         /// The new password, once changed, signs in after a log out.
         /// </summary>
@@ -250,7 +250,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J27: app language and biometric unlock
+        #region App language and biometric unlock
         /// <summary>
         /// The language picked in the settings is the app's language (the menu shows its texts),
         /// and still is after the app starts again.
@@ -315,7 +315,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J29: about and help
+        #region About and help
         /// <summary>
         /// About's page opens in the browser, the privacy policy is downloaded and opened in the PDF
         /// viewer, and Help shows the employer's help text.

@@ -18,7 +18,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// The start and the sign-in jobs (issues 9 and 10), typed at the screen of the app as the host
+    /// The start and signing in, typed at the screen of the app as the host
     /// starts it, against the stand-in server.
     /// </summary>
     [Collection(StandInServerCollection.Name)]
@@ -76,7 +76,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J1 and J3: log in
+        #region Log in
         /// <summary>
         /// A seeded user's name and password reach the menu with the employer's tiles and the
         /// optional ones the server allows.
@@ -149,7 +149,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J2: company sign-in
+        #region Company sign-in
         /// <summary>
         /// The SSO user's name opens the provider's sign-in in the browser tab; its redirect comes
         /// back to the app, which the server then lets in.
@@ -169,7 +169,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J4 and J28: unlock and log out
+        #region Unlock and log out
         /// <summary>
         /// With biometric unlock on, the next start asks the sensor: yes opens the menu; refused,
         /// the password opens it.
@@ -263,7 +263,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J5: missing details
+        #region Missing details
         /// <summary>
         /// A user without alternate phone, e-mail, time zone and date of birth is asked for them
         /// after signing in; a short phone number is refused; saved, they are on the server and
@@ -303,7 +303,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J6: session
+        #region Session
         /// <summary>
         /// A call answered 401 (an access token the server no longer takes) gets a new token with
         /// the refresh token and is made again.
@@ -347,7 +347,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J11 and J12: recovery
+        #region Recovery
         /// <summary>
         /// An unknown recovery e-mail is refused; the user's own gets the user name mailed.
         /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// Signing in (J1): the user name step, then the password step, against the stand-in server.
+    /// Signing in: the user name step, then the password step, against the stand-in server.
     /// </summary>
     [Collection(StandInServerCollection.Name)]
     public class SignInTests

@@ -14,8 +14,7 @@ using Xunit;
 namespace RenlaVik.Tests
 {
     /// <summary>
-    /// The testing jobs (issue 13: J16 test results, J17 a new test kit) and the order and
-    /// attestation jobs (issue 17: J22, J23), typed at the screen of the app as the host starts it,
+    /// Test results and a new test kit, and the order and attestation, typed at the screen of the app as the host starts it,
     /// against the stand-in server, by the seeded user jdoe.
     /// </summary>
     [Collection(StandInServerCollection.Name)]
@@ -28,7 +27,7 @@ namespace RenlaVik.Tests
             _fixture = fixture;
         }
 
-        #region J16 and J17: testing
+        #region Testing
         /// <summary>
         /// The results tab lists the user's results; a tapped result's PDF is saved in the cache
         /// folder and handed to the device's viewer.
@@ -92,7 +91,7 @@ namespace RenlaVik.Tests
         }
         #endregion
 
-        #region J22 and J23: attestation and orders
+        #region Attestation and orders
         /// <summary>
         /// Over the remaining quantity and without a street address the order is refused; an order
         /// of one kit is placed, and the form opened again shows one kit less to order.

@@ -238,7 +238,8 @@ namespace RenlaVik.ViewModels
         }
 
         /// <summary>
-        /// The alert that offers biometric unlock after a sign-in (J27) joins with issue 15.
+        /// The offer of biometric unlock after a sign-in (AdminSettings.BiometricInfoAlertIsLogin);
+        /// it shows nothing yet.
         /// </summary>
         public void BiometricInfoAlert()
         {
