@@ -31,7 +31,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<Prompt> Prompts = new List<Prompt>();
         private static readonly HashSet<WebView> Loaded = new HashSet<WebView>();
         private static readonly Dictionary<WebView, WebViewRenderer> Renderers = new Dictionary<WebView, WebViewRenderer>();
-        private static readonly Dictionary<WebView, string> Pages = new Dictionary<WebView, string>();
+        private static readonly Dictionary<WebView, string> WebPageTexts = new Dictionary<WebView, string>();
         private static readonly HashSet<Picker> Pickers = new HashSet<Picker>();
         private static readonly HashSet<ScrollView> ScrollViews = new HashSet<ScrollView>();
         private static List<Page> _shown = new List<Page>();
@@ -98,7 +98,7 @@ namespace Xamarin.Forms.Platform.Android
             Numbered.Clear();
             Loaded.Clear();
             Renderers.Clear();
-            Pages.Clear();
+            WebPageTexts.Clear();
             Pickers.Clear();
             ScrollViews.Clear();
             _shown = new List<Page>();
@@ -320,7 +320,7 @@ namespace Xamarin.Forms.Platform.Android
                     Load(webView);
                     var html = (webView.Source as HtmlWebViewSource)?.Html ?? "";
                     Line(webView, "WebView " + (webView.Source is UrlWebViewSource url ? url.Url : "html " + Quote(html.Substring(0, Math.Min(60, html.Length)))), depth, text);
-                    if (Pages.TryGetValue(webView, out var shownPage))
+                    if (WebPageTexts.TryGetValue(webView, out var shownPage))
                         foreach (var pageLine in shownPage.Split('\n'))
                             text.AppendLine(new string(' ', (depth + 1) * 2) + pageLine);
                     return;
@@ -334,7 +334,7 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         int index = i;
                         var cell = cells[i];
-                        Row(new Action(() => list.NotifyRowTapped(index, cell)), cell is ViewCell viewCell ? viewCell.View : (Element)cell, depth, text);
+                        Row(() => list.NotifyRowTapped(index, cell), cell is ViewCell viewCell ? viewCell.View : cell, depth, text);
                     }
                     return;
                 case CollectionView collection:
@@ -343,7 +343,7 @@ namespace Xamarin.Forms.Platform.Android
                         var template = collection.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, collection) : collection.ItemTemplate;
                         var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
                         view.BindingContext = item;
-                        Row(new Action(() => collection.SelectedItem = item), view, depth, text);
+                        Row(() => collection.SelectedItem = item, view, depth, text);
                     }
                     return;
             }
@@ -491,7 +491,7 @@ namespace Xamarin.Forms.Platform.Android
                 ((IElementController)webView).SetValueFromRenderer(WebView.SourceProperty, source);
                 Loaded.Add(webView);
             }
-            Pages.Remove(webView);
+            WebPageTexts.Remove(webView);
             if (!Uri.TryCreate(url, UriKind.Absolute, out var address) || (address.Scheme != Uri.UriSchemeHttp && address.Scheme != Uri.UriSchemeHttps))
             {
                 ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
@@ -504,7 +504,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 loop.OperationCompleted();
                 var result = load.IsCanceled ? WebNavigationResult.Timeout : load.IsFaulted ? WebNavigationResult.Failure : WebNavigationResult.Success;
-                Pages[webView] = result == WebNavigationResult.Success ? load.Result : "Webpage not available" + (load.IsFaulted ? ": " + load.Exception.GetBaseException().Message : "");
+                WebPageTexts[webView] = result == WebNavigationResult.Success ? load.Result : "Webpage not available" + (load.IsFaulted ? ": " + load.Exception.GetBaseException().Message : "");
                 ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
                 Element page = webView;
                 while (page != null && !(page is Page))

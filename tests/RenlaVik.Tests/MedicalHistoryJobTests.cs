@@ -362,11 +362,10 @@ namespace RenlaVik.Tests
         /// </summary>
         private MedicalHistoryRecord AddRecord(string lotNumber, bool withDocument)
         {
-            long id = _fixture.Server.State.NextId();
             var record = new MedicalHistoryRecord
             {
                 Type = "vaccination",
-                EmployeeVaccinationId = id,
+                EmployeeVaccinationId = _fixture.Server.State.NextId(),
                 CreatedBy = long.Parse(User("jdoe").UserId),
                 VaccineId = 1,
                 ManufacturerId = 1,

@@ -51,8 +51,7 @@ namespace RenlaVik.Server.Endpoints
                 {
                     return Results.NotFound();
                 }
-                var fileId = NewId();
-                var filePath = $"{body.userIdentifier}/{fileId}.{body.fileType ?? "wav"}";
+                var filePath = $"{body.userIdentifier}/{NewId()}.{body.fileType ?? "wav"}";
                 state.SondeRecordings[filePath] = null;
                 return Api.Json(new SondeAudioDetailModel
                 {
