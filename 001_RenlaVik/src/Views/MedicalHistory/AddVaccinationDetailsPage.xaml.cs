@@ -14,8 +14,9 @@ namespace RenlaVik.Views.MedicalHistory
         public AddVaccinationDetailsPage(MedicalHistoryDetailModel medicalHistoryDetail)
         {
             InitializeComponent();
-            // Each attached document's row is built by bp, which finds the list by its name.
-            attachedDocumentsList.ItemTemplate = new DataTemplate(() => new bp { parentValues = new object[] { attachedDocumentsList, this } }.LoadDataTemplate());
+            // Each attached document's row is built by AttachedDocumentRowTemplate, which finds the
+            // list by its name.
+            attachedDocumentsList.ItemTemplate = new DataTemplate(() => new AttachedDocumentRowTemplate { parentValues = new object[] { attachedDocumentsList, this } }.LoadDataTemplate());
             BindingContext = new AddVaccinationDetailsViewModel(medicalHistoryDetail);
         }
 
@@ -27,7 +28,7 @@ namespace RenlaVik.Views.MedicalHistory
             Device.BeginInvokeOnMainThread(() => scrollView.ScrollToAsync(attachedDocumentsList, ScrollToPosition.End, true));
         }
 
-        private sealed partial class bp
+        private sealed partial class AttachedDocumentRowTemplate
         {
             internal object[] parentValues;
         }

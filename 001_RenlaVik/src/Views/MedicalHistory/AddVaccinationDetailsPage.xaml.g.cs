@@ -8,7 +8,7 @@ namespace RenlaVik.Views.MedicalHistory {
     
     public partial class AddVaccinationDetailsPage : BaseContentPage {
         
-        private sealed partial class bp {
+        private sealed partial class AttachedDocumentRowTemplate {
             internal object LoadDataTemplate() {
                 Frame attachedDocumentsListFrame = new Frame();
                 ViewCell viewCell = new ViewCell();

@@ -72,7 +72,7 @@ namespace RenlaVik.Views.MedicalHistory
             labTestList.SetBinding(IsVisibleProperty, "LabTestListVisible");
             labTestList.SetAppThemeColor(BackgroundColorProperty, ResourceColor("LightAppPageBGColor"), ResourceColor("DarkAppPageBGColor"));
 
-            var itemTemplateLoader = new bt();
+            var itemTemplateLoader = new LabTestRowTemplate();
             var itemTemplate = new DataTemplate(() => itemTemplateLoader.LoadDataTemplate());
             itemTemplateLoader.parentValues = new object[] { itemTemplate, labTestList, contentGrid, pageContent, rootLayout, this };
             itemTemplateLoader.root = this;

@@ -10,7 +10,7 @@ namespace RenlaVik.Views.MedicalHistory
 {
 	public partial class LabTestingView : BaseContentView
 	{
-		private sealed partial class bt
+		private sealed partial class LabTestRowTemplate
 		{
 			/// <summary>
 			/// Builds one list cell per lab test record. The cell's BindingContext is the record,

@@ -31,7 +31,7 @@ namespace RenlaVik.Views.MedicalHistory
         public LabTestingView()
         {
             InitializeComponent();
-            // The row template (bt) finds the list by this name.
+            // The row template (LabTestRowTemplate) finds the list by this name.
             NameScope.SetNameScope(this, new NameScope());
             NameScope.GetNameScope(this).RegisterName("labTestList", labTestList);
             _labTestingViewModel = new LabTestingViewModel();
@@ -59,7 +59,7 @@ namespace RenlaVik.Views.MedicalHistory
                 
         }
 
-        private sealed partial class bt
+        private sealed partial class LabTestRowTemplate
         {
             internal object[] parentValues;
             internal object root;

@@ -8,7 +8,7 @@ namespace RenlaVik.Views.MedicalHistory
 {
     public partial class VaccinationView : BaseContentView
     {
-        private sealed partial class bw
+        private sealed partial class VaccinationRowTemplate
         {
             /// <summary>
             /// Builds one list cell per vaccination entry: a framed two-column grid of key and

@@ -25,7 +25,7 @@ namespace RenlaVik.Views.MedicalHistory
         public VaccinationView()
         {
             InitializeComponent();
-            // The row template (bw) finds the list by this name.
+            // The row template (VaccinationRowTemplate) finds the list by this name.
             NameScope.SetNameScope(this, new NameScope());
             NameScope.GetNameScope(this).RegisterName("vaccinationList", vaccinationList);
             _vaccinationViewModel = new VaccinationViewModel();
@@ -56,14 +56,14 @@ namespace RenlaVik.Views.MedicalHistory
         }
 
         /// <summary>
-        /// One row of vaccinationList, built by bw.
+        /// One row of vaccinationList, built by VaccinationRowTemplate.
         /// </summary>
         object LoadVaccinationItemTemplate()
         {
-            return new bw { parentValues = new object[] { vaccinationList, this } }.LoadDataTemplate();
+            return new VaccinationRowTemplate { parentValues = new object[] { vaccinationList, this } }.LoadDataTemplate();
         }
 
-        private sealed partial class bw
+        private sealed partial class VaccinationRowTemplate
         {
             internal object[] parentValues;
         }
