@@ -79,7 +79,7 @@ namespace RenlaVik.Views.MedicalHistory
                 // added, so each key must be registered before the label that uses it is built.
                 contentGrid.Resources.Add("KeyLabelStyle", keyLabelStyle);
 
-                Style dataLabelStyle = new Style(typeof(Label))
+                Style uploadStatusStyle = new Style(typeof(Label))
                 {
                     Setters = {
                         new Setter { Property = Label.TextColorProperty, Value = new Binding { Source = attachedDocumentsList, Path = "BindingContext.AppPurpleColor" } },
@@ -93,8 +93,8 @@ namespace RenlaVik.Views.MedicalHistory
                 };
                 // The key must match the lookup on the upload-status label exactly, misspelling
                 // included; renaming one side alone leaves that label unstyled.
-                contentGrid.Resources.Add("UplaodStatusStyle", dataLabelStyle);
-                Style dataLabelStyle1 = new Style(typeof(Label))
+                contentGrid.Resources.Add("UplaodStatusStyle", uploadStatusStyle);
+                Style dataLabelStyle = new Style(typeof(Label))
                 {
                     Setters = {
                         new Setter { Property = Label.FontSizeProperty, Value = new Binding { Source = attachedDocumentsList, Path = "BindingContext.TestingResultDataFont" } },
@@ -104,7 +104,7 @@ namespace RenlaVik.Views.MedicalHistory
                         new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.StartAndExpand }
                     }
                 };
-                contentGrid.Resources.Add("DataLabelStyle", dataLabelStyle1);
+                contentGrid.Resources.Add("DataLabelStyle", dataLabelStyle);
                 #endregion
                 #region Define Controls
                 Label fileItemLabel = new Label

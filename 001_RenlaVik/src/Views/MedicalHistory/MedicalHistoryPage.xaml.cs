@@ -32,28 +32,28 @@ namespace RenlaVik.Views.MedicalHistory
         {
             // These resource keys must exist in the application dictionary, or the indexer throws;
             // SetAppThemeColor then switches between the light and dark pair automatically.
-            Color activeButton = (Color)Application.Current.Resources["LightAppWhiteColor"];
-            Color inActiveButton = (Color)Application.Current.Resources["LightInActiveTabWhiteColor"];
-            Color darkActiveButton = (Color)Application.Current.Resources["DarkAppListCellBGColor"];
-            Color darkInActiveButton = (Color)Application.Current.Resources["DarkInActiveTabWhiteColor"];
+            Color activeColor = (Color)Application.Current.Resources["LightAppWhiteColor"];
+            Color inactiveColor = (Color)Application.Current.Resources["LightInActiveTabWhiteColor"];
+            Color darkActiveColor = (Color)Application.Current.Resources["DarkAppListCellBGColor"];
+            Color darkInactiveColor = (Color)Application.Current.Resources["DarkInActiveTabWhiteColor"];
 
             if (tabName == "vaccination")
             {
-                VaccinationBtn.SetAppThemeColor(Button.BackgroundColorProperty, activeButton, darkActiveButton);
-                AntibodyTiterBtn.SetAppThemeColor(Button.BackgroundColorProperty, inActiveButton, darkInActiveButton);
-                LabTestingBtn.SetAppThemeColor(Button.BackgroundColorProperty, inActiveButton, darkInActiveButton);
+                VaccinationBtn.SetAppThemeColor(Button.BackgroundColorProperty, activeColor, darkActiveColor);
+                AntibodyTiterBtn.SetAppThemeColor(Button.BackgroundColorProperty, inactiveColor, darkInactiveColor);
+                LabTestingBtn.SetAppThemeColor(Button.BackgroundColorProperty, inactiveColor, darkInactiveColor);
             }
             else if (tabName == "antibodytitertest")
             {
-                VaccinationBtn.SetAppThemeColor(Button.BackgroundColorProperty, inActiveButton, darkInActiveButton);
-                AntibodyTiterBtn.SetAppThemeColor(Button.BackgroundColorProperty, activeButton, darkActiveButton);
-                LabTestingBtn.SetAppThemeColor(Button.BackgroundColorProperty, inActiveButton, darkInActiveButton);
+                VaccinationBtn.SetAppThemeColor(Button.BackgroundColorProperty, inactiveColor, darkInactiveColor);
+                AntibodyTiterBtn.SetAppThemeColor(Button.BackgroundColorProperty, activeColor, darkActiveColor);
+                LabTestingBtn.SetAppThemeColor(Button.BackgroundColorProperty, inactiveColor, darkInactiveColor);
             }
             else if (tabName == "testing")
             {
-                VaccinationBtn.SetAppThemeColor(Button.BackgroundColorProperty, inActiveButton, darkInActiveButton);
-                AntibodyTiterBtn.SetAppThemeColor(Button.BackgroundColorProperty, inActiveButton, darkInActiveButton);
-                LabTestingBtn.SetAppThemeColor(Button.BackgroundColorProperty, activeButton, darkActiveButton);
+                VaccinationBtn.SetAppThemeColor(Button.BackgroundColorProperty, inactiveColor, darkInactiveColor);
+                AntibodyTiterBtn.SetAppThemeColor(Button.BackgroundColorProperty, inactiveColor, darkInactiveColor);
+                LabTestingBtn.SetAppThemeColor(Button.BackgroundColorProperty, activeColor, darkActiveColor);
             }
         }
     }
