@@ -19,19 +19,11 @@ namespace RenlaVik.Views
 
         void WebOnNavigating(object sender, WebNavigatingEventArgs e)
         {
-            string[] array = new string[unchecked(2 + 1)];
-            array[0] = "tel:";
-            array[1] = "mailto:";
-            array[2] = ".pdf";
-            string[] array2 = array;
-            Predicate<string> predicate = (string x) => e.Url.Contains(x);
-            Predicate<string> checkFunction = ((predicate == null) ? null : new Predicate<string>(predicate));
-            string[] arg = array2;
-            
+            string[] externalMarks = { "tel:", "mailto:", ".pdf" };
             string url = e.Url;
             // Contains matches anywhere in the URL, so any address holding ".pdf", "tel:" or
             // "mailto:" is handed to the device.
-            if (url != null && Array.Exists(arg, checkFunction)) 
+            if (url != null && Array.Exists(externalMarks, mark => url.Contains(mark)))
             {
                 _ = ExternalLoadingHelper.LaunchAsync(url);
                 // Cancelling keeps the web view from loading the link itself.

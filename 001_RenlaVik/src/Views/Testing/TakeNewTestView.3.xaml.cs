@@ -14,10 +14,10 @@ namespace RenlaVik.Views.Testing
             Xamarin.Forms.Xaml.Extensions.LoadFromXaml<TakeNewTestView>(this, typeof(TakeNewTestView));
             // These lookups only work after LoadFromXaml has built the tree and registered its
             // names, so they must stay after the load call.
-            takeNewTestList = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ListView>((Xamarin.Forms.Element)this, "takeNewTestList");
-            activityContent = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ContentView>((Xamarin.Forms.Element)this, "activityContent");
-            activityStack = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>((Xamarin.Forms.Element)this, "activityStack");
-            actIndicator = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ActivityIndicator>((Xamarin.Forms.Element)this, "actIndicator");
+            takeNewTestList = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ListView>(this, "takeNewTestList");
+            activityContent = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ContentView>(this, "activityContent");
+            activityStack = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>(this, "activityStack");
+            actIndicator = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.ActivityIndicator>(this, "actIndicator");
         }
         static TakeNewTestView()
         {

@@ -30,7 +30,6 @@ namespace RenlaVik.Views.Testing
 
             takeNewTestList.ItemAppearing += (sender, e) =>
             {
-                var list = takeNewTestList.ItemsSource;
                 // Fetches the next page when the item five places before the view model's
                 // ListOffset appears, so loading starts before the user reaches the end. Equality
                 // means it fires once per offset value, and never if ListOffset is under five.

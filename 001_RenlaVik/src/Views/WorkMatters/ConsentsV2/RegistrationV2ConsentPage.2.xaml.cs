@@ -20,7 +20,7 @@ namespace RenlaVik.Views.WorkMatters.ConsentsV2
         {
             // The factory runs once for each row. Every row therefore gets its own views and its
             // own tap recogniser.
-            DataTemplate dataTemplate = new DataTemplate(() =>
+            return new DataTemplate(() =>
             {
                 var tapGesture = new TapGestureRecognizer();
                 // The row's BindingContext is the consent item, so the command is read from the
@@ -130,8 +130,6 @@ namespace RenlaVik.Views.WorkMatters.ConsentsV2
                     View = frame
                 };
             });
-
-            return dataTemplate;
         }
     }
 }
