@@ -16,7 +16,7 @@ namespace RenlaVik.Views.MedicalHistory
 
         /// <summary>
         /// A new value only invalidates the layout, which reloads the results (declared as in the
-        /// LabTestingView.3 copy, which is not built).
+        /// LabTestingView.VisitResultVariant copy, which is not built).
         /// </summary>
         public static readonly BindableProperty ShouldReloadLabTestResultsProperty =
             BindableProperty.Create(nameof(ShouldReloadLabTestResults), typeof(int), typeof(LabTestingView), 0, BindingMode.TwoWay,
