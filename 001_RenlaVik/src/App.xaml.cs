@@ -269,7 +269,6 @@ namespace RenlaVik
                     }
                     if (userDetails != null && userDetails.VaccinationRecordExists)
                     {
-                        _ = userDetails.DOB;
                         // DateTime.MinValue stands for a DOB that was never set.
                         if (userDetails.DOB == DateTime.MinValue)
                         {
@@ -334,13 +333,13 @@ namespace RenlaVik
                 var isServerReachable = await new APIConnector().IsServerReachable();
                 if (IsReachable && isServerReachable && ConnectivityCheck.DoIHaveInternet())
                 {
-                    var token = AdminSettings.User.UserName;
+                    var userName = AdminSettings.User.UserName;
                    
-                    var auth = PreferencesHelper.AuthenticationData;
+                    var authenticationData = PreferencesHelper.AuthenticationData;
                     
                     // Verification runs only with a stored user name and either authentication
                     // data or the SSO flag. Otherwise nothing happens and the current page stays.
-                    if (token != null && (auth != null || AdminSettings.User.SSOFlag))
+                    if (userName != null && (authenticationData != null || AdminSettings.User.SSOFlag))
                     {
                         var verifyPasswordResult = await VerifyPasswordHelper.InvokeVerifyPassword(false);
                         if (verifyPasswordResult.Completed)
@@ -375,8 +374,7 @@ namespace RenlaVik
         /// </summary>
         public void OpenInitialLandingPage()
         {
-            var initTabbedPage = new Views.InitialLandingPage();
-            MainPage = initTabbedPage;
+            MainPage = new Views.InitialLandingPage();
             // _preferencesHelper is created here, and both constructors call this method, so
             // Logout and OnResume can rely on it after construction.
             _preferencesHelper = new PreferencesHelper();
@@ -417,8 +415,7 @@ namespace RenlaVik
                     if (!string.IsNullOrEmpty(AdminSettings.UserName))
                     {
                         var userName = AdminSettings.UserName;
-                        var result = await new APIConnector().FetchUserInfoAsync(userName);
-                        var userDetails = result;
+                        var userDetails = await new APIConnector().FetchUserInfoAsync(userName);
                         if (userDetails != null && userDetails.UserId != null && userDetails.UserId != "")
                         {
                             // The token and refresh token are carried over from the current user

@@ -71,11 +71,11 @@ namespace RenlaVik.Helpers
                     authResult = await PCA.AcquireTokenSilent(Scopes,
                                     firstAccount).ExecuteAsync();
                 }
-                catch (MsalUiRequiredException musale)
+                catch (MsalUiRequiredException uiRequiredException)
                 {
                     try
                     {
-                        Console.WriteLine("AzureAuthentication MsalUiRequiredException: " + musale.ToString());
+                        Console.WriteLine("AzureAuthentication MsalUiRequiredException: " + uiRequiredException.ToString());
 
                         authResult = await PCA.AcquireTokenInteractive(Scopes)
                             .WithParentActivityOrWindow(App.ParentWindow)

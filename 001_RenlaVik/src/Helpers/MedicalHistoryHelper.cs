@@ -102,12 +102,12 @@ namespace RenlaVik.Helpers
                         UserId = long.Parse(Settings.AdminSettings.User.UserId),
                     };
 
-                    byte[] responsecontentStream = await apiConnector.DownloadMedicalHistoryDocumentAsync(downloadMedicalHistoryDocumentParams);
+                    byte[] documentBytes = await apiConnector.DownloadMedicalHistoryDocumentAsync(downloadMedicalHistoryDocumentParams);
 
                     // A null response throws here and is caught, giving null.
-                    if (responsecontentStream.Length != 0)
+                    if (documentBytes.Length != 0)
                     {
-                        return responsecontentStream;
+                        return documentBytes;
                     }
                 }
                 else

@@ -26,10 +26,10 @@ namespace RenlaVik.Helpers
             StatusModel statusModel = new StatusModel();
             try
             {
-                var ex1 = await new APIConnector().IsServerReachable();
+                var isServerReachable = await new APIConnector().IsServerReachable();
                 // Server reachability and device internet must both hold; otherwise the result is
                 // reported as offline rather than as a credential failure.
-                if (serverReachableStatus && ex1 && ConnectivityCheck.DoIHaveInternet())
+                if (serverReachableStatus && isServerReachable && ConnectivityCheck.DoIHaveInternet())
                 {
                     if(AdminSettings.User != null && !string.IsNullOrEmpty(AdminSettings.User.UserName))
                     {

@@ -42,8 +42,7 @@ namespace RenlaVik.Helpers
             // Add Pass to wallet.
             if (Device.RuntimePlatform == Device.iOS && DependencyService.Get<IWalletPassHandler>().IsPassLibraryAvailable()) 
             {
-                var passFileName = passName;
-                string passFileUrl = Path.Combine((Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)), passFileName);
+                string passFileUrl = Path.Combine((Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)), passName);
 
                 return await AddPassByUrlAsync(passFileUrl);
             }
@@ -313,8 +312,6 @@ namespace RenlaVik.Helpers
                 {
                     if (!string.IsNullOrEmpty(testingId))
                     {
-                        string survey_date = DateTime.Now.ToUniversalTime().ToString(AdminSettings.WalletDateFormat);
-
                         TestingPassRequestParams testingPassRequestParams = new TestingPassRequestParams()
                         {
                             TestResultID = testingId,
@@ -353,8 +350,6 @@ namespace RenlaVik.Helpers
                 {
                     if (!string.IsNullOrEmpty(testingResultId))
                     {
-                        string survey_date = DateTime.Now.ToUniversalTime().ToString(AdminSettings.WalletDateFormat);
-
                         TestingPassRequestParams testingPassRequestParams = new TestingPassRequestParams()
                         {
                             TestResultID = testingResultId,

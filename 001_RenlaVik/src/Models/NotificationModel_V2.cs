@@ -54,10 +54,7 @@ namespace RenlaVik.Models
 
             // Parsed with the invariant culture so the stored text reads the same whatever the
             // device locale is.
-            DateTime dateTimeOutput = DateTime.Parse(oldNotification.Time, System.Globalization.CultureInfo.InvariantCulture);
-
-            DateTime newSendDateTime = dateTimeOutput;
-            this.SendDateTime = newSendDateTime;
+            this.SendDateTime = DateTime.Parse(oldNotification.Time, System.Globalization.CultureInfo.InvariantCulture);
 
             this.UserId = int.Parse(oldNotification.UserId);
             this.IsRead = oldNotification.IsRead;

@@ -100,7 +100,6 @@ namespace RenlaVik.Services
                 DebugLogHelper.Log(nameof(APIConnector), nameof(IsServerReachable), "START");
 
                 var isReachable = false;
-                var cachedSuccessTime = AdminSettings.LastServerSuccessTime;
                 // Skips the network probe when a server call succeeded within the last five
                 // seconds. Bursts of calls therefore share one reachability result instead of each
                 // opening a socket.
@@ -200,8 +199,6 @@ namespace RenlaVik.Services
         {
             try
             {
-                var preferences = new PreferencesHelper();
-
                 var apirequest = BuildAPIPOSTRequest(APISettings.VerifyPasswordV2);
 
                 // Only a non-empty password is encrypted. A null or empty one is sent unchanged.
@@ -988,10 +985,7 @@ namespace RenlaVik.Services
             {
                 var apiRequest = BuildAPIPOSTRequest(APISettings.SaveUserProfile);
 
-                var emp = new UserProfileModel();
-                emp = userProfileModel;
-
-                var requestJson = JsonConvert.SerializeObject(emp);
+                var requestJson = JsonConvert.SerializeObject(userProfileModel);
 
                 var apiHandler = new APIHandler();
 
@@ -2444,8 +2438,8 @@ namespace RenlaVik.Services
                     // Success means the response text starts with "Success", case-insensitive.
                     // Text such as "Success: saved" passes, and "Not Success" does not. The full
                     // text is returned so the caller can show the server's message.
-                    var ss = CultureInfo.InvariantCulture.CompareInfo.IndexOf(successParams.Response, "Success", CompareOptions.IgnoreCase);
-                    var status = ss == 0;
+                    var successIndex = CultureInfo.InvariantCulture.CompareInfo.IndexOf(successParams.Response, "Success", CompareOptions.IgnoreCase);
+                    var status = successIndex == 0;
                     return new ValueTuple<bool, string>(status, successParams.Response);
                 }
             }
@@ -2493,8 +2487,8 @@ namespace RenlaVik.Services
 
                     // Same rule as for adding: status is true only when "Success" appears at index
                     // 0.
-                    var ss = CultureInfo.InvariantCulture.CompareInfo.IndexOf(successParams.Response, "Success", CompareOptions.IgnoreCase);
-                    var status = ss == 0;
+                    var successIndex = CultureInfo.InvariantCulture.CompareInfo.IndexOf(successParams.Response, "Success", CompareOptions.IgnoreCase);
+                    var status = successIndex == 0;
                     return new ValueTuple<bool, string>(status, successParams.Response);
                 }
             }
@@ -2757,7 +2751,7 @@ namespace RenlaVik.Services
                 {
                     // The reply's text is compared to "true", so a JSON true or "true" both count
                     // as saved.
-                    return (bool)JsonConvert.DeserializeObject(result.Response).ToString().Equals("true", StringComparison.InvariantCultureIgnoreCase);
+                    return JsonConvert.DeserializeObject(result.Response).ToString().Equals("true", StringComparison.InvariantCultureIgnoreCase);
                 }
             }
             catch (Exception ex)
@@ -2787,7 +2781,7 @@ namespace RenlaVik.Services
                 }
                 if (result.Successful)
                 {
-                    return (bool)JsonConvert.DeserializeObject(result.Response).ToString().Equals("true", StringComparison.InvariantCultureIgnoreCase);
+                    return JsonConvert.DeserializeObject(result.Response).ToString().Equals("true", StringComparison.InvariantCultureIgnoreCase);
                 }
             }
             catch (Exception ex)

@@ -104,7 +104,6 @@ namespace RenlaVik.Services
             try
             {
                 var apiRequest = BuildLambdaAPIPutRequest(APISettings.SondeDetail);
-                var requestJson = JsonConvert.SerializeObject(sondeFileUploadParams);
                 // Every non-null public property becomes a string entry named after the property;
                 // null properties are left out of the request.
                 PropertyInfo[] props = sondeFileUploadParams.GetType().GetProperties();
@@ -131,7 +130,7 @@ namespace RenlaVik.Services
                 {
                     // Success needs both a successful status and a body equal to "true", ignoring
                     // case.
-                    return result.Response.ToString().Equals("true", StringComparison.InvariantCultureIgnoreCase);
+                    return result.Response.Equals("true", StringComparison.InvariantCultureIgnoreCase);
                 }
             }
             catch (Exception ex)
