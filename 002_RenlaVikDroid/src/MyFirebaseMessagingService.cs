@@ -91,7 +91,7 @@ namespace RenlaVik.Droid
                 // PendingIntent slot, and each intent can fire only once.
                 var pendingIntent = PendingIntent.GetActivity(mContext, (new Random()).Next(), intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
-                var notificationBuilder = new global::AndroidX.Core.App.NotificationCompat.Builder(mContext, MainActivity.CHANNEL_MAIN_ID)
+                var notification = new global::AndroidX.Core.App.NotificationCompat.Builder(mContext, MainActivity.CHANNEL_MAIN_ID)
                             .SetSmallIcon(Resource.Drawable.notification_icon)
                             .SetContentText(notificationDataTile.Body)
                             .SetAutoCancel(true)
@@ -129,7 +129,7 @@ namespace RenlaVik.Droid
                 }
                 // A random id means each notification is added separately instead of replacing the
                 // last one; a rare id collision replaces an older one.
-                PushNotification(mContext, notificationBuilder);
+                PushNotification(mContext, notification);
 
                 if (App.Current is App app)
                 {

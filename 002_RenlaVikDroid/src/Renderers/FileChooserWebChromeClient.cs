@@ -23,13 +23,13 @@ namespace RenlaVik.Droid.Renderers
     /// </summary>
     class FileChooserWebChromeClient : WebChromeClient
     {
-        IValueCallback message;
+        IValueCallback chosenFilesCallback;
         /// <summary>
         /// The request code passed to StartActivity and checked again in OnActivityResult.
         /// </summary>
-        private static int filechooser = 1;
+        private static int FileChooserRequestCode = 1;
         MainActivity activity;
-        Java.IO.File captureImageUri;
+        Java.IO.File captureImageFile;
         Intent captureIntent;
         Action<IValueCallback, Java.Lang.String, Java.Lang.String> callback;
 
@@ -56,7 +56,7 @@ namespace RenlaVik.Droid.Renderers
             currentApplication.IsDefaultBackgroundCall = false;
             // The callback is kept until a result arrives; each path that answers sets it to null
             // so it is used only once.
-            message = filePathCallback;
+            chosenFilesCallback = filePathCallback;
             string path = null;
 
             var intent = new Intent(MediaStore.ActionImageCapture);
@@ -84,12 +84,12 @@ namespace RenlaVik.Droid.Renderers
                     // provider declared in the manifest.
                     var uriSavedImage = FileProvider.GetUriForFile(activity, "com.obravoapps.workmatters.fileprovider", outPutMediaFile);
                     intent.PutExtra(MediaStore.ExtraOutput, uriSavedImage);
-                    captureImageUri = outPutMediaFile;
+                    captureImageFile = outPutMediaFile;
                     captureIntent = intent;
                 }
                 else
                 {
-                    captureImageUri = null;
+                    captureImageFile = null;
                     // With no target file, the camera option is dropped and only the picker is
                     // shown.
                     intent = null;
@@ -113,7 +113,7 @@ namespace RenlaVik.Droid.Renderers
             chooserIntent.PutExtra(Intent.ExtraTitle, "Image Chooser");
             chooserIntent.PutExtra(Intent.ExtraInitialIntents, intentArray);
             // Returning true tells WebView this client will answer filePathCallback.
-            activity.StartActivity(Intent.CreateChooser(chooserIntent, "File Chooser"), filechooser, ((request, response, responseData) => OnActivityResult(request, response, responseData)));
+            activity.StartActivity(Intent.CreateChooser(chooserIntent, "File Chooser"), FileChooserRequestCode, ((request, response, responseData) => OnActivityResult(request, response, responseData)));
             
             return true;
         }
@@ -121,19 +121,19 @@ namespace RenlaVik.Droid.Renderers
         void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             // A cancel must still send null, or the web page cannot open the file chooser again.
-            if (resultCode.Equals((Result)Result.Canceled))
+            if (resultCode.Equals(Result.Canceled))
             {
-                message.OnReceiveValue(null);
-                message = null;
-                captureImageUri = null;
+                chosenFilesCallback.OnReceiveValue(null);
+                chosenFilesCallback = null;
+                captureImageFile = null;
                 return;
             }
 
             if (data != null)
             {
-                if (requestCode == filechooser)
+                if (requestCode == FileChooserRequestCode)
                 {
-                    if (this.message == null)
+                    if (this.chosenFilesCallback == null)
                         return;
 
                     // A data intent is present when an image was picked; a camera result usually
@@ -142,36 +142,35 @@ namespace RenlaVik.Droid.Renderers
                     if (result != null)
                     {
 
-                        message.OnReceiveValue(result);
-                        message = null;
+                        chosenFilesCallback.OnReceiveValue(result);
+                        chosenFilesCallback = null;
                         return;
                     }
                 }
             }
 
-            // captureImageUri is null when no capture file was made.
-            if (captureImageUri != null && captureImageUri.AbsolutePath != null)
+            // captureImageFile is null when no capture file was made.
+            if (captureImageFile != null && captureImageFile.AbsolutePath != null)
             {
-                Java.IO.File file = new Java.IO.File(captureImageUri.AbsolutePath);
-                if (file.Exists() && requestCode == filechooser)
+                Java.IO.File file = new Java.IO.File(captureImageFile.AbsolutePath);
+                if (file.Exists() && requestCode == FileChooserRequestCode)
                 {
-                    if (this.message == null)
+                    if (this.chosenFilesCallback == null)
                         return;
 
-                    Java.IO.File fileImage = new Java.IO.File(captureImageUri.AbsolutePath);
                     // The file: URI is only read back within this app and never handed to other
                     // apps.
-                    Android.Net.Uri result = Android.Net.Uri.FromFile(fileImage);
-                    message.OnReceiveValue(new Android.Net.Uri[] { result });
-                    message = null;
-                    captureImageUri = null;
+                    Android.Net.Uri result = Android.Net.Uri.FromFile(file);
+                    chosenFilesCallback.OnReceiveValue(new Android.Net.Uri[] { result });
+                    chosenFilesCallback = null;
+                    captureImageFile = null;
                     return;
                 }
             }
-            if (this.message != null)
+            if (this.chosenFilesCallback != null)
             {
-                message.OnReceiveValue(null);
-                message = null;
+                chosenFilesCallback.OnReceiveValue(null);
+                chosenFilesCallback = null;
             }
         }
         /// <summary>

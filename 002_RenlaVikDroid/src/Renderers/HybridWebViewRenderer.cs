@@ -23,7 +23,7 @@ namespace RenlaVik.Droid.Renderers
             {
                 FileChooserWebChromeClient chromeClient = null;
                 // Older web views ask through openFileChooser, which gets the same chooser.
-                chromeClient = new FileChooserWebChromeClient((message, acceptType, capture) => chromeClient.OnShowFileChooser(Control, message, null), MainActivity.Instance);
+                chromeClient = new FileChooserWebChromeClient((filePathCallback, acceptType, capture) => chromeClient.OnShowFileChooser(Control, filePathCallback, null), MainActivity.Instance);
                 Control.SetWebChromeClient(chromeClient);
             }
         }

@@ -73,7 +73,6 @@ namespace RenlaVik.Droid.Services
 
             var extension = MimeTypeMap.GetFileExtensionFromUrl(global::Android.Net.Uri.FromFile(new Java.IO.File(path)).ToString());
             string mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension);
-            bool fileExists = File.Exists(path);
             // The authority must match the FileProvider declared in the manifest, package name
             // plus ".fileprovider", or GetUriForFile throws.
             Uri fileurl = FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", new Java.IO.File(path));

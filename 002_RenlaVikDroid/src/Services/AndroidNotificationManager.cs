@@ -68,7 +68,7 @@ namespace RenlaVik.Droid.Services
 
                 string localNotificationSerialized = SerializeNotification(localNotificationObj);
 
-                intent.PutExtra("LocalNotification", localNotificationSerialized);
+                intent.PutExtra(ScheduledAlarmHandler.LocalNotificationKey, localNotificationSerialized);
 
                 var idNumberSequence = new Random();
                 // Request code ties the alarm to Cancel. Next(100000, 999999) gives 100000 to

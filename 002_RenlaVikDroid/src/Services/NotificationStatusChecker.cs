@@ -35,10 +35,9 @@ namespace RenlaVik.Droid.Services
                     // blocked; importance None means blocked.
                     var notificationChannel = notificationManager.GetNotificationChannel(MainActivity.CHANNEL_MAIN_ID);
                     // if value from GetNotificationChannel is Muted, it means NotificationChannel is blocked
-                    var notificationPermissionChannel = notificationChannel;
                     // A channel that has not yet been created returns null, which throws and ends
                     // in the catch returning true.
-                    return notificationPermissionChannel.Importance != global::Android.App.NotificationImportance.None;
+                    return notificationChannel.Importance != global::Android.App.NotificationImportance.None;
                 }
                 else
                 {
