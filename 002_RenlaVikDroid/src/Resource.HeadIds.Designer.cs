@@ -1,5 +1,6 @@
-// The resource ids the head uses that the three designer parts above lack, numbered as aapt2
-// numbers them (types in alphabetical order after xml's 0x7f13, names in alphabetical order).
+// The resource ids the head uses that the other designer parts (Resource, Style,
+// StyleableAndXml) lack, numbered as aapt2 numbers them (types in alphabetical order after
+// xml's 0x7f13, names in alphabetical order).
 namespace RenlaVik.Droid {
     
     
