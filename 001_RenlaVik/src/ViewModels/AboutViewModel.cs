@@ -79,9 +79,7 @@ namespace RenlaVik.ViewModels
 
             // VersionTracking reports the version of the running build, so the page always shows
             // the installed version.
-            var appversion = VersionTracking.CurrentVersion;
-
-            AppVersion = appversion;
+            AppVersion = VersionTracking.CurrentVersion;
 
             ItemSelectedCommand = new Command<AboutModel>((item) =>
             {

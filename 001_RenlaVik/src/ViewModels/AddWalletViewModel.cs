@@ -212,15 +212,15 @@ namespace RenlaVik.ViewModels
         {
             try
             {
-                NavigationPage navStack = ((App)Application.Current).AppNavPage;
-                if (navStack != null)
+                NavigationPage navPage = ((App)Application.Current).AppNavPage;
+                if (navPage != null)
                 {
                     // The index is Count - 1, so the check below passes every time; an empty stack
                     // gives -1, which throws and is caught.
-                    int index = navStack.Navigation.NavigationStack.Count - 1;
-                    if (navStack.Navigation.NavigationStack.Count > index)
+                    int index = navPage.Navigation.NavigationStack.Count - 1;
+                    if (navPage.Navigation.NavigationStack.Count > index)
                     {
-                        Page CurrentPage = navStack.Navigation.NavigationStack[index];
+                        Page CurrentPage = navPage.Navigation.NavigationStack[index];
                         SubMenuViewModel subMenuViewModel = CurrentPage.BindingContext as SubMenuViewModel;
                         if (subMenuViewModel != null)
                         {

@@ -306,9 +306,9 @@ namespace RenlaVik.ViewModels
                 if (isHaveInternet && isServerReachable)
                 {
                     string UserName = AdminSettings.User.UserName;
-                    string EncryptedPassword = PreferencesHelper.AuthenticationData;
+                    string savedPassword = PreferencesHelper.AuthenticationData;
                     string errorMessage = "";
-                    if (UserName != null && (EncryptedPassword != null || AdminSettings.User.SSOFlag))
+                    if (UserName != null && (savedPassword != null || AdminSettings.User.SSOFlag))
                     {
                         UpdateActivity(true, true);
                         // A null password here tells the helper to use the stored credentials

@@ -78,15 +78,13 @@ namespace RenlaVik.ViewModels
 				IsPageBusy = false;
 				if (isCompulsaryUpdate)
 				{
-					string messageString = AppResources.Your_app_version_is_out_of_date;
-					await Application.Current.MainPage.DisplayAlert(AppResources.Update_WorkMatters, messageString, AppResources.Update);
+					await Application.Current.MainPage.DisplayAlert(AppResources.Update_WorkMatters, AppResources.Your_app_version_is_out_of_date, AppResources.Update);
 					OpenStorePage();
 				}
 
 				else
 				{
-					string messageString = AppResources.Your_app_version_is_out_of_date;
-					var action = await Application.Current.MainPage.DisplayAlert(AppResources.Update_WorkMatters, messageString, AppResources.Update, AppResources.cancel);
+					var action = await Application.Current.MainPage.DisplayAlert(AppResources.Update_WorkMatters, AppResources.Your_app_version_is_out_of_date, AppResources.Update, AppResources.cancel);
 					if (action)
 					{
 						OpenStorePage();

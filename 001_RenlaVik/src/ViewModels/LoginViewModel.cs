@@ -183,8 +183,7 @@ namespace RenlaVik.ViewModels
         {
             AdminSettings.BiometricInfoAlertIsLogin = true;
             IsUserEntryVisible = true;
-            string version = VersionTracking.CurrentVersion;
-            AppVersion = version;
+            AppVersion = VersionTracking.CurrentVersion;
             OnVerifyUsernameClicked = new Command(ExecuteVerifyUsernameCommand);
             OnVerifyPasswordClicked = new Command(ExecuteVerifyPasswordCommand);
             OnForgotUsernameClicked = new Command(ExecuteOnForgotUsernameCommand);

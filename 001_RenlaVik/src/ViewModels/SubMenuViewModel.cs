@@ -254,8 +254,7 @@ namespace RenlaVik.ViewModels
                     // left out.
                     if (!user.DOB.Equals(DateTime.MinValue))
                     {
-                        string birthDateString = UtilityHelper.DateTimeToStringFormatConvert(user.DOB) + " " + user.DOB.ToString("h:mm:ss tt");
-                        userSurveyModel.dob = birthDateString;
+                        userSurveyModel.dob = UtilityHelper.DateTimeToStringFormatConvert(user.DOB) + " " + user.DOB.ToString("h:mm:ss tt");
                     }
 
                     // The order is fixed as daily, rtw, risk. For example, Daily and Risk give
@@ -273,8 +272,7 @@ namespace RenlaVik.ViewModels
                     {
                         surveyTypes.Add("risk");
                     }
-                    string surveyTypesString = string.Join(",", surveyTypes);
-                    userSurveyModel.surveyTypes = surveyTypesString;
+                    userSurveyModel.surveyTypes = string.Join(",", surveyTypes);
 
                     userSurveyModel.RoleNames = user.RoleName;
                     userSurveyModel.tokenInfo = user.Token;
@@ -292,14 +290,11 @@ namespace RenlaVik.ViewModels
                     {
                         requestUrl.Append("&theme=dark");
                     }
-                    string joinedUrl = requestUrl.ToString();
-
-                    WebViewSource = joinedUrl;
+                    WebViewSource = requestUrl.ToString();
                 }
                 else
                 {
-                    string alertMessage = AppResources.Unable_to_load + " " + TileItem.Title;
-                    ShowAlertAsync(alertMessage, true);
+                    ShowAlertAsync(AppResources.Unable_to_load + " " + TileItem.Title, true);
                 }
             }
             _isSettingReqString = false;
@@ -479,8 +474,7 @@ namespace RenlaVik.ViewModels
 					// This is reached for null, empty, foreign or unmatched addresses. The page is
 					// hidden and the alert sends the user back.
 					IsWebViewVisible = false;
-					var alertMessage = AppResources.Unable_to_load + " " + TileItem.Title;
-					ShowAlertAsync(alertMessage, true);
+					ShowAlertAsync(AppResources.Unable_to_load + " " + TileItem.Title, true);
 				}
 				catch (Exception ex)
 				{
@@ -506,11 +500,11 @@ namespace RenlaVik.ViewModels
                     // "data:image/png;base64,QUJD" gives "QUJD". Bad base64 throws
                     // FormatException, which is caught below and shown as the URL alert.
                     string imageDataBytes_base64 = outUrl.Substring(outUrl.LastIndexOf(',') + 1);
-                    byte[] base64Stream = Convert.FromBase64String(imageDataBytes_base64);
+                    byte[] imageBytes = Convert.FromBase64String(imageDataBytes_base64);
 
                     // The factory opens a new stream over the same bytes each time it is called.
                     // This lets the image be read more than once.
-                    ImageSource image = ImageSource.FromStream(() => new MemoryStream(base64Stream));
+                    ImageSource image = ImageSource.FromStream(() => new MemoryStream(imageBytes));
                     if (image != null)
                     {
                         DownLoadImage = image;
@@ -520,7 +514,7 @@ namespace RenlaVik.ViewModels
                         // save fails, the image is still shown, but the share sheet does not open.
                         if (outUrl.Contains("data:print"))
                         {
-                            var isSaved = SaveImageToCacheFolder(base64Stream);
+                            var isSaved = SaveImageToCacheFolder(imageBytes);
                             if (isSaved)
                             {
                                 ShowShareImagePage();
@@ -543,8 +537,7 @@ namespace RenlaVik.ViewModels
 			}
 			catch (Exception ex)
 			{
-				var alertMessage = AppResources.Unable_to_open_the_URL;
-				ShowAlertAsync(alertMessage, false);
+				ShowAlertAsync(AppResources.Unable_to_open_the_URL, false);
 				Crashes.TrackError(ex);
 			}
 			// This runs after the catch block too, so a failure never leaves the spinner on.

@@ -717,8 +717,7 @@ namespace RenlaVik.ViewModels
                             // only real countries. SelectedCountry starts as the placeholder,
                             // which the list does not contain.
                             CountryList = new ObservableRangeCollection<CountryPhoneCodeModel>(response);
-                            CountryPhoneCodeModel countryPhonecodeModel = CountryPhoneCodeModel.DefaultValues();
-                            response.Insert(0, countryPhonecodeModel);
+                            response.Insert(0, CountryPhoneCodeModel.DefaultValues());
                             SelectedCountry = response[0];
                         }
                         else
@@ -818,8 +817,7 @@ namespace RenlaVik.ViewModels
                     }
                     else
                     {
-                        CountryPhoneCodeModel countryPhonecodeModel = CountryPhoneCodeModel.DefaultValues();
-                        SelectedCountry = countryPhonecodeModel;
+                        SelectedCountry = CountryPhoneCodeModel.DefaultValues();
                     }
                 }
                 else
@@ -914,8 +912,8 @@ namespace RenlaVik.ViewModels
                             if (number.Length > 10)
                             {
                                 string phoneNumber = number.Substring(number.Length - 10);
-                                string extension = number.Substring(0, number.Length - 10);
-                                SelectedCountryPhoneCode = extension;
+                                string dialCode = number.Substring(0, number.Length - 10);
+                                SelectedCountryPhoneCode = dialCode;
                                 PreferredPhone = phoneNumber;
                             }
                         }
@@ -987,8 +985,8 @@ namespace RenlaVik.ViewModels
                         }
                         if (TimeZonesList != null)
                         {
-                            List<TimeZoneModel> codeList = TimeZonesList.ToList();
-                            SelectedTimeZones = codeList.Find(x => x.TimezoneId.Equals(timezone));
+                            List<TimeZoneModel> timeZones = TimeZonesList.ToList();
+                            SelectedTimeZones = timeZones.Find(x => x.TimezoneId.Equals(timezone));
                         }
                         if (SelectedTimeZones == null && TimeZonesList != null && TimeZonesList.Count > 0)
                         {
@@ -1046,8 +1044,7 @@ namespace RenlaVik.ViewModels
                         if (response.Count > 0)
                         {
                             IsTimeZoneVisible = true;
-                            TimeZoneModel timeZoneModel = TimeZoneModel.DefaultValues();
-                            response.Insert(0, timeZoneModel);
+                            response.Insert(0, TimeZoneModel.DefaultValues());
                             // The placeholder is selected before the list is replaced, so the
                             // selection is set first and GetUserProfileAsync later swaps in the
                             // saved zone.

@@ -371,7 +371,6 @@ namespace RenlaVik.ViewModels.MedicalHistory
             FirstName = AdminSettings.User.FirstName;
             LastName = AdminSettings.User.LastName;
             TestDatePickedLabel = AppResources.Select;
-            var dob = AdminSettings.User.DOB;
             // DateTime.MinValue marks an unknown date of birth. The birth date row stays hidden in
             // that case.
             if (!AdminSettings.User.DOB.Equals(DateTime.MinValue))
@@ -882,8 +881,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
             {
                 // fileType is expected to be a MIME type such as "image/jpeg". A null ContentType
                 // would throw here, and the caller's catch reports it as a download error.
-                var fileData = fileType.Split('/');
-                if (fileData[0].Equals("image", StringComparison.InvariantCultureIgnoreCase))
+                var mimeTypeParts = fileType.Split('/');
+                if (mimeTypeParts[0].Equals("image", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Images open in the app's own viewer. Every other type goes to the view or
                     // share helper.

@@ -506,7 +506,6 @@ namespace RenlaVik.ViewModels.MedicalHistory
             LastName = AdminSettings.User.LastName;
             TestDatePickedLabel = AppResources.Select;
 
-            var doB = AdminSettings.User.DOB;
             // DateTime.MinValue is treated as no date of birth on file, and in that case the field
             // stays hidden.
             if (!AdminSettings.User.DOB.Equals(DateTime.MinValue))
@@ -1034,9 +1033,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 {
                     if (ConnectivityCheck.DoIHaveInternet())
                     {
-                        var isRequredUpdate = await new APIConnector().GetLabTestingUploadRequiredStatusAsync();
-
-                        IsDocumentRequired = isRequredUpdate;
+                        IsDocumentRequired = await new APIConnector().GetLabTestingUploadRequiredStatusAsync();
                     }
                 }
             }
@@ -1218,7 +1215,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
         /// </summary>
         private async void ExecuteUploadCommand(object obj)
         {
-            string action = await Current.MainPage.DisplayActionSheet((string)null, AppResources.cancel, null, AppResources.Photos, AppResources.Camera, AppResources.Documents);
+            string action = await Current.MainPage.DisplayActionSheet(null, AppResources.cancel, null, AppResources.Photos, AppResources.Camera, AppResources.Documents);
             if (action != null)
             {
                 if (action.Equals(AppResources.Photos))
@@ -1259,8 +1256,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
                     {
                         // The button order is cancel first, Allow second, so a false result means
                         // the user chose Allow Permission and is sent to settings or asked again.
-                        bool isRetry = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Storage_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
-                        if (!isRetry)
+                        bool isCancelled = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Storage_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
+                        if (!isCancelled)
                         {
                             if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                             {
@@ -1292,8 +1289,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
                 else
                 {
-                    bool isRetry = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Camera_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
-                    if (!isRetry)
+                    bool isCancelled = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Camera_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
+                    if (!isCancelled)
                     {
                         if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                         {
@@ -1387,8 +1384,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
                 else
                 {
-                    bool isRetry = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Storage_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
-                    if (!isRetry)
+                    bool isCancelled = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Storage_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
+                    if (!isCancelled)
                     {
                         if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                         {
@@ -1436,8 +1433,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
                 else
                 {
-                    bool isRetry = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Storage_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
-                    if (!isRetry)
+                    bool isCancelled = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Warning, AppResources.Storage_Permission_Required, AppResources.cancel, AppResources.Allow_Permission);
+                    if (!isCancelled)
                     {
                         if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                         {
@@ -1562,16 +1559,16 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 System.Console.WriteLine("ExecuteOnDeleteDocumentCommand file count - " + AttachedDocumentsList.Count.ToString());
                 if (AttachedDocumentsList != null)
                 {
-                    bool isRetry = false;
+                    bool isDeleteConfirmed = false;
                     if(!IsAddEnabled && mHDocumentItem.FileId.HasValue)
                     {
-                        isRetry = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.Are_you_sure_you_want_to_permanently_delete_the_file, AppResources.Delete, AppResources.cancel);
+                        isDeleteConfirmed = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.Are_you_sure_you_want_to_permanently_delete_the_file, AppResources.Delete, AppResources.cancel);
                     }
                     else
                     {
-                        isRetry = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.Are_you_sure_you_want_to_delete_the_file, AppResources.Delete, AppResources.cancel);
+                        isDeleteConfirmed = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.Are_you_sure_you_want_to_delete_the_file, AppResources.Delete, AppResources.cancel);
                     }
-                    if (isRetry)
+                    if (isDeleteConfirmed)
                     {
                         bool isSuccess = false;
                         if (!IsAddEnabled && mHDocumentItem.FileId.HasValue && mHDocumentItem.FileId.GetValueOrDefault() > 0)
@@ -1950,9 +1947,9 @@ namespace RenlaVik.ViewModels.MedicalHistory
                         if (isRetry)
                         {
                             
-                            bool istry = await Current.MainPage.DisplayAlert(title, message, AppResources.Retry, AppResources.cancel);
+                            bool retry = await Current.MainPage.DisplayAlert(title, message, AppResources.Retry, AppResources.cancel);
                             _alertVisible = false;
-                            if (istry)
+                            if (retry)
                             {
                                 if (_failedFunctionsList != null && _failedFunctionsList.Count > 0)
                                 {

@@ -706,8 +706,8 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 {
                     // A dose of Select becomes -1 so long.Parse cannot fail. With a saved dose of
                     // 0 or more, choosing Select counts as a change.
-                    var selectedDose1 = SelectedDose == null || SelectedDose.Equals(AppResources.Select) ? "-1" : SelectedDose;
-                    if (_medicalHistoryDetail.Dose != long.Parse(selectedDose1) && SubmittBtnTitle != null && SubmittBtnTitle.Equals(AppResources.Update))
+                    var doseText = SelectedDose == null || SelectedDose.Equals(AppResources.Select) ? "-1" : SelectedDose;
+                    if (_medicalHistoryDetail.Dose != long.Parse(doseText) && SubmittBtnTitle != null && SubmittBtnTitle.Equals(AppResources.Update))
                     {
                         IsUpdateEnable = true;
                         return;
@@ -1990,14 +1990,14 @@ namespace RenlaVik.ViewModels.MedicalHistory
         {
             try
             {
-                var currentPage = (Application.Current as App).AppNavPage;
-                if(currentPage != null)
+                var navPage = (Application.Current as App).AppNavPage;
+                if(navPage != null)
                 {
                     // Scrolls only when this page is on top of the navigation stack.
-                    var nav = currentPage.Navigation.NavigationStack.LastOrDefault() as AddVaccinationDetailsPage;
-                    if(nav != null)
+                    var vaccinationPage = navPage.Navigation.NavigationStack.LastOrDefault() as AddVaccinationDetailsPage;
+                    if(vaccinationPage != null)
                     {
-                        nav.AnimateScrollView();
+                        vaccinationPage.AnimateScrollView();
                     }
                 }
             }
@@ -2172,12 +2172,12 @@ namespace RenlaVik.ViewModels.MedicalHistory
         {
             try
             {
-                var currentPage = (Application.Current as App).AppNavPage;
+                var navPage = (Application.Current as App).AppNavPage;
                 // The page is popped only while it is on top, so an alert that finishes late
                 // cannot close another page.
-                if (currentPage != null && currentPage.Navigation.NavigationStack.Count > 0 && currentPage.Navigation.NavigationStack.LastOrDefault() is AddVaccinationDetailsPage)
+                if (navPage != null && navPage.Navigation.NavigationStack.Count > 0 && navPage.Navigation.NavigationStack.LastOrDefault() is AddVaccinationDetailsPage)
                 {
-                    await currentPage.Navigation.PopAsync();
+                    await navPage.Navigation.PopAsync();
                 }
             }
             catch (Exception ex)

@@ -150,11 +150,11 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
 
                 APIConnector apiConnectorInstance = new APIConnector();
-                var internetAvailability = await apiConnectorInstance.IsServerReachable();
+                var isServerReachable = await apiConnectorInstance.IsServerReachable();
 
                 // Both the server reachability check and the device connectivity check must pass.
                 // Either failing reports offline to the parent screen instead of fetching.
-                if (isAllGood && internetAvailability && ConnectivityCheck.DoIHaveInternet())
+                if (isAllGood && isServerReachable && ConnectivityCheck.DoIHaveInternet())
                 {
                     var response = await apiConnectorInstance.GetMedicalHistoryDetailsAsync(MedicalHistoryType.antibodytitertest);
                     if (response != null)
@@ -179,7 +179,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
                 else
                 {
-                    AlertOnMainThread(AppResources.Your_internet_connection_offline, internetAvailability);
+                    AlertOnMainThread(AppResources.Your_internet_connection_offline, isServerReachable);
                 }
                 NoResultsWarningVisible = true;
                 AntibodyTiterListVisible = false;
@@ -208,11 +208,11 @@ namespace RenlaVik.ViewModels.MedicalHistory
 
             if (page != null)
             {
-                int n = page.Navigation.NavigationStack.Count - 1;
-                if (page.Navigation.NavigationStack.Count > n)
+                int topIndex = page.Navigation.NavigationStack.Count - 1;
+                if (page.Navigation.NavigationStack.Count > topIndex)
                 {
-                    var previousPage = page.Navigation.NavigationStack[n];
-                    var medicalHistoryViewModel = previousPage.BindingContext as MedicalHistoryViewModel;
+                    var topPage = page.Navigation.NavigationStack[topIndex];
+                    var medicalHistoryViewModel = topPage.BindingContext as MedicalHistoryViewModel;
 
                     if (medicalHistoryViewModel != null)
                     {

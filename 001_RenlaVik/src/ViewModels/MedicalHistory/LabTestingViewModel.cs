@@ -146,11 +146,11 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
 
                 APIConnector apiConnectorInstance = new APIConnector();
-                var internetAvailability = await apiConnectorInstance.IsServerReachable();
+                var isServerReachable = await apiConnectorInstance.IsServerReachable();
 
                 // Both the server check and the device connectivity check must pass. Otherwise the
                 // offline message goes to the parent screen.
-                if (isAllGood && internetAvailability && ConnectivityCheck.DoIHaveInternet())
+                if (isAllGood && isServerReachable && ConnectivityCheck.DoIHaveInternet())
                 {
                     var response = await apiConnectorInstance.GetMedicalHistoryDetailsAsync(MedicalHistoryType.testing);
                     if (response != null)
@@ -173,7 +173,7 @@ namespace RenlaVik.ViewModels.MedicalHistory
                 }
                 else
                 {
-                    AlertOnMainThread(AppResources.Your_internet_connection_offline, internetAvailability);
+                    AlertOnMainThread(AppResources.Your_internet_connection_offline, isServerReachable);
                 }
                 NoResultsWarningVisible = true;
                 LabTestListVisible = false;
@@ -201,11 +201,11 @@ namespace RenlaVik.ViewModels.MedicalHistory
 
             if (page != null)
             {
-                int n = page.Navigation.NavigationStack.Count - 1;
-                if (page.Navigation.NavigationStack.Count > n)
+                int topIndex = page.Navigation.NavigationStack.Count - 1;
+                if (page.Navigation.NavigationStack.Count > topIndex)
                 {
-                    var previousPage = page.Navigation.NavigationStack[n];
-                    var medicalHistoryViewModel = previousPage.BindingContext as MedicalHistoryViewModel;
+                    var topPage = page.Navigation.NavigationStack[topIndex];
+                    var medicalHistoryViewModel = topPage.BindingContext as MedicalHistoryViewModel;
 
                     if (medicalHistoryViewModel != null)
                     {

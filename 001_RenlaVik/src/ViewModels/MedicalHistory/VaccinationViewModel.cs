@@ -239,10 +239,10 @@ namespace RenlaVik.ViewModels.MedicalHistory
 
                 if (navPage != null && navPage.Navigation.NavigationStack.Count > 0)
                 {
-                    var currentPage = (navPage.Navigation.NavigationStack[currentPageIndex].BindingContext as MedicalHistoryViewModel);
-                    if (currentPage != null)
+                    var medicalHistoryViewModel = (navPage.Navigation.NavigationStack[currentPageIndex].BindingContext as MedicalHistoryViewModel);
+                    if (medicalHistoryViewModel != null)
                     {
-                        currentPage.AlertOnMainThread(message, isServerReachable);
+                        medicalHistoryViewModel.AlertOnMainThread(message, isServerReachable);
                     }
                 }
             }

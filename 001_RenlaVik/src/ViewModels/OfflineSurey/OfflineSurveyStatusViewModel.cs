@@ -359,22 +359,22 @@ namespace RenlaVik.ViewModels.OfflineSurey
         {
             try
             {
-               var mainNavPage = App.Current.MainPage.Navigation;
-               await mainNavPage.PushAsync(new SubOfflineSurveyPage(_isGuestSurvey));
-                if (mainNavPage.NavigationStack.Count>2)
+               var navigation = App.Current.MainPage.Navigation;
+               await navigation.PushAsync(new SubOfflineSurveyPage(_isGuestSurvey));
+                if (navigation.NavigationStack.Count>2)
                 {
-                    var page = mainNavPage.NavigationStack[2];
+                    var page = navigation.NavigationStack[2];
                     if (page is OfflineSurveyStatusPage)
                     {
-                        mainNavPage.RemovePage(page);
+                        navigation.RemovePage(page);
                     }
                 }
-                if (mainNavPage.NavigationStack.Count > 1)
+                if (navigation.NavigationStack.Count > 1)
                 {
-                    var page = mainNavPage.NavigationStack[1];
+                    var page = navigation.NavigationStack[1];
                     if (page is SubOfflineSurveyPage)
                     {
-                        mainNavPage.RemovePage(page);
+                        navigation.RemovePage(page);
                     }
                 }
 

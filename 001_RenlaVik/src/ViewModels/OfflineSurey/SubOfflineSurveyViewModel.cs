@@ -308,7 +308,7 @@ namespace RenlaVik.ViewModels.OfflineSurey
             CheckItemSelectedCommand = new Command<OfflineQuestionCheckItemModel>(
                 (item) =>
                 {
-                    ExecuteCheckItemSelectedCommandAsync(item, true);
+                    ExecuteCheckItemSelectedCommand(item, true);
                 }
             );
 
@@ -316,7 +316,7 @@ namespace RenlaVik.ViewModels.OfflineSurey
             FetchQuestionsData();
         }
 
-        public void ExecuteCheckItemSelectedCommandAsync(OfflineQuestionCheckItemModel checkItem, bool fromCommand)
+        public void ExecuteCheckItemSelectedCommand(OfflineQuestionCheckItemModel checkItem, bool fromCommand)
         {
             try
             {

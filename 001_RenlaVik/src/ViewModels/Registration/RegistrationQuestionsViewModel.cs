@@ -245,10 +245,10 @@ namespace RenlaVik.ViewModels.Registration
                             // Translation changes item.question in place; _questionModelList
                             // shares these objects, so the master list sees the translated text
                             // too. An empty translation keeps the server text.
-                            string temp = TranslationManager.Translate(item.langKey);
-                            if (!string.IsNullOrEmpty(temp))
+                            string translatedQuestion = TranslationManager.Translate(item.langKey);
+                            if (!string.IsNullOrEmpty(translatedQuestion))
                             {
-                                item.question = temp;
+                                item.question = translatedQuestion;
                             }
                         }
                         QuestionList = new ObservableRangeCollection<QuestionModel>(_questionTempModelList);

@@ -709,26 +709,26 @@ namespace RenlaVik.ViewModels.Registration
                     var htmlContent = _registrationConsentData.HtmlTemplate;
                     // Base text size: 14 on Android and others, 16 on iPad, 38 on iPhone, where
                     // the web view renders text smaller.
-                    int fontSizePercentage = 14;
+                    int fontSize = 14;
                     if (Device.RuntimePlatform == "iOS")
                     {
                         if(Device.Idiom == TargetIdiom.Tablet)
                         {
-                            fontSizePercentage = 16;
+                            fontSize = 16;
                         }
                         else
                         {
-                            fontSizePercentage = 38;
+                            fontSize = 38;
                         }
                     }
                     if(Application.Current.UserAppTheme == OSAppTheme.Dark)
                     {
                         System.Console.WriteLine("RegistrationValidationKeyViewModel - LoadHtmlContent - is dark "); 
-                        htmlContent = UtilityHelper.FormatHtmlHeader(true, htmlContent, fontSizePercentage);
+                        htmlContent = UtilityHelper.FormatHtmlHeader(true, htmlContent, fontSize);
                     }
                     else
                     {
-                        htmlContent = UtilityHelper.FormatHtmlHeader(false, htmlContent, fontSizePercentage);
+                        htmlContent = UtilityHelper.FormatHtmlHeader(false, htmlContent, fontSize);
                     }
                     // A new source object is assigned so the web view reloads; changing Html on
                     // the bound source alone would not notify.

@@ -435,7 +435,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -446,7 +446,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -457,7 +457,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -472,7 +472,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (SelectedCountry != null && obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -483,7 +483,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -494,7 +494,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -505,7 +505,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -516,7 +516,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as DatePicker is DatePicker currentpicker)
+                if (obj is DatePicker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -527,7 +527,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -538,7 +538,7 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (obj != null)
             {
-                if (obj as Picker is Picker currentpicker)
+                if (obj is Picker currentpicker)
                 {
                     currentpicker.Focus();
                 }
@@ -617,7 +617,7 @@ namespace RenlaVik.ViewModels.Testing
                         // The stored phone is code plus local number. For example, "+1" and
                         // "5551234567" give "+15551234567". The loader splits it back by taking
                         // the last 10 characters.
-                        newPreferredPhone = SelectedCountryPhoneCode.ToString() + PreferredPhone;
+                        newPreferredPhone = SelectedCountryPhoneCode + PreferredPhone;
                     }
                 }
                 else if (IsPreferredPhoneVisible)
@@ -927,7 +927,7 @@ namespace RenlaVik.ViewModels.Testing
                         int timezone = 0;
                         if (_testingDemographicInfoModel.TimezoneId != 0)
                         {
-                            timezone = Convert.ToInt32(_testingDemographicInfoModel.TimezoneId);
+                            timezone = _testingDemographicInfoModel.TimezoneId;
                         }
 
                         if (TimeZonesList != null)
@@ -946,7 +946,7 @@ namespace RenlaVik.ViewModels.Testing
                         if (!_failedFunctionsList.Contains(10))
                             _failedFunctionsList.Add(10);
 
-                        AlertOnMainThread(AppResources.Unable_to_fetch_account_details_Please_try_again, true, (bool)isServerReachable);
+                        AlertOnMainThread(AppResources.Unable_to_fetch_account_details_Please_try_again, true, isServerReachable);
                     }
                 }
                 else
@@ -988,8 +988,8 @@ namespace RenlaVik.ViewModels.Testing
                         {
                             IsTimeZoneVisible = true;
 
-                            TimeZoneModel defaultValueRaceCode = TimeZoneModel.DefaultValues();
-                            timeZones.Insert(0, defaultValueRaceCode);
+                            TimeZoneModel timeZonePlaceholder = TimeZoneModel.DefaultValues();
+                            timeZones.Insert(0, timeZonePlaceholder);
 
                             TimeZonesList = new ObservableRangeCollection<TimeZoneModel>(timeZones);
                             SelectedTimeZones = TimeZonesList[0];
@@ -1004,7 +1004,7 @@ namespace RenlaVik.ViewModels.Testing
                         if (!_failedFunctionsList.Contains(9))
                             _failedFunctionsList.Add(9);
 
-                        AlertOnMainThread(AppResources.Unable_to_fetch_Time_Zones_Please_try_again, true, (bool)isServerReachable);
+                        AlertOnMainThread(AppResources.Unable_to_fetch_Time_Zones_Please_try_again, true, isServerReachable);
                     }
                 }
                 else
@@ -1052,7 +1052,7 @@ namespace RenlaVik.ViewModels.Testing
                                 counties.Insert(0, defaultValueSelect);
                                 Counties = new ObservableRangeCollection<CountyModel>(counties);
 
-                                //KTL-2533:For update demographic, set county value 
+                                // When updating the demographics, preselect the saved county
                                 if (_testingDemographicInfoModel != null && _testingDemographicInfoModel.County != null && _testingDemographicInfoModel.State.Equals(SelectedState.StateCode))
                                 {
                                     // If the saved name is not in the list, the selection becomes
@@ -1074,7 +1074,7 @@ namespace RenlaVik.ViewModels.Testing
                             if (!_failedFunctionsList.Contains(8))
                                 _failedFunctionsList.Add(8);
 
-                            AlertOnMainThread(AppResources.Unable_to_fetch_the_Counties_Please_try_again, true, (bool)isServerReachable);
+                            AlertOnMainThread(AppResources.Unable_to_fetch_the_Counties_Please_try_again, true, isServerReachable);
                         }
                     }
                     else
@@ -1128,7 +1128,7 @@ namespace RenlaVik.ViewModels.Testing
                                 cities.Insert(0, defaultValueSelect);
                                 Cities = new ObservableRangeCollection<CityModel>(cities);
 
-                                //KTL-2533:For update demographic, set city value 
+                                // When updating the demographics, preselect the saved city
                                 if (_testingDemographicInfoModel != null && _testingDemographicInfoModel.City != null && _testingDemographicInfoModel.State.Equals(SelectedState.StateCode))
                                 {
                                     SelectedCity = Cities.Where(x => x.CityName.Equals(_testingDemographicInfoModel.City)).FirstOrDefault();
@@ -1147,7 +1147,7 @@ namespace RenlaVik.ViewModels.Testing
                             if (!_failedFunctionsList.Contains(7))
                                 _failedFunctionsList.Add(7);
 
-                            AlertOnMainThread(AppResources.Unable_to_fetch_the_Cities_Please_try_again, true, (bool)isServerReachable);
+                            AlertOnMainThread(AppResources.Unable_to_fetch_the_Cities_Please_try_again, true, isServerReachable);
                         }
                     }
                     else
@@ -1201,7 +1201,7 @@ namespace RenlaVik.ViewModels.Testing
                                 states.Insert(0, defaultValueSelect);
                                 StateList = new ObservableRangeCollection<StateModel>(states);
 
-                                //KTL-2533:For update demographic, set state value 
+                                // When updating the demographics, preselect the saved state
                                 if (_testingDemographicInfoModel != null && _testingDemographicInfoModel.State != null && _testingDemographicInfoModel.CountryCode.Equals(SelectedCountry.CountryCode))
                                 {
                                     SelectedState = StateList.Where(x => x.StateCode.Equals(_testingDemographicInfoModel.State)).FirstOrDefault();
@@ -1232,7 +1232,7 @@ namespace RenlaVik.ViewModels.Testing
                             if (!_failedFunctionsList.Contains(6))
                                 _failedFunctionsList.Add(6);
 
-                            AlertOnMainThread(AppResources.Unable_to_fetch_the_States_Please_try_again, true, (bool)isServerReachable);
+                            AlertOnMainThread(AppResources.Unable_to_fetch_the_States_Please_try_again, true, isServerReachable);
                         }
                     }
 
@@ -1279,8 +1279,8 @@ namespace RenlaVik.ViewModels.Testing
                         {
                             IsCountryVisible = true;
 
-                            CountryPhoneCodeModel defaultValueRaceCode = CountryPhoneCodeModel.DefaultValues();
-                            response.Insert(0, defaultValueRaceCode);
+                            CountryPhoneCodeModel countryPlaceholder = CountryPhoneCodeModel.DefaultValues();
+                            response.Insert(0, countryPlaceholder);
 
                             CountryList = new ObservableRangeCollection<CountryPhoneCodeModel>(response);
                             SelectedCountry = CountryList[0];
@@ -1298,7 +1298,7 @@ namespace RenlaVik.ViewModels.Testing
                         if (!_failedFunctionsList.Contains(5))
                             _failedFunctionsList.Add(5);
 
-                        AlertOnMainThread(AppResources.Unable_to_fetch_Countries_Please_try_again, true, (bool)isServerReachable);
+                        AlertOnMainThread(AppResources.Unable_to_fetch_Countries_Please_try_again, true, isServerReachable);
                     }
                 }
                 else
@@ -1384,7 +1384,7 @@ namespace RenlaVik.ViewModels.Testing
                         if (!_failedFunctionsList.Contains(4))
                             _failedFunctionsList.Add(4);
 
-                        AlertOnMainThread(AppResources.Unable_to_fetch_Phone_Codes_Please_try_again, true, (bool)isServerReachable);
+                        AlertOnMainThread(AppResources.Unable_to_fetch_Phone_Codes_Please_try_again, true, isServerReachable);
                     }
                 }
                 else
@@ -1438,7 +1438,7 @@ namespace RenlaVik.ViewModels.Testing
                         if (!_failedFunctionsList.Contains(3))
                             _failedFunctionsList.Add(3);
 
-                        AlertOnMainThread(AppResources.Unable_to_fetch_Ethnicities_Please_try_again, true, (bool)isServerReachable);
+                        AlertOnMainThread(AppResources.Unable_to_fetch_Ethnicities_Please_try_again, true, isServerReachable);
                     }
                 }
                 else
@@ -1492,7 +1492,7 @@ namespace RenlaVik.ViewModels.Testing
                         if (!_failedFunctionsList.Contains(2))
                             _failedFunctionsList.Add(2);
 
-                        AlertOnMainThread(AppResources.Unable_to_fetch_the_list_of_Races_Please_try_again, true, (bool)isServerReachable);
+                        AlertOnMainThread(AppResources.Unable_to_fetch_the_list_of_Races_Please_try_again, true, isServerReachable);
                     }
                 }
                 else
@@ -1762,10 +1762,10 @@ namespace RenlaVik.ViewModels.Testing
         {
             if (Application.Current.MainPage.Navigation.NavigationStack.Count > 2)
             {
-                Page currentpage = Application.Current.MainPage.Navigation.NavigationStack[Application.Current.MainPage.Navigation.NavigationStack.Count - 2];
-                if (currentpage.BindingContext is TakeNewTestConsentViewModel)
+                Page previousPage = Application.Current.MainPage.Navigation.NavigationStack[Application.Current.MainPage.Navigation.NavigationStack.Count - 2];
+                if (previousPage.BindingContext is TakeNewTestConsentViewModel)
                 {
-                    Application.Current.MainPage.Navigation.RemovePage(currentpage);
+                    Application.Current.MainPage.Navigation.RemovePage(previousPage);
                 }
             }
             await PopPageAsync();

@@ -223,11 +223,11 @@ namespace RenlaVik.ViewModels.Testing
             NavigationPage navPage = ((App)Application.Current).AppNavPage;
             if (navPage != null)
             {
-                int stackCount = navPage.Navigation.NavigationStack.Count - 1; // get the top most index
+                int topIndex = navPage.Navigation.NavigationStack.Count - 1; // get the top most index
 
                 if (navPage != null && navPage.Navigation.NavigationStack.Count > 0)
                 {
-                    TestingViewModel topPageVM = navPage.Navigation.NavigationStack[stackCount].BindingContext as TestingViewModel;
+                    TestingViewModel topPageVM = navPage.Navigation.NavigationStack[topIndex].BindingContext as TestingViewModel;
                     if (topPageVM != null)
                     {
                         topPageVM.AlertOnMainThread(message, isServerReachable);

@@ -197,7 +197,8 @@ namespace RenlaVik.ViewModels.Testing
 
         /// <summary>
         /// consentUpdateData is set only in LoadHtmlContent. If the consent text failed to load,
-        /// line 390 throws and the catch shows the save error.
+        /// the assignment to consentUpdateData.TestingConsentAgreement throws and the catch shows
+        /// the save error.
         /// </summary>
         private async void SaveConsentDataAsync(bool consentStatus)
         {

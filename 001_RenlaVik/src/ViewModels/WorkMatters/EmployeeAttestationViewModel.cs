@@ -114,7 +114,7 @@ namespace RenlaVik.ViewModels.WorkMatters
         public EmployeeAttestationViewModel()
         {
             AttestingSubmitCommand = new Command(ExecuteOnSubmitCommandAsync);
-            AttestingCancelCommand = new Command(ExecuteOnCancelCommandAsync);
+            AttestingCancelCommand = new Command(ExecuteOnCancelCommand);
             AddWalletCommand = new Command(ExecuteOnAddWalletCommandAsync);
             CancelWalletCommand = new Command(ExecuteOnCancelWalletCommand);
             UpdateAttestationUI();
@@ -160,7 +160,7 @@ namespace RenlaVik.ViewModels.WorkMatters
             }
         }
 
-        private void ExecuteOnCancelCommandAsync()
+        private void ExecuteOnCancelCommand()
         {
             HideAttestationView();    
         }
@@ -250,10 +250,10 @@ namespace RenlaVik.ViewModels.WorkMatters
                 var navPage = ((App)App.Current).AppNavPage;
                 if (navPage != null)
                 {
-                    int stackPageCount = 0;
-                    if (navPage.Navigation.NavigationStack.Count > stackPageCount)
+                    int rootIndex = 0;
+                    if (navPage.Navigation.NavigationStack.Count > rootIndex)
                     {
-                        var page = navPage.Navigation.NavigationStack[stackPageCount];
+                        var page = navPage.Navigation.NavigationStack[rootIndex];
                         if (page != null)
                         {
                             if (page.BindingContext is MenuViewModel viewModel)
@@ -299,8 +299,8 @@ namespace RenlaVik.ViewModels.WorkMatters
                         // shouldHide.
                         if (Device.RuntimePlatform == "iOS")
                         {
-                            IWalletPassHandler passHelper = DependencyService.Get<IWalletPassHandler>();
-                            if (passHelper.IsPassLibraryAvailable())
+                            IWalletPassHandler walletPassHandler = DependencyService.Get<IWalletPassHandler>();
+                            if (walletPassHandler.IsPassLibraryAvailable())
                             {
                                 // Swaps the attestation panel for the wallet panel instead of
                                 // leaving the page. Add and Cancel on the wallet panel then hide

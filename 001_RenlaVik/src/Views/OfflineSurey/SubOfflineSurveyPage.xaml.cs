@@ -113,7 +113,7 @@ namespace RenlaVik.Views.OfflineSurey {
                     if (checkItem != null) {
                         var viewModel = BindingContext as SubOfflineSurveyViewModel;
                         // Not awaited: the handler returns before the tick is recorded.
-                        viewModel?.ExecuteCheckItemSelectedCommandAsync (checkItem, false);
+                        viewModel?.ExecuteCheckItemSelectedCommand (checkItem, false);
                     }
                 }
             }
