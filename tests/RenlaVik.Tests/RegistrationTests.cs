@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using RenlaVik.Helpers;
@@ -233,6 +234,32 @@ namespace RenlaVik.Tests
             Act(host, "tap", "Button \"Submit\"");
             AssertAlert(host, "Please answer all questions.");
             Assert.IsType<RegistrationQuestionsPage>(host.Page);
+        }
+
+        /// <summary>
+        /// With no questions loaded, three answers are refused with an alert; the app goes on.
+        /// </summary>
+        [Fact]
+        public void AnswersWithoutLoadedQuestionsAreRefused()
+        {
+            var questions = _fixture.Server.State.SecurityQuestions;
+            _fixture.Server.State.SecurityQuestions = new List<QuestionModel>();
+            try
+            {
+                using var host = new AppHost();
+                Show(host, () => new RegistrationQuestionsPage(Registration("asmith", false)));
+                AssertAlert(host, "No data found.");
+                Act(host, "type", "Entry \"Your answer\"", "Rex", 1);
+                Act(host, "type", "Entry \"Your answer\"", "Springfield", 2);
+                Act(host, "type", "Entry \"Your answer\"", "Blue", 3);
+                Act(host, "tap", "Button \"Submit\"");
+                AssertAlert(host, "Registration failed. Please try again.");
+                Assert.IsType<RegistrationQuestionsPage>(host.Page);
+            }
+            finally
+            {
+                _fixture.Server.State.SecurityQuestions = questions;
+            }
         }
 
         [Fact]

@@ -454,17 +454,17 @@ namespace RenlaVik.ViewModels.Registration
                     // The three answers go to QuestionId3..5 / Answer3..5, not 1..3; the fields on
                     // SecurityQuestionsAndAnswers are filled with these numbers on purpose, so
                     // renumbering here changes which slots the server receives.
-                    security.QuestionId3 = _selectedQuestion1Temp.questionId;
-                    security.Answer3 = Answer1;
-
-                    security.QuestionId4 = _selectedQuestion2Temp.questionId;
-                    security.Answer4 = Answer2;
-
-                    security.QuestionId5 = _selectedQuestion3Temp.questionId;
-                    security.Answer5 = Answer3;
-
                     try
                     {
+                        security.QuestionId3 = _selectedQuestion1Temp.questionId;
+                        security.Answer3 = Answer1;
+
+                        security.QuestionId4 = _selectedQuestion2Temp.questionId;
+                        security.Answer4 = Answer2;
+
+                        security.QuestionId5 = _selectedQuestion3Temp.questionId;
+                        security.Answer5 = Answer3;
+
                         IsPageBusy = true;
 
                         bool isServerReachable = await new APIConnector().IsServerReachable();
