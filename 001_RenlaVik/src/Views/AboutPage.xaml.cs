@@ -23,6 +23,9 @@ namespace RenlaVik.Views
             var link = e.Url;
             if (link != null && (e.Url.Contains("tel:") || e.Url.Contains("mailto:")))
             {
+                // Cancel before the first await, while the WebView still reads it, and even when
+                // the launch fails, so the WebView never tries to load a tel: or mailto: link itself.
+                e.Cancel = true;
                 if (await Launcher.CanOpenAsync(link))
                 {
                     await Launcher.OpenAsync(link);
@@ -31,9 +34,6 @@ namespace RenlaVik.Views
                 {
                     AlertOnMainThread(AppResources.Error, AppResources.Unable_to_open_the_URL);
                 }
-                // Cancel even when the launch fails, so the WebView never tries to load a tel: or
-                // mailto: link itself.
-                e.Cancel = true;
             }
         }
 
