@@ -228,10 +228,7 @@ namespace RenlaVik.Tests
             host.Run("answer What was the make of your first car?");
             Assert.Equal("What was the make of your first car?", questions.Question2);
 
-            Act(host, "type", "Entry \"Your answer\"", "Rex", 1);
-            Act(host, "type", "Entry \"Your answer\"", "  ", 2);
-            Act(host, "type", "Entry \"Your answer\"", "Blue", 3);
-            Act(host, "tap", "Button \"Submit\"");
+            SubmitAnswers(host, "Rex", "  ", "Blue");
             AssertAlert(host, "Please answer all questions.");
             Assert.IsType<RegistrationQuestionsPage>(host.Page);
         }
@@ -249,10 +246,7 @@ namespace RenlaVik.Tests
                 using var host = new AppHost();
                 Show(host, () => new RegistrationQuestionsPage(Registration("asmith", false)));
                 AssertAlert(host, "No data found.");
-                Act(host, "type", "Entry \"Your answer\"", "Rex", 1);
-                Act(host, "type", "Entry \"Your answer\"", "Springfield", 2);
-                Act(host, "type", "Entry \"Your answer\"", "Blue", 3);
-                Act(host, "tap", "Button \"Submit\"");
+                SubmitAnswers(host, "Rex", "Springfield", "Blue");
                 AssertAlert(host, "Registration failed. Please try again.");
                 Assert.IsType<RegistrationQuestionsPage>(host.Page);
             }
@@ -327,6 +321,18 @@ namespace RenlaVik.Tests
             Act(host, "type", "Entry \"Enter password\"", password);
         }
 
+        /// <summary>
+        /// Types the three answers in order and taps Submit.
+        /// </summary>
+        private static void SubmitAnswers(AppHost host, params string[] answers)
+        {
+            for (int i = 0; i < answers.Length; i++)
+            {
+                Act(host, "type", "Entry \"Your answer\"", answers[i], i + 1);
+            }
+            Act(host, "tap", "Button \"Submit\"");
+        }
+
         private static void TypePasswords(AppHost host, string password, string confirmation)
         {
             Act(host, "type", "Entry \"Enter password\"", password);
@@ -369,10 +375,7 @@ namespace RenlaVik.Tests
             host.WaitFor(() => host.Page is RegistrationPasswordPage);
             TypePasswords(host, password, password);
             host.WaitFor(() => host.Page is RegistrationQuestionsPage && ((RegistrationQuestionsViewModel)host.Page.BindingContext).Question3 != null);
-            Act(host, "type", "Entry \"Your answer\"", "Rex", 1);
-            Act(host, "type", "Entry \"Your answer\"", "Springfield", 2);
-            Act(host, "type", "Entry \"Your answer\"", "Blue", 3);
-            Act(host, "tap", "Button \"Submit\"");
+            SubmitAnswers(host, "Rex", "Springfield", "Blue");
             host.WaitFor(() => host.Page is RegistrationSucessPage);
         }
         #endregion
